@@ -102,7 +102,7 @@ public class ARGameOverScreen : UI.Screen
 			// already asked.
 			if (!m_opponentRequestedRematch)
 			{
-				NetworkMessenger.SendNetworkMessage(NetworkMessageType.REMATCH, new MirroredMessage());
+				NetworkMessenger.SendNetworkMessage(NetworkMessenger.REMATCH_REQUEST, new MirroredMessage());
 			}
 		}
 
@@ -112,7 +112,7 @@ public class ARGameOverScreen : UI.Screen
 	private IEnumerator LoadDelay()
 	{
 		yield return new WaitForSeconds(1.0f);
-		NetworkMessenger.SendNetworkMessage(NetworkMessageType.START_GAME, null);
+		NetworkMessenger.SendNetworkMessage(NetworkMessenger.PLAYER_READY, null);
 	}
 
 	public void OnHomePressed()

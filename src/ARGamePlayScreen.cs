@@ -1,6 +1,6 @@
 using System.Collections;
 using Core.Audio;
-using Core.Localization;
+using Core.Localisation;
 using Core.Utils;
 using UI;
 using UnityEngine;

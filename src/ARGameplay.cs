@@ -259,7 +259,7 @@ public class ARGameplay : BaseBehaviour
 		{
 			PlankMessage msg = new PlankMessage();
 			msg.size = activeBridge.GetSize();
-			NetworkMessenger.SendNetworkMessage(NetworkMessageType.PLANK, msg);
+			NetworkMessenger.SendNetworkMessage(NetworkMessenger.PLANK_DONE, msg);
 		}
 
 		playerInfo.state = PlayerInfo.State.DROPPING;
@@ -321,7 +321,7 @@ public class ARGameplay : BaseBehaviour
 				{
 					PlayerIDMessage msg = new PlayerIDMessage();
 					msg.playerID = playerInfo.playerIndex;
-					NetworkServer.SendToAll(NetworkMessageType.GAME_OVER, msg);
+					NetworkServer.SendToAll(NetworkMessenger.GAME_FINISHED, msg);
 
 					SendGameOverAnalytics(false, playerInfo.isLocal);
 				}

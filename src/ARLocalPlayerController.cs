@@ -1,6 +1,5 @@
 using Core.Utils;
 using UI;
-using UI.Widget;
 using UnityEngine;
 using UnityEngine.Networking;
 

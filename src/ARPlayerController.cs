@@ -1,6 +1,5 @@
 using Core.Utils;
 using UI;
-using UI.Widget;
 
 /// <summary>
 /// Base class for a player's input source. Each frame it copies CheckInput into the player info,

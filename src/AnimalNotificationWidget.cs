@@ -1,5 +1,6 @@
 using Core.Utils;
 using UnityEngine;
+using UI;
 using UnityEngine.UI;
 
 public class AnimalNotificationWidget : BaseBehaviour

@@ -1,5 +1,6 @@
 using Core.Utils;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using Core.XP;
 using UI;
 using Core.Audio;

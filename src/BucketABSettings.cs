@@ -1,4 +1,3 @@
-using AssemblyCSharp;
 using Core.Utils;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using Core.Utils;
 using UnityEngine;
+using UI;
 
 /// <summary>
 /// Caged animal shown on a platform; landing a plank frees it and marks it unlocked in saved data.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Application = UnityEngine.Application;
 using Core.Utils;
 using Core.Analytics;
 using System.Collections.Generic;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 
 using UI;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 /// <summary>
 /// One banner at a time. s_banner holds the live instance, and the static members are the delegates

@@ -18,6 +18,14 @@ public class FTUE : MonoSingleton<FTUE>
     public const int FTUE_NULL_ID = -1;
 
     /// <summary>
+    /// Tutorial stages checked during play; the colour swap holds while either tutorial runs.
+    /// </summary>
+    public static class InlevelFTUE
+    {
+        public const int COLOUR_SWAP = FTUEBOTH_ID;
+    }
+
+    /// <summary>
     /// By default it reports whether either screen is active and the played flag is not yet saved.
     /// </summary>
     public bool GetActive(int ftueNum = FTUEBOTH_ID)

@@ -6,6 +6,7 @@ using Core.XP;
 using System;
 using UI;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using UnityEngine.UI;
 using Core.Events;
 using Evrario.Utils;

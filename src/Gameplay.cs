@@ -3,16 +3,13 @@ using System.Collections;
 using System.Collections.Generic;                 
 using Core.Analytics;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using Application = UnityEngine.Application;
 using UnityEngine.UI;
 using Core.Audio;
 using Core.Utils;
 using UI;
 using UI.Popups;
 using UnityEngine.Networking;
-using Facebook.Unity;
-using Core.Economy;
-using UnityEngine.UI.Extensions;
 
 public class Gameplay : MonoSingleton<Gameplay>
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Application = UnityEngine.Application;
 using Core.Utils;
 using Evrario.Market;
 using Core.Ads;

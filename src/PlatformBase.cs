@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Core.Utils;
-using DG.Tweening;
 using Core.Audio;
-using Core.UI;
 
 /// <summary>
 /// Platform that the player jumps between. Animates in from below, sinks out and rises back for

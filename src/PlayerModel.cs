@@ -2,7 +2,6 @@ using System;
 using Core.Utils;
 using UnityEngine;
 using UI;
-using UnityEngine.Assertions;
 using Core.Audio;
 
 /// <summary>

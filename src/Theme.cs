@@ -26,13 +26,13 @@ public class Theme : ScriptableObject {
 
 			// Claiming current before the loop lets a newer Apply stop this one, because the loop
 			// exits once current changes.
-			ThemeManager.instance.current = this;
+			ThemeManager.Instance.current = this;
 			// The start values are captured here, so a fade begins from whatever the materials
 			// show right now.
 			InitAll();
 
 			while (timer <= t) {
-				if (ThemeManager.instance.current != this)
+				if (ThemeManager.Instance.current != this)
 					break;
 
 				timer += Time.deltaTime;
@@ -60,11 +60,11 @@ public class Theme : ScriptableObject {
 			float t;
 			var timer = 0f;
 
-			ThemeManager.instance.current = this;
+			ThemeManager.Instance.current = this;
 			InitAll();
 
 			while (timer < 1f) {
-				if (ThemeManager.instance.current != this)
+				if (ThemeManager.Instance.current != this)
 					break;
 
 				t = c();

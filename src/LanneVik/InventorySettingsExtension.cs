@@ -1,4 +1,4 @@
-using PlankServerObjects.PlankGameSettings;
+using static PlankServerObjects.PlankGameSettings;
 
 namespace LanneVik
 {

@@ -1,0 +1,10 @@
+namespace Core.Utils
+{
+    public static class Application
+    {
+        public static string GetApplicationVersion()
+        {
+            return UnityEngine.Application.version;
+        }
+    }
+}
