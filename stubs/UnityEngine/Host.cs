@@ -379,16 +379,17 @@ namespace UnityEngine
 
         // ---- Lookup ----
 
-        internal static Object FindObjectOfType(Type type)
+        internal static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+
+        internal static IEnumerable<Object> FindObjectsOfType(Type type)
         {
             foreach (GameObject go in s_gameObjects.ToArray())
             {
                 if (go.m_destroyed || !IsLive(go)) continue;
-                foreach (Component c in go.m_components)
-                    if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
-                if (type.IsInstanceOfType(go)) return go;
+                foreach (Component c in go.m_components.ToArray())
+                    if (!c.m_destroyed && type.IsInstanceOfType(c)) yield return c;
+                if (type.IsInstanceOfType(go)) yield return go;
             }
-            return null;
         }
 
         // ---- The player loop ----

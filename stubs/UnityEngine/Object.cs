@@ -1,5 +1,6 @@
 // Part of the stand-in for the Unity engine: the base of engine objects, with destruction, instantiation and lookup.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -73,6 +74,7 @@ namespace UnityEngine
         // Scene objects only, on active GameObjects, first created first.
         public static Object FindObjectOfType(Type type) => Engine.FindObjectOfType(type);
         public static T FindObjectOfType<T>() where T : Object => (T)Engine.FindObjectOfType(typeof(T));
+        public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
         // Used by Instantiate for objects that are not GameObjects, components, materials or ScriptableObjects.
         internal virtual Object CloneObject()

@@ -12,8 +12,6 @@ namespace Core.Utils
     /// </summary>
     public abstract class BucketBase
     {
-        private Dictionary<string, object> m_values;
-
         public abstract string GetBucketKey();
 
         /// <summary>
@@ -34,8 +32,9 @@ namespace Core.Utils
         /// </summary>
         public void SetValue(string key, object value)
         {
-            GetValues()[key] = value;
-            PlayerPrefs.SetString(GetBucketKey(), JsonConvert.SerializeObject(m_values));
+            Dictionary<string, object> values = GetValues();
+            values[key] = value;
+            PlayerPrefs.SetString(GetBucketKey(), JsonConvert.SerializeObject(values));
         }
 
         /// <summary>
@@ -43,14 +42,10 @@ namespace Core.Utils
         /// </summary>
         private Dictionary<string, object> GetValues()
         {
-            if (m_values == null)
-            {
-                string json = PlayerPrefs.GetString(GetBucketKey(), string.Empty);
-                m_values = string.IsNullOrEmpty(json)
-                    ? new Dictionary<string, object>()
-                    : JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
-            }
-            return m_values;
+            string json = PlayerPrefs.GetString(GetBucketKey(), string.Empty);
+            return string.IsNullOrEmpty(json)
+                ? new Dictionary<string, object>()
+                : JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
         }
     }
 }

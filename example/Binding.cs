@@ -1,0 +1,74 @@
+using System.Reflection;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    /// <summary>
+    /// A button or input field of the scene bound to a method of a component, as the Unity scene
+    /// binds its onClick and onValueChanged: the command `click Type.Method [arg]` presses it. A
+    /// button whose animator shows its "Disabled" state cannot be pressed.
+    /// </summary>
+    public class Binding : MonoBehaviour
+    {
+        public MonoBehaviour target;
+        public string method;
+        public Button button;
+        public UIAnimator look;
+
+        private string m_arg;
+        private bool m_pressable = true;
+
+        private void Awake()
+        {
+            button.onClick.AddListener(Invoke);
+        }
+
+        public string Name
+        {
+            get { return target.GetType().Name + "." + method; }
+        }
+
+        private bool Pressable
+        {
+            get { return look == null || look.GetCurrentAnim() != "Disabled"; }
+        }
+
+        private void Update()
+        {
+            if (Pressable != m_pressable)
+                Game.Print("button", gameObject.name + (Pressable ? " enabled" : " disabled"));
+            m_pressable = Pressable;
+        }
+
+        public bool Press(string arg)
+        {
+            if (!Pressable)
+                return false;
+            m_arg = arg;
+            return EngineHost.Click(button);
+        }
+
+        private void Invoke()
+        {
+            MethodInfo info = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            object[] args = info.GetParameters().Length == 0 ? new object[0] : new object[] { m_arg };
+            info.Invoke(target, args);
+        }
+    }
+
+    /// <summary>
+    /// Tells what the player sees when its object shows: a screen, a popup or a message.
+    /// </summary>
+    public class Shown : MonoBehaviour
+    {
+        public string kind;
+
+        private void OnEnable()
+        {
+            Text text = GetComponent<Text>();
+            Game.Print(kind, gameObject.name.Replace("(Clone)", "") + (text != null && text.text != "" ? ": " + text.text : ""));
+        }
+    }
+}

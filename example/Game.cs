@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    /// <summary>
+    /// Does Unity's part for the game: takes the settings, builds the scene (Scene.Build), runs
+    /// frames at 60 a second, turns commands into touches and clicks, and prints what a player
+    /// would see and hear.
+    /// </summary>
+    public class Game
+    {
+        public const float FRAME = 1f / 60f;
+
+        public static Action<string> Output = Console.WriteLine;
+
+        public GameObject TouchArea;
+
+        /// <summary>
+        /// The settings, read from the environment: PLANK_DATA (folder of the save data),
+        /// PLANK_SETTINGS (a game settings JSON file merged over the shipped defaults),
+        /// PLANK_INTERNET (wifi, carrier or none), PLANK_SEED (random seed), PLANK_DEVICE (device id),
+        /// PLANK_ADDRESS (this device's loopback address).
+        /// </summary>
+        public static Game Start(IDictionary<string, string> settings)
+        {
+            Func<string, string, string> get = (key, fallback) => settings.ContainsKey(key) && !string.IsNullOrEmpty(settings[key]) ? settings[key] : fallback;
+
+            EngineHost.ResetScene();
+            EngineHost.DataFolder = Path.GetFullPath(get("PLANK_DATA", "save"));
+            PlankGameSettingsManager.SettingsFile = get("PLANK_SETTINGS", null);
+            string internet = get("PLANK_INTERNET", "wifi");
+            EngineHost.InternetReachability = internet == "none" ? NetworkReachability.NotReachable
+                : internet == "carrier" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
+            EngineHost.DeviceUniqueIdentifier = get("PLANK_DEVICE", "device-1");
+            UnityEngine.Random.InitState(int.Parse(get("PLANK_SEED", "1")));
+
+            Hook();
+            var game = new Game();
+            game.TouchArea = Scene.Build();
+            game.Wait(FRAME);
+            return game;
+        }
+
+        public static void Print(string kind, string text)
+        {
+            Output("[" + kind + "] " + text);
+        }
+
+        private static bool s_hooked;
+
+        private static void Hook()
+        {
+            if (s_hooked)
+                return;
+            s_hooked = true;
+            EngineHost.PrintLog = false;
+            Debug.Logged += (type, message) => Output(type == LogType.Log ? message : type + ": " + message);
+            AudioSource.Played += (source, clip) => Print("sound", clip.name);
+            Text.TextChanged += (text, value) => { if (text.gameObject.activeInHierarchy) Print("text", text.gameObject.name + ": " + value); };
+            TextMesh.TextChanged += (text, value) => { if (text.gameObject.activeInHierarchy) Print("text", text.gameObject.name + ": " + value); };
+            GameEvents.MadeIt += (score, grade, side, combo) => Print("event", "made it: " + grade + ", score " + score + (combo > 0 ? ", perfect streak " + combo : ""));
+            GameEvents.Failed += () => Print("event", "failed: plank off by " + Gameplay.Instance.GetFailDist().ToString("0.00", CultureInfo.InvariantCulture) + ", platform width " + Gameplay.Instance.GetFailSize().ToString("0.0", CultureInfo.InvariantCulture));
+            GameEvents.TinyPlank += () => Print("event", "tiny plank");
+            GameEvents.StartGame += () => Print("event", "start game");
+            GameEvents.StartTutorial += () => Print("event", "tutorial started");
+            GameEvents.EndTutorial += () => Print("event", "tutorial ended");
+            GameEvents.Continue += () => Print("event", "continue");
+            GameEvents.Reset += () => Print("event", "reset");
+            GameEvents.ArrivedAtPlatform += () => Print("event", "arrived at platform " + Gameplay.Instance.GetNumPlatforms());
+            GameEvents.LevelComplete += () => Print("event", "level complete");
+            GameEvents.AnimalUnlocked += follower => Print("event", "animal freed: " + follower.GetName());
+            GameEvents.KeyCollected += () => Print("event", "key collected");
+            GameEvents.NewWorldUnlocked += () => Print("event", "new world unlocked");
+            GameEvents.SwappedWorlds += () => Print("event", "swapped worlds: " + WorldManager.Instance.GetWorldType());
+            GameEvents.BonusCollected += () => Print("event", "bonus collected");
+        }
+
+        /// <summary>
+        /// Runs frames for the given seconds, at 60 a second.
+        /// </summary>
+        public void Wait(float seconds)
+        {
+            int frames = Math.Max(1, (int)Math.Round(seconds / FRAME));
+            for (int i = 0; i < frames; i++)
+            {
+                EngineHost.RunFrame(FRAME);
+                WatchTheme();
+            }
+        }
+
+        private Theme m_theme;
+        private string m_themeValues;
+        private bool m_themeFading;
+
+        /// <summary>
+        /// Prints the theme when the theme manager's current theme changes, and the values of its
+        /// materials when they stop changing (the end of a fade).
+        /// </summary>
+        private void WatchTheme()
+        {
+            Theme theme = ThemeManager.Instance.current;
+            if (theme != m_theme && theme != null)
+                Print("theme", theme.name);
+            m_theme = theme;
+            if (theme == null)
+                return;
+            string values = string.Join(", ", theme.instructions.SelectMany(instruction => instruction.targets)
+                .Select(target => target.material.name + " " + target.GetColour().ToString()));
+            if (values == m_themeValues && m_themeFading)
+                Print("theme", "materials: " + values);
+            m_themeFading = values != m_themeValues;
+            m_themeValues = values;
+        }
+
+        public void Down()
+        {
+            EngineHost.PointerDown(TouchArea);
+        }
+
+        public void Up()
+        {
+            EngineHost.PointerUp(TouchArea);
+        }
+
+        public void Hold(float seconds)
+        {
+            Down();
+            Wait(seconds);
+            Up();
+        }
+
+        /// <summary>
+        /// Presses the active button or field bound to Type.Method; false when there is none or it
+        /// cannot be pressed now.
+        /// </summary>
+        public bool Click(string name, string arg = null)
+        {
+            Binding binding = UnityEngine.Object.FindObjectsOfType<Binding>().FirstOrDefault(b => b.Name == name);
+            return binding != null && binding.Press(arg);
+        }
+
+        /// <summary>
+        /// Runs one command line; false on quit.
+        /// </summary>
+        public bool Execute(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return true;
+            Func<float> seconds = () => float.Parse(words[1], CultureInfo.InvariantCulture);
+            switch (words[0])
+            {
+                case "wait": Wait(seconds()); break;
+                case "down": Down(); Wait(FRAME); break;
+                case "up": Up(); Wait(FRAME); break;
+                case "hold": Hold(seconds()); Wait(FRAME); break;
+                case "click":
+                    if (!Click(words[1], words.Length > 2 ? words[2] : null))
+                        Print("host", "nothing to click for " + words[1]);
+                    Wait(FRAME);
+                    break;
+                case "pause": EngineHost.SendApplicationPause(true); break;
+                case "resume": EngineHost.SendApplicationPause(false); Wait(FRAME); break;
+                case "quit": EngineHost.SendApplicationQuit(); return false;
+                default: Print("host", "unknown command: " + words[0]); break;
+            }
+            return true;
+        }
+    }
+}

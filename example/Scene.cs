@@ -1,0 +1,346 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Core.Audio;
+using Core.Utils;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    /// <summary>
+    /// Builds in code what the game's Unity scene and prefabs hold: the managers, the gameplay
+    /// objects, the screens and popups, with their [SerializeField] values. Art is blank.
+    /// </summary>
+    public static class Scene
+    {
+        private static readonly string[] s_characters = { "worker", "panda", "duck", "kid", "fox", "owl", "trex", "triceratops", "santa" };
+        private static List<AudioClip> s_clips;
+
+        /// <summary>
+        /// Builds the scene under an inactive root, then activates it, so every Awake sees its
+        /// fields set. Returns the touch area.
+        /// </summary>
+        public static GameObject Build()
+        {
+            var root = new GameObject("Scene");
+            root.SetActive(false);
+
+            // Managers
+            var managers = Child(root, "Managers");
+            s_clips = new[] { "NONE" }.Concat(typeof(AudioClips).GetFields().Select(f => f.Name))
+                .Select(name => AudioClip.Create(name, 4410, 1, 44100, false)).ToList();
+            Add<AudioManager>(managers, "m_clips", s_clips);
+            Add<PlankGameSettingsManager>(managers);
+            Add<Evrario.GameSettingsManager>(managers);
+            Add<ABGameSettings>(managers);
+            Add<FTUEABGameSettings>(managers);
+            Add<LevelManager>(managers);
+            Add<Core.XP.XPManager>(managers);
+            Add<ScoreManager>(managers);
+            Add<TrailController>(managers);
+            Add<InventoryItemManager>(managers);
+            Add<MutationHistoryManager>(managers);
+            Add<RateAppManager>(managers);
+            Add<PlankPlayerHandler>(managers);
+            Add<Kanga.Server>(managers);
+            Add<Core.Ads.AdsManager>(managers);
+            Add<Evrario.Market.ProductManager>(managers);
+            Add<Evrario.CrossPromotionManager>(managers);
+
+            var characters = s_characters.Select(Character).ToList();
+            Add<InventoryItemThemeManager>(managers, "m_accessors", characters);
+
+            var platformMaterial = Material("Platform");
+            var skyMaterial = Material("Sky");
+            Add<WorldManager>(managers, "m_platforms", Platforms("", platformMaterial),
+                "m_prehistoricPlatforms", Platforms("Prehistoric", platformMaterial));
+            Add<ThemeManager>(managers, "m_themeLists", new[]
+            {
+                ThemeList(Theme("Meadow", platformMaterial, new Color(0.4f, 0.8f, 0.3f), skyMaterial, new Color(0.5f, 0.8f, 1f)),
+                    Theme("Desert", platformMaterial, new Color(0.9f, 0.7f, 0.3f), skyMaterial, new Color(1f, 0.8f, 0.5f)),
+                    Theme("Snow", platformMaterial, new Color(0.95f, 0.95f, 1f), skyMaterial, new Color(0.7f, 0.7f, 0.8f))),
+                ThemeList(Theme("Jungle", platformMaterial, new Color(0.2f, 0.5f, 0.2f), skyMaterial, new Color(0.6f, 0.9f, 0.6f)),
+                    Theme("Volcano", platformMaterial, new Color(0.3f, 0.2f, 0.2f), skyMaterial, new Color(0.9f, 0.4f, 0.2f)),
+                    Theme("Swamp", platformMaterial, new Color(0.4f, 0.4f, 0.2f), skyMaterial, new Color(0.5f, 0.6f, 0.4f)))
+            });
+
+            // Canvas, screens and popups
+            var canvasObject = Child(root, "Canvas");
+            canvasObject.AddComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
+            var canvas = canvasObject.AddComponent<Canvas>();
+            var gameplayCanvas = Child(canvasObject, "GameplayCanvas").AddComponent<Canvas>();
+            Add<PlankScreenManager>(managers, "m_canvas", canvas, "m_screenPrefabs", new[]
+            {
+                ScreenEntry(ScreenID.START_SCREEN, StartScreen()),
+                ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
+                ScreenEntry(ScreenID.XP_REWARD_SCREEN, RewardScreen()),
+            });
+            Popup<PopupNoConnection>("Prefabs/PopUps/PopUpNoConnection", "OnOkPressed");
+            Popup<UI.Popups.PopupHelperLineTutorial>("Prefabs/Popups/PopupHelperLineTutorial", "OnClosePressed");
+            Popup<UI.Popups.PopupRetentionItemLocked>("Prefabs/Popups/RetentionItemLockedPopup", "OnOkPressed", "m_itemNameText");
+            EngineHost.RegisterResource("LandingVFX", EngineHost.CreatePrefab("LandingVFX"));
+
+            // Gameplay
+            var cameraObject = Child(root, "Camera");
+            cameraObject.tag = "MainCamera";
+            cameraObject.transform.position = new Vector3(0, 17, -16);
+            cameraObject.transform.eulerAngles = new Vector3(45, 0, 0);
+            var camera = cameraObject.AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 8;
+
+            var pawnObject = Child(root, "Player");
+            pawnObject.tag = "Player";
+            var modelContainer = Child(pawnObject, "Model");
+            var heart = EngineHost.CreatePrefab("Heart");
+            var keyOverHead = EngineHost.CreatePrefab("KeyOverHead");
+            var pawn = Add<PlayerPawn>(pawnObject, "m_modelContainer", modelContainer.transform, "m_animCurve", AnimationCurve.Linear(0, 0, 1, 1),
+                "m_jumpTurnSpeed", 4f, "m_heartAnim", heart, "m_keyOverHeadPrefab", keyOverHead, "m_throwPower", 1f, "m_spinPower", 1f);
+
+            var tapeObject = Child(root, "TapeMeasure");
+            var tape = Add<TapeMeasure>(tapeObject, "m_text", Child(tapeObject, "Length").AddComponent<TextMesh>());
+            var bridge = EngineHost.CreatePrefab("Bridge");
+            bridge.transform.localScale = new Vector3(1, 0, 1);
+            bridge.AddComponent<Rigidbody>();
+            var bridgeCollider = bridge.AddComponent<BoxCollider>();
+            bridgeCollider.center = new Vector3(-0.05f, 0.5f, 0);
+            bridgeCollider.size = new Vector3(0.1f, 1, 0.5f);
+            var bridgeComponent = bridge.AddComponent<Bridge>();
+
+            Add<Gameplay>(Child(root, "Gameplay"), "m_bridgePrefab", bridgeComponent, "m_tapeMeasure", tape, "m_camera", camera,
+                "m_gameplayCanvas", gameplayCanvas, "m_player", pawn);
+
+            // Tutorials, over the gameplay canvas
+            var ftueObject = Child(canvasObject, "FTUE");
+            var ftue1 = Child(ftueObject, "FTUE1");
+            var content1 = Child(ftue1, "Content");
+            var tutorialTheme = Theme("Tutorial", platformMaterial, new Color(0.6f, 0.6f, 0.6f), skyMaterial, new Color(0.9f, 0.9f, 0.9f));
+            var letsPlay = Button(content1, "LetsPlayButton", ftue1.AddComponent<FTUE1>(), "OnLetsPlayPressed", true);
+            Set(ftue1.GetComponent<FTUE1>(), "m_letsPlayButton", letsPlay, "m_ftueHand", Child(content1, "Hand").AddComponent<UIAnimator>(),
+                "m_ftueContent", content1, "m_ftueTheme", tutorialTheme);
+            var ftue2 = Child(ftueObject, "FTUE2");
+            var content2 = Child(ftue2, "Content");
+            var messages = new[] { "Hold to grow the plank", "Let go!", "Keep holding", "Too short! Hold again to get it right" }
+                .Select(message => Message(content2, message)).ToArray();
+            Add<FTUE2>(ftue2, "m_ftueHand", Child(content2, "Hand").AddComponent<UIAnimator>(), "m_ftueContent", content2,
+                "m_text_messages", messages, "m_ftueTheme", tutorialTheme);
+            ftue1.SetActive(false);
+            ftue2.SetActive(false);
+            Add<FTUE>(ftueObject, "m_ftue1", ftue1, "m_ftue2", ftue2);
+
+            var touchArea = Child(canvasObject, "TouchArea");
+            touchArea.AddComponent<InputTouchArea>();
+
+            root.SetActive(true);
+            return touchArea;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            return EngineHost.CreateChild(parent, name);
+        }
+
+        /// <summary>
+        /// Adds a component and sets its serialized fields from name and value pairs.
+        /// </summary>
+        private static T Add<T>(GameObject go, params object[] fields) where T : Component
+        {
+            return Set(go.AddComponent<T>(), fields);
+        }
+
+        private static T Set<T>(T target, params object[] fields)
+        {
+            for (int i = 0; i < fields.Length; i += 2)
+                EngineHost.SetField(target, (string)fields[i], fields[i + 1]);
+            return target;
+        }
+
+        private static Material Material(string name)
+        {
+            var material = new Material(Shader.Find("Plank/Gradient"));
+            material.name = name;
+            material.SetColor("_Color", Color.white);
+            return material;
+        }
+
+        private static object ThemeList(params Theme[] themes)
+        {
+            return Set(Activator.CreateInstance(typeof(ThemeManager).GetNestedType("ThemeList", BindingFlags.NonPublic), true), "m_themes", themes);
+        }
+
+        private static Theme Theme(string name, Material ground, Color groundColour, Material sky, Color skyColour)
+        {
+            var theme = ScriptableObject.CreateInstance<Theme>();
+            theme.name = name;
+            foreach (var pair in new[] { Tuple.Create(ground, groundColour), Tuple.Create(sky, skyColour) })
+            {
+                var property = new ThemeProperty { material = pair.Item1, name = "_Color", type = ThemeProperty.Type.COLOR };
+                theme.instructions.Add(new ThemeInstruction { type = ThemeProperty.Type.COLOR, color = pair.Item2, targets = { property } });
+            }
+            return theme;
+        }
+
+        private static PlayerModelAccessor Character(string name)
+        {
+            var model = EngineHost.CreatePrefab(name);
+            var collider = model.AddComponent<BoxCollider>();
+            collider.center = new Vector3(0, 0.5f, 0);
+            collider.size = new Vector3(0.6f, 1, 0.6f);
+            model.AddComponent<Rigidbody>();
+            model.AddComponent<Animator>();
+            var mesh = Child(model, "Mesh").AddComponent<SkinnedMeshRenderer>();
+            mesh.sharedMaterials = new[] { Material(name + "Body"), Material(name + "Shade") };
+            var playerModel = Add<PlayerModel>(model, "m_anim", model.AddComponent<UIAnimator>(), "m_renderer", mesh);
+
+            var accessor = ScriptableObject.CreateInstance<PlayerModelAccessor>();
+            accessor.name = name;
+            accessor.clientID = "player_model_" + name;
+            accessor.category = PlayerPawn.PLAYER_MODEL_CATEGORY;
+            accessor.localisationKey = "Character." + name;
+            accessor.isDefault = Array.IndexOf(s_characters, name) < 4;
+            accessor.displayImage = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero);
+            accessor.playerModel = playerModel;
+            accessor.isFlyer = name == "owl";
+            var upper = name.ToUpper();
+            accessor.turningSounds = Clips(upper + "_TURN", upper + "_TURN_1", upper + "_TURN_2", "GENERIC_TURN_1");
+            accessor.nonVocalTurningSounds = Clips("GENERIC_TURN_1", "GENERIC_TURN_2");
+            accessor.fallingSounds = Clips(upper + "_FALL", upper + "_FALL_1", upper + "_FALL_2", "MAN_FALL_1");
+            return accessor;
+        }
+
+        /// <summary>
+        /// The clips of these names (AudioClips' names); the first two that exist are kept.
+        /// </summary>
+        private static AudioClipReference[] Clips(params string[] names)
+        {
+            return names.Select(name => s_clips.FindIndex(clip => clip.name == name)).Where(index => index > 0)
+                .Select(index => new AudioClipReference(index, s_clips[index])).Take(2).ToArray();
+        }
+
+        private static Platform[] Platforms(string world, Material material)
+        {
+            var cage = EngineHost.CreatePrefab("Cage");
+            var follower = EngineHost.CreatePrefab("Animal");
+            var followerModel = Child(follower, "Model");
+            var controller = Add<FollowController>(follower, "m_modelContainer", followerModel.transform, "m_spawnCurve", AnimationCurve.EaseInOut(0, 0, 0.3f, 1));
+            Add<Cage>(cage, "m_anim", cage.AddComponent<UIAnimator>(), "m_cagedControllerPrefab", controller);
+
+            var key = EngineHost.CreatePrefab("Key");
+            Trigger(key);
+            Add<Key>(key, "m_anim", key.AddComponent<UIAnimator>());
+            var prize = EngineHost.CreatePrefab("Prize");
+            Trigger(prize);
+            var prizeComponent = prize.AddComponent<Prize>();
+
+            var widths = new[] { 3f, 1.6f, 2.4f, 3.2f, 3f };
+            return Enum.GetNames(typeof(Gameplay.PlatformID)).Take(5).Select((id, i) =>
+            {
+                var go = EngineHost.CreatePrefab(world + "Platform" + id);
+                var box = go.AddComponent<BoxCollider>();
+                box.center = new Vector3(0, -0.5f, 0);
+                box.size = new Vector3(widths[i], 1, widths[i]);
+                go.AddComponent<MeshRenderer>().sharedMaterial = material;
+                if (i == 0)
+                {
+                    go.transform.eulerAngles = new Vector3(0, -45, 0);
+                    var display = Child(go, "LevelDisplay");
+                    Add<LevelDisplay>(display, "m_levelNumber", Child(display, "Number").AddComponent<TextMesh>(), "m_level", Child(display, "Label").AddComponent<TextMesh>());
+                }
+                var markers = new[] { Tuple.Create(0.15f, ScoreMarker.Grade.PERFECT), Tuple.Create(0.4f, ScoreMarker.Grade.GREAT), Tuple.Create(widths[i] * 0.3f, ScoreMarker.Grade.GOOD) }
+                    .Select(marker => Add<ScoreMarker>(Child(go, marker.Item2.ToString()), "m_width", marker.Item1, "m_grade", marker.Item2)).ToArray();
+                var flags = i == 4 ? new[] { Child(go, "Flag").AddComponent<UIAnimator>() } : new UIAnimator[0];
+                return Add<Platform>(go, "m_isStartPlatform", i == 0, "m_bounceCurve", AnimationCurve.EaseInOut(0, 0, 1, 1),
+                    "m_goDownCurve", AnimationCurve.EaseInOut(0, 0, 1, 1), "m_comeUpCurve", AnimationCurve.EaseInOut(0, 0, 1, 1),
+                    "m_scoreMarkers", markers, "m_prizePrefab", prizeComponent, "m_cagePrefab", cage.GetComponent<Cage>(), "m_keyPrefab", key, "m_flags", flags);
+            }).ToArray();
+        }
+
+        private static void Trigger(GameObject go)
+        {
+            var box = go.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.center = new Vector3(0, 0.5f, 0);
+            box.size = Vector3.one;
+        }
+
+        private static object ScreenEntry(ScreenID id, UI.Screen prefab)
+        {
+            return new PlankScreenManager.ScreenPrefab { id = id, prefab = prefab };
+        }
+
+        private static T Prefab<T>(string name, string kind) where T : Component
+        {
+            var go = EngineHost.CreatePrefab(name);
+            Add<Shown>(go, "kind", kind);
+            go.AddComponent<UIAnimator>();
+            return go.AddComponent<T>();
+        }
+
+        private static UI.Screen StartScreen()
+        {
+            return Prefab<UI.Screen>("StartScreen", "screen");
+        }
+
+        private static UI.Screen GameplayScreen()
+        {
+            var screen = Prefab<LevelsScreenWrapper>("GameplayScreen", "screen");
+            var bar = Child(screen.gameObject, "XPBar");
+            Add<PlankXpBar>(bar, "m_XPText", Label(bar, "XP"), "m_xpBarText", Label(bar, "NextLevelXP"));
+            bar.SetActive(false);
+            var progress = EngineHost.CreatePrefab("LevelProgressBar");
+            var fill = Child(progress, "Fill");
+            Add<LevelProgressBar>(progress, "m_levelFrom", Label(progress, "LevelFrom"), "m_levelTo", Label(progress, "LevelTo"),
+                "m_fillBar", fill.AddComponent<Image>(), "m_barAnim", fill.AddComponent<Animator>());
+            return Set(screen, "m_xpBar", bar, "m_levelProgressBar", progress);
+        }
+
+        private static UI.Screen RewardScreen()
+        {
+            var screen = Prefab<XPRewardScreen>("RewardScreen", "screen");
+            var boxes = new[] { Child(screen.gameObject, "YellowBox"), Child(screen.gameObject, "PinkBox") };
+            Button(boxes[0], "Open", screen, "OnBoxPressed");
+            Button(boxes[1], "Open", screen, "OnBoxPressed");
+            Button(screen.gameObject, "Equip", screen, "OnEquipPressed");
+            Button(screen.gameObject, "Close", screen, "OnClosePressed");
+            return Set(screen, "m_boxes", boxes, "m_itemName", Label(screen.gameObject, "ItemName"), "m_itemImage", Child(screen.gameObject, "ItemImage").AddComponent<Image>());
+        }
+
+        private static void Popup<T>(string path, string closeMethod, params string[] labels) where T : Component
+        {
+            var popup = Prefab<T>(path.Substring(path.LastIndexOf('/') + 1), "popup");
+            Button(popup.gameObject, "Button", (MonoBehaviour)(object)popup, closeMethod);
+            foreach (var label in labels)
+                EngineHost.SetField(popup, label, Label(popup.gameObject, label.Substring(2)));
+            EngineHost.RegisterResource(path, popup.gameObject);
+        }
+
+        private static Text Label(GameObject parent, string name)
+        {
+            return Child(parent, name).AddComponent<Text>();
+        }
+
+        private static GameObject Message(GameObject parent, string text)
+        {
+            var label = Label(parent, "Message");
+            label.text = text;
+            Add<Shown>(label.gameObject, "kind", "message");
+            label.gameObject.SetActive(false);
+            return label.gameObject;
+        }
+
+        /// <summary>
+        /// A button bound to target.method; with animated, its animator's look decides whether it
+        /// can be pressed. Returns the button's animator.
+        /// </summary>
+        private static UIAnimator Button(GameObject parent, string name, MonoBehaviour target, string method, bool animated = false)
+        {
+            var go = Child(parent, name);
+            var look = go.AddComponent<UIAnimator>();
+            Add<Binding>(go, "target", target, "method", method, "button", go.AddComponent<Button>(), "look", animated ? look : null);
+            return look;
+        }
+    }
+}
