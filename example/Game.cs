@@ -53,6 +53,7 @@ namespace Example
         }
 
         private static bool s_hooked;
+        private static readonly Dictionary<Component, string> s_texts = new Dictionary<Component, string>();
 
         private static void Hook()
         {
@@ -62,8 +63,8 @@ namespace Example
             EngineHost.PrintLog = false;
             Debug.Logged += (type, message) => Output(type == LogType.Log ? message : type + ": " + message);
             AudioSource.Played += (source, clip) => Print("sound", clip.name);
-            Text.TextChanged += (text, value) => { if (text.gameObject.activeInHierarchy) Print("text", text.gameObject.name + ": " + value); };
-            TextMesh.TextChanged += (text, value) => { if (text.gameObject.activeInHierarchy) Print("text", text.gameObject.name + ": " + value); };
+            Text.TextChanged += (text, value) => s_texts[text] = value;
+            TextMesh.TextChanged += (text, value) => s_texts[text] = value;
             GameEvents.MadeIt += (score, grade, side, combo) => Print("event", "made it: " + grade + ", score " + score + (combo > 0 ? ", perfect streak " + combo : ""));
             GameEvents.Failed += () => Print("event", "failed: plank off by " + Gameplay.Instance.GetFailDist().ToString("0.00", CultureInfo.InvariantCulture) + ", platform width " + Gameplay.Instance.GetFailSize().ToString("0.0", CultureInfo.InvariantCulture));
             GameEvents.TinyPlank += () => Print("event", "tiny plank");
@@ -91,32 +92,39 @@ namespace Example
             {
                 EngineHost.RunFrame(FRAME);
                 WatchTheme();
+                if (AudioListener.volume != m_volume)
+                    Print("sound", "volume " + AudioListener.volume);
+                m_volume = AudioListener.volume;
             }
+            foreach (var text in s_texts.Where(text => text.Key != null && text.Key.gameObject.activeInHierarchy))
+                Print("text", text.Key.gameObject.name + ": " + text.Value);
+            s_texts.Clear();
         }
 
+        private float m_volume = 1f;
         private Theme m_theme;
-        private string m_themeValues;
-        private bool m_themeFading;
 
         /// <summary>
-        /// Prints the theme when the theme manager's current theme changes, and the values of its
-        /// materials when they stop changing (the end of a fade).
+        /// Prints the theme when the theme manager's current theme changes, and the values of the
+        /// materials once its fade has reached them.
         /// </summary>
         private void WatchTheme()
         {
             Theme theme = ThemeManager.Instance.current;
-            if (theme != m_theme && theme != null)
-                Print("theme", theme.name);
-            m_theme = theme;
-            if (theme == null)
+            if (theme == m_theme || theme == null)
                 return;
-            string values = string.Join(", ", theme.instructions.SelectMany(instruction => instruction.targets)
-                .Select(target => target.material.name + " " + target.GetColour().ToString()));
-            if (values == m_themeValues && m_themeFading)
-                Print("theme", "materials: " + values);
-            m_themeFading = values != m_themeValues;
-            m_themeValues = values;
+            var targets = theme.instructions.SelectMany(instruction => instruction.targets.Select(target => Tuple.Create(instruction, target))).ToList();
+            if (theme != m_namedTheme)
+                Print("theme", theme.name);
+            m_namedTheme = theme;
+            if (targets.All(pair => pair.Item2.GetColour() == pair.Item1.color))
+            {
+                Print("theme", theme.name + " shown: " + string.Join(", ", targets.Select(pair => pair.Item2.material.name + " " + pair.Item2.GetColour())));
+                m_theme = theme;
+            }
         }
+
+        private Theme m_namedTheme;
 
         public void Down()
         {

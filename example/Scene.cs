@@ -72,12 +72,6 @@ namespace Example
             canvasObject.AddComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
             var canvas = canvasObject.AddComponent<Canvas>();
             var gameplayCanvas = Child(canvasObject, "GameplayCanvas").AddComponent<Canvas>();
-            Add<PlankScreenManager>(managers, "m_canvas", canvas, "m_screenPrefabs", new[]
-            {
-                ScreenEntry(ScreenID.START_SCREEN, StartScreen()),
-                ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
-                ScreenEntry(ScreenID.XP_REWARD_SCREEN, RewardScreen()),
-            });
             Popup<PopupNoConnection>("Prefabs/PopUps/PopUpNoConnection", "OnOkPressed");
             Popup<UI.Popups.PopupHelperLineTutorial>("Prefabs/Popups/PopupHelperLineTutorial", "OnClosePressed");
             Popup<UI.Popups.PopupRetentionItemLocked>("Prefabs/Popups/RetentionItemLockedPopup", "OnOkPressed", "m_itemNameText");
@@ -110,8 +104,16 @@ namespace Example
             bridgeCollider.size = new Vector3(0.1f, 1, 0.5f);
             var bridgeComponent = bridge.AddComponent<Bridge>();
 
-            Add<Gameplay>(Child(root, "Gameplay"), "m_bridgePrefab", bridgeComponent, "m_tapeMeasure", tape, "m_camera", camera,
+            var gameplay = Add<Gameplay>(Child(root, "Gameplay"), "m_bridgePrefab", bridgeComponent, "m_tapeMeasure", tape, "m_camera", camera,
                 "m_gameplayCanvas", gameplayCanvas, "m_player", pawn);
+
+            Add<PlankScreenManager>(managers, "m_canvas", canvas, "m_screenPrefabs", new[]
+            {
+                ScreenEntry(ScreenID.START_SCREEN, StartScreen(gameplay)),
+                ScreenEntry(ScreenID.GAMEOVER_SCREEN, GameOverScreen()),
+                ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
+                ScreenEntry(ScreenID.XP_REWARD_SCREEN, RewardScreen()),
+            });
 
             // Tutorials, over the gameplay canvas
             var ftueObject = Child(canvasObject, "FTUE");
@@ -225,6 +227,7 @@ namespace Example
             var cage = EngineHost.CreatePrefab("Cage");
             var follower = EngineHost.CreatePrefab("Animal");
             var followerModel = Child(follower, "Model");
+            Trigger(follower);
             var controller = Add<FollowController>(follower, "m_modelContainer", followerModel.transform, "m_spawnCurve", AnimationCurve.EaseInOut(0, 0, 0.3f, 1));
             Add<Cage>(cage, "m_anim", cage.AddComponent<UIAnimator>(), "m_cagedControllerPrefab", controller);
 
@@ -279,9 +282,20 @@ namespace Example
             return go.AddComponent<T>();
         }
 
-        private static UI.Screen StartScreen()
+        private static UI.Screen StartScreen(Gameplay gameplay)
         {
-            return Prefab<UI.Screen>("StartScreen", "screen");
+            var screen = Prefab<StartScreen>("StartScreen", "screen");
+            Button(screen.gameObject, "Play", screen, "OnPlayPressed");
+            Button(screen.gameObject, "Sound", gameplay, "ToggleAudio");
+            return screen;
+        }
+
+        private static UI.Screen GameOverScreen()
+        {
+            var screen = Prefab<GameOverScreen>("GameOverScreen", "screen");
+            Button(screen.gameObject, "Continue", screen, "OnContinuePressed");
+            Button(screen.gameObject, "PlayAgain", screen, "OnPlayAgainPressed");
+            return screen;
         }
 
         private static UI.Screen GameplayScreen()

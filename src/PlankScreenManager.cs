@@ -17,6 +17,23 @@ public class PlankScreenManager : UI.ScreenManager
     [SerializeField]
     private List<ScreenPrefab> m_screenPrefabs = new List<ScreenPrefab>();
 
+    protected override void Awake()
+    {
+        base.Awake();
+        GameEvents.Failed += HandleFailed;
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        GameEvents.Failed -= HandleFailed;
+    }
+
+    private void HandleFailed()
+    {
+        PushScreen(ScreenID.GAMEOVER_SCREEN);
+    }
+
     public static UI.Screen PushScreen(ScreenID id, bool hideCurrent = true)
     {
         return Instance.PushScreen(GetPrefab(id), hideCurrent);

@@ -56,11 +56,12 @@ namespace UI
         }
 
         /// <summary>
-        /// Destroys the top screen and pushes the prefab in its place; hideCurrent as in PushScreen.
+        /// Closes every screen and opens the prefab as the only one.
         /// </summary>
         public Screen ReplaceScreen(Screen screenPrefab, bool hideCurrent = true)
         {
-            RemoveTop();
+            while (GetCurrentScreen() != null)
+                RemoveTop();
             return PushScreen(screenPrefab, hideCurrent);
         }
 

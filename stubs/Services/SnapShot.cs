@@ -11,6 +11,7 @@ namespace Core.Utils
 
         public static void TakeCanvasSnapshot(Vector3 viewportPosition, Action<Texture2D> callback)
         {
+            Debug.Log("[snapshot] canvas taken at viewport " + viewportPosition);
             callback(new Texture2D(SNAPSHOT_SIZE, SNAPSHOT_SIZE));
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Example;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -41,8 +42,34 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Platforms a fixed 4 units apart on each axis, all medium (2.4 wide).
+        /// A player past the tutorial, on the start screen.
         /// </summary>
-        public const string FIXED_PLATFORMS = "{ \"gameplaySettings\": { \"platformSettings\": [ { \"platformStart\": 0, \"minDistance\": 4, \"maxDistance\": 4, \"smallPlatformProb\": 0, \"mediumPlatformProb\": 1, \"largePlatformProb\": 0 } ] } }";
+        public const string TUTORIAL_DONE = "s\tBUCKET_DEFAULT\t{\"tutorial_played\":true}\n";
+
+        /// <summary>
+        /// A run started from the start screen by a player past the tutorial, on fixed platforms.
+        /// </summary>
+        public static Play Run(string settingsJson = FIXED_PLATFORMS)
+        {
+            var play = new Play(settingsJson, TUTORIAL_DONE);
+            play.Game.Wait(1);
+            Assert.True(play.Game.Click("StartScreen.OnPlayPressed"));
+            play.Game.Wait(1);
+            return play;
+        }
+
+        /// <summary>
+        /// Holds for the given seconds, then waits for the walk or the fall.
+        /// </summary>
+        public void Plank(float seconds)
+        {
+            Game.Hold(seconds);
+            Game.Wait(3);
+        }
+
+        /// <summary>
+        /// Platforms a fixed 4 units apart on each axis, all medium (2.4 wide); no helper line.
+        /// </summary>
+        public const string FIXED_PLATFORMS = "{ \"gameplaySettings\": { \"helperLineSettings\": { \"tutorialDistance\": 100 }, \"platformSettings\": [ { \"platformStart\": 0, \"minDistance\": 4, \"maxDistance\": 4, \"smallPlatformProb\": 0, \"mediumPlatformProb\": 1, \"largePlatformProb\": 0 } ] } }";
     }
 }
