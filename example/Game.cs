@@ -96,7 +96,7 @@ namespace Example
                     Print("sound", "volume " + AudioListener.volume);
                 m_volume = AudioListener.volume;
             }
-            foreach (var text in s_texts.Where(text => text.Key != null && text.Key.gameObject.activeInHierarchy))
+            foreach (var text in s_texts.Where(text => text.Key != null && text.Key.gameObject.activeInHierarchy && text.Key.GetComponent<Shown>() == null))
                 Print("text", text.Key.gameObject.name + ": " + text.Value);
             s_texts.Clear();
         }

@@ -207,19 +207,20 @@ namespace Example
             accessor.playerModel = playerModel;
             accessor.isFlyer = name == "owl";
             var upper = name.ToUpper();
-            accessor.turningSounds = Clips(upper + "_TURN", upper + "_TURN_1", upper + "_TURN_2", "GENERIC_TURN_1");
-            accessor.nonVocalTurningSounds = Clips("GENERIC_TURN_1", "GENERIC_TURN_2");
-            accessor.fallingSounds = Clips(upper + "_FALL", upper + "_FALL_1", upper + "_FALL_2", "MAN_FALL_1");
+            accessor.turningSounds = Clips("HUMAN_TURN_1", upper + "_TURN", upper + "_TURN_1", upper + "_TURN_2");
+            accessor.nonVocalTurningSounds = Clips("GENERIC_TURN_1", "GENERIC_TURN_1", "GENERIC_TURN_2");
+            accessor.fallingSounds = Clips("MAN_FALL_1", upper + "_FALL", upper + "_FALL_1", upper + "_FALL_2");
             return accessor;
         }
 
         /// <summary>
-        /// The clips of these names (AudioClips' names); the first two that exist are kept.
+        /// The clips of these names (AudioClips' names) that exist, or the fallback when none does.
         /// </summary>
-        private static AudioClipReference[] Clips(params string[] names)
+        private static AudioClipReference[] Clips(string fallback, params string[] names)
         {
-            return names.Select(name => s_clips.FindIndex(clip => clip.name == name)).Where(index => index > 0)
-                .Select(index => new AudioClipReference(index, s_clips[index])).Take(2).ToArray();
+            var found = names.Select(name => s_clips.FindIndex(clip => clip.name == name)).Where(index => index > 0).ToList();
+            return (found.Count > 0 ? found : new List<int> { s_clips.FindIndex(clip => clip.name == fallback) })
+                .Select(index => new AudioClipReference(index, s_clips[index])).ToArray();
         }
 
         private static Platform[] Platforms(string world, Material material)
