@@ -96,12 +96,18 @@ namespace Example
                     Print("sound", "volume " + AudioListener.volume);
                 m_volume = AudioListener.volume;
             }
+            var bar = UnityEngine.Object.FindObjectOfType<LevelProgressBar>();
+            int fill = bar == null ? -1 : (int)(100 * ((Animator)EngineHost.GetField(bar, "m_barAnim")).GetCurrentAnimatorStateInfo(0).normalizedTime);
+            if (fill != m_fill && bar != null)
+                Print("bar", "level bar " + fill + "%");
+            m_fill = fill;
             foreach (var text in s_texts.Where(text => text.Key != null && text.Key.gameObject.activeInHierarchy && text.Key.GetComponent<Shown>() == null))
                 Print("text", text.Key.gameObject.name + ": " + text.Value);
             s_texts.Clear();
         }
 
         private float m_volume = 1f;
+        private int m_fill = -1;
         private Theme m_theme;
 
         /// <summary>

@@ -111,6 +111,7 @@ namespace Example
             {
                 ScreenEntry(ScreenID.START_SCREEN, StartScreen(gameplay)),
                 ScreenEntry(ScreenID.GAMEOVER_SCREEN, GameOverScreen()),
+                ScreenEntry(ScreenID.LEVEL_COMPLETE_SCREEN, LevelCompleteScreen()),
                 ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
                 ScreenEntry(ScreenID.XP_REWARD_SCREEN, RewardScreen()),
             });
@@ -288,6 +289,13 @@ namespace Example
             var screen = Prefab<StartScreen>("StartScreen", "screen");
             Button(screen.gameObject, "Play", screen, "OnPlayPressed");
             Button(screen.gameObject, "Sound", gameplay, "ToggleAudio");
+            return screen;
+        }
+
+        private static UI.Screen LevelCompleteScreen()
+        {
+            var screen = Prefab<LevelCompleteScreen>("LevelCompleteScreen", "screen");
+            Button(screen.gameObject, "Continue", screen, "OnContinuePressed");
             return screen;
         }
 

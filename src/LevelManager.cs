@@ -48,6 +48,13 @@ public class LevelManager : MonoSingleton<LevelManager>
     {
         m_levelNumber = SaveDataManager.GetInt("level_number", 1);
         m_dinoLevelNumber = SaveDataManager.GetInt("dino_level_number", 1);
+        GameEvents.LevelComplete += SetLevelComplete;
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        GameEvents.LevelComplete -= SetLevelComplete;
     }
 
     public PlankServerObjects.PlankGameSettings.LevelSettings.LevelData GetLevelData()

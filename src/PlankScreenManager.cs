@@ -21,17 +21,24 @@ public class PlankScreenManager : UI.ScreenManager
     {
         base.Awake();
         GameEvents.Failed += HandleFailed;
+        GameEvents.LevelComplete += HandleLevelComplete;
     }
 
     protected override void OnDestroy()
     {
         base.OnDestroy();
         GameEvents.Failed -= HandleFailed;
+        GameEvents.LevelComplete -= HandleLevelComplete;
     }
 
     private void HandleFailed()
     {
         PushScreen(ScreenID.GAMEOVER_SCREEN);
+    }
+
+    private void HandleLevelComplete()
+    {
+        PushScreen(ScreenID.LEVEL_COMPLETE_SCREEN);
     }
 
     public static UI.Screen PushScreen(ScreenID id, bool hideCurrent = true)
