@@ -109,28 +109,58 @@ namespace Example
         private float m_volume = 1f;
         private int m_fill = -1;
         private Theme m_theme;
-
         /// <summary>
         /// Prints the theme when the theme manager's current theme changes, and the values of the
-        /// materials once its fade has reached them.
+        /// materials once its fade has reached them, or where it stopped for a newer theme.
         /// </summary>
         private void WatchTheme()
         {
             Theme theme = ThemeManager.Instance.current;
-            if (theme == m_theme || theme == null)
-                return;
-            var targets = theme.instructions.SelectMany(instruction => instruction.targets.Select(target => Tuple.Create(instruction, target))).ToList();
-            if (theme != m_namedTheme)
-                Print("theme", theme.name);
-            m_namedTheme = theme;
-            if (targets.All(pair => pair.Item2.GetColour() == pair.Item1.color))
+            if (theme != m_theme && theme != null)
             {
-                Print("theme", theme.name + " shown: " + string.Join(", ", targets.Select(pair => pair.Item2.material.name + " " + pair.Item2.GetColour())));
-                m_theme = theme;
+                if (m_theme != null && !m_shown)
+                    Print("theme", m_theme.name + " faded to: " + m_values);
+                Print("theme", theme.name);
+                m_shown = false;
+            }
+            m_theme = theme;
+            if (theme != null && !m_shown && theme.instructions.All(instruction => instruction.targets.All(target => Reached(instruction, target))))
+            {
+                Print("theme", theme.name + " shown: " + Values(theme));
+                m_shown = true;
+            }
+            m_values = theme == null ? null : Values(theme);
+        }
+
+        private static string Values(Theme theme)
+        {
+            return string.Join(", ", theme.instructions.SelectMany(instruction => instruction.targets.Select(target => target.material.name + " " + target.name + " " + Value(instruction.type, target))));
+        }
+
+        private static bool Reached(ThemeInstruction instruction, ThemeProperty target)
+        {
+            switch (instruction.type)
+            {
+                case ThemeProperty.Type.COLOR: return target.GetColour() == instruction.color;
+                case ThemeProperty.Type.FLOAT: return Mathf.Approximately(target.GetFloat(), instruction.floatValue);
+                case ThemeProperty.Type.VECTOR: return target.GetVector() == instruction.vector;
+                default: return target.GetTexture() == instruction.texture;
             }
         }
 
-        private Theme m_namedTheme;
+        public static string Value(ThemeProperty.Type type, ThemeProperty target)
+        {
+            switch (type)
+            {
+                case ThemeProperty.Type.COLOR: return target.GetColour().ToString();
+                case ThemeProperty.Type.FLOAT: return target.GetFloat().ToString("0.00", CultureInfo.InvariantCulture);
+                case ThemeProperty.Type.VECTOR: return target.GetVector().ToString();
+                default: return target.GetTexture() == null ? "none" : target.GetTexture().name;
+            }
+        }
+
+        private bool m_shown;
+        private string m_values;
 
         public void Down()
         {

@@ -18,6 +18,8 @@ namespace Example
     {
         private static readonly string[] s_characters = { "worker", "panda", "duck", "kid", "fox", "owl", "trex", "triceratops", "santa" };
         private static List<AudioClip> s_clips;
+        private static Material s_platformMaterial;
+        private static Material s_skyMaterial;
 
         /// <summary>
         /// Builds the scene under an inactive root, then activates it, so every Awake sees its
@@ -53,18 +55,18 @@ namespace Example
             var characters = s_characters.Select(Character).ToList();
             Add<InventoryItemThemeManager>(managers, "m_accessors", characters);
 
-            var platformMaterial = Material("Platform");
-            var skyMaterial = Material("Sky");
+            var platformMaterial = s_platformMaterial = Material("Platform");
+            s_skyMaterial = Material("Sky");
             Add<WorldManager>(managers, "m_platforms", Platforms("", platformMaterial),
                 "m_prehistoricPlatforms", Platforms("Prehistoric", platformMaterial));
             Add<ThemeManager>(managers, "m_themeLists", new[]
             {
-                ThemeList(Theme("Meadow", platformMaterial, new Color(0.4f, 0.8f, 0.3f), skyMaterial, new Color(0.5f, 0.8f, 1f)),
-                    Theme("Desert", platformMaterial, new Color(0.9f, 0.7f, 0.3f), skyMaterial, new Color(1f, 0.8f, 0.5f)),
-                    Theme("Snow", platformMaterial, new Color(0.95f, 0.95f, 1f), skyMaterial, new Color(0.7f, 0.7f, 0.8f))),
-                ThemeList(Theme("Jungle", platformMaterial, new Color(0.2f, 0.5f, 0.2f), skyMaterial, new Color(0.6f, 0.9f, 0.6f)),
-                    Theme("Volcano", platformMaterial, new Color(0.3f, 0.2f, 0.2f), skyMaterial, new Color(0.9f, 0.4f, 0.2f)),
-                    Theme("Swamp", platformMaterial, new Color(0.4f, 0.4f, 0.2f), skyMaterial, new Color(0.5f, 0.6f, 0.4f)))
+                ThemeList(Theme("Meadow", new Color(0.4f, 0.8f, 0.3f), new Color(0.5f, 0.8f, 1f), 0.1f, "Clouds"),
+                    Theme("Desert", new Color(0.9f, 0.7f, 0.3f), new Color(1f, 0.8f, 0.5f), 0.3f, "Dunes"),
+                    Theme("Snow", new Color(0.95f, 0.95f, 1f), new Color(0.7f, 0.7f, 0.8f), 0.6f, "Flakes")),
+                ThemeList(Theme("Jungle", new Color(0.2f, 0.5f, 0.2f), new Color(0.6f, 0.9f, 0.6f), 0.4f, "Leaves"),
+                    Theme("Volcano", new Color(0.3f, 0.2f, 0.2f), new Color(0.9f, 0.4f, 0.2f), 0.8f, "Smoke"),
+                    Theme("Swamp", new Color(0.4f, 0.4f, 0.2f), new Color(0.5f, 0.6f, 0.4f), 0.7f, "Mist"))
             });
 
             // Canvas, screens and popups
@@ -85,6 +87,8 @@ namespace Example
             var camera = cameraObject.AddComponent<Camera>();
             camera.orthographic = true;
             camera.orthographicSize = 8;
+            var ambient = Add<ThemeListener>(cameraObject, "m_type", ThemeProperty.Type.COLOR, "m_property", new ThemeProperty { material = s_skyMaterial, name = "_Color" });
+            ((ThemeListener.ThemeColorChangeEvent)EngineHost.GetField(ambient, "m_onPropertyColorChange")).AddListener(colour => RenderSettings.ambientLight = colour);
 
             var pawnObject = Child(root, "Player");
             pawnObject.tag = "Player";
@@ -120,7 +124,7 @@ namespace Example
             var ftueObject = Child(canvasObject, "FTUE");
             var ftue1 = Child(ftueObject, "FTUE1");
             var content1 = Child(ftue1, "Content");
-            var tutorialTheme = Theme("Tutorial", platformMaterial, new Color(0.6f, 0.6f, 0.6f), skyMaterial, new Color(0.9f, 0.9f, 0.9f));
+            var tutorialTheme = Theme("Tutorial", new Color(0.6f, 0.6f, 0.6f), new Color(0.9f, 0.9f, 0.9f), 0f, "Plain");
             var letsPlay = Button(content1, "LetsPlayButton", ftue1.AddComponent<FTUE1>(), "OnLetsPlayPressed", true);
             Set(ftue1.GetComponent<FTUE1>(), "m_letsPlayButton", letsPlay, "m_ftueHand", Child(content1, "Hand").AddComponent<UIAnimator>(),
                 "m_ftueContent", content1, "m_ftueTheme", tutorialTheme);
@@ -174,16 +178,27 @@ namespace Example
             return Set(Activator.CreateInstance(typeof(ThemeManager).GetNestedType("ThemeList", BindingFlags.NonPublic), true), "m_themes", themes);
         }
 
-        private static Theme Theme(string name, Material ground, Color groundColour, Material sky, Color skyColour)
+        /// <summary>
+        /// A theme setting each kind of property: the platform and sky colours, the sky's fog
+        /// (a float and, as the wind, a vector) and its texture.
+        /// </summary>
+        private static Theme Theme(string name, Color ground, Color sky, float fog, string texture)
         {
             var theme = ScriptableObject.CreateInstance<Theme>();
             theme.name = name;
-            foreach (var pair in new[] { Tuple.Create(ground, groundColour), Tuple.Create(sky, skyColour) })
-            {
-                var property = new ThemeProperty { material = pair.Item1, name = "_Color", type = ThemeProperty.Type.COLOR };
-                theme.instructions.Add(new ThemeInstruction { type = ThemeProperty.Type.COLOR, color = pair.Item2, targets = { property } });
-            }
+            Instruction(theme, s_platformMaterial, "_Color", ThemeProperty.Type.COLOR).color = ground;
+            Instruction(theme, s_skyMaterial, "_Color", ThemeProperty.Type.COLOR).color = sky;
+            Instruction(theme, s_skyMaterial, "_FogDensity", ThemeProperty.Type.FLOAT).floatValue = fog;
+            Instruction(theme, s_skyMaterial, "_Wind", ThemeProperty.Type.VECTOR).vector = new Vector4(fog, 0, 1 - fog, 0);
+            Instruction(theme, s_skyMaterial, "_MainTex", ThemeProperty.Type.TEXTURE).texture = new Texture2D(1, 1) { name = texture };
             return theme;
+        }
+
+        private static ThemeInstruction Instruction(Theme theme, Material material, string property, ThemeProperty.Type type)
+        {
+            var instruction = new ThemeInstruction { type = type, targets = { new ThemeProperty { material = material, name = property, type = type } } };
+            theme.instructions.Add(instruction);
+            return instruction;
         }
 
         private static PlayerModelAccessor Character(string name)

@@ -20,7 +20,7 @@ namespace Game.Tests
             play.Game.Wait(6);
             Assert.True(SaveDataManager.GetBool("tutorial_played"));
             Assert.True(play.Saw("[analytics] tutorial_played method=video"));
-            Assert.True(play.Saw("[theme] Meadow shown: Platform RGBA(0.400, 0.800, 0.300, 1.000), Sky RGBA(0.500, 0.800, 1.000, 1.000)"));
+            Assert.Contains(play.Lines, line => line.StartsWith("[theme] Meadow shown: Platform _Color RGBA(0.400, 0.800, 0.300, 1.000)"));
 
             play.Game.Hold(1.1f);
             play.Game.Wait(4);

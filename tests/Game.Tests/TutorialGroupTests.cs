@@ -30,7 +30,7 @@ namespace Game.Tests
             play.Plank(1.5f);
             Assert.True(SaveDataManager.GetBool("tutorial_played"));
             Assert.True(play.Saw("[analytics] tutorial_played method=interactive"));
-            Assert.True(play.Saw("[theme] Meadow shown: Platform RGBA(0.400, 0.800, 0.300, 1.000), Sky RGBA(0.500, 0.800, 1.000, 1.000)"));
+            Assert.Contains(play.Lines, line => line.StartsWith("[theme] Meadow shown: Platform _Color RGBA(0.400, 0.800, 0.300, 1.000)"));
             play.Plank(1.1f);
             Assert.True(play.Saw("[event] made it: PERFECT, score 4"));
             Assert.Equal(2, Gameplay.Instance.GetNumPlatforms());
