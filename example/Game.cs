@@ -73,13 +73,24 @@ namespace Example
             GameEvents.EndTutorial += () => Print("event", "tutorial ended");
             GameEvents.Continue += () => Print("event", "continue");
             GameEvents.Reset += () => Print("event", "reset");
-            GameEvents.ArrivedAtPlatform += () => Print("event", "arrived at platform " + Gameplay.Instance.GetNumPlatforms());
+            GameEvents.ArrivedAtPlatform += () => Print("event", "arrived at platform " + Gameplay.Instance.GetNumPlatforms() + Trail());
             GameEvents.LevelComplete += () => Print("event", "level complete");
             GameEvents.AnimalUnlocked += follower => Print("event", "animal freed: " + follower.GetName());
             GameEvents.KeyCollected += () => Print("event", "key collected");
             GameEvents.NewWorldUnlocked += () => Print("event", "new world unlocked");
             GameEvents.SwappedWorlds += () => Print("event", "swapped worlds: " + WorldManager.Instance.GetWorldType());
             GameEvents.BonusCollected += () => Print("event", "bonus collected");
+        }
+
+        /// <summary>
+        /// The animals that follow the player, with their distance from it.
+        /// </summary>
+        private static string Trail()
+        {
+            Vector3 player = Gameplay.Instance.GetPlayerPawn().GetPosition();
+            var animals = UnityEngine.Object.FindObjectsOfType<FollowController>().Where(animal => animal.GetTargetPlatfrom() != null)
+                .Select(animal => animal.GetName() + " " + Vector3.Distance(animal.GetPosition(), player).ToString("0.0", CultureInfo.InvariantCulture));
+            return animals.Any() ? " (trail: " + string.Join(", ", animals) + ")" : "";
         }
 
         /// <summary>

@@ -42,7 +42,9 @@ namespace Example
             Add<LevelManager>(managers);
             Add<Core.XP.XPManager>(managers);
             Add<ScoreManager>(managers);
-            Add<TrailController>(managers);
+            var widget = Prefab<AnimalNotificationWidget>("AnimalNotification", "widget");
+            Set(widget, "m_anim", widget.GetComponent<UIAnimator>(), "m_numberText", Label(widget.gameObject, "PlatformsLeft"), "m_image", Child(widget.gameObject, "Animal").AddComponent<Image>());
+            Add<TrailController>(managers, "m_container", Child(root, "Trail").transform, "m_notificationPrefab", widget);
             Add<InventoryItemManager>(managers);
             Add<MutationHistoryManager>(managers);
             Add<RateAppManager>(managers);
@@ -302,6 +304,8 @@ namespace Example
         private static UI.Screen StartScreen(Gameplay gameplay)
         {
             var screen = Prefab<StartScreen>("StartScreen", "screen");
+            var counter = Child(screen.gameObject, "AnimalCounter");
+            Add<CagedAnimalCounter>(counter, "m_text", Label(counter, "Freed"), "m_container", counter, "m_animalIcon", Child(counter, "AnimalIcon"), "m_dinosaurIcon", Child(counter, "DinosaurIcon"));
             Button(screen.gameObject, "Play", screen, "OnPlayPressed");
             Button(screen.gameObject, "Sound", gameplay, "ToggleAudio");
             return screen;

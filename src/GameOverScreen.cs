@@ -1,8 +1,8 @@
 using Core.Audio;
 
 /// <summary>
-/// Shown when a run fails: continue from the platform where the player fell, or play again from
-/// the start screen.
+/// Shown when a run fails: continue from the platform where the player fell, or end the run
+/// (GameOver) and play again from the start screen.
 /// </summary>
 public class GameOverScreen : UI.Screen
 {
@@ -16,6 +16,7 @@ public class GameOverScreen : UI.Screen
     public void OnPlayAgainPressed()
     {
         AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        GameEvents.SendGameOverEvent();
         GameEvents.SendResetEvent();
         PlankScreenManager.ReplaceScreen(ScreenID.START_SCREEN);
     }
