@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using UI;
 using UnityEngine;
@@ -14,14 +15,16 @@ namespace Example
     {
         public MonoBehaviour target;
         public string method;
-        public Button button;
+        [NonSerialized] public Button button;
         public UIAnimator look;
 
         private string m_arg;
         private bool m_pressable = true;
+        private string m_state;
 
         private void Awake()
         {
+            button = GetComponent<Button>();
             button.onClick.AddListener(Invoke);
         }
 
@@ -40,6 +43,11 @@ namespace Example
             if (Pressable != m_pressable)
                 Game.Print("button", gameObject.name + (Pressable ? " enabled" : " disabled"));
             m_pressable = Pressable;
+            Animator animator = GetComponent<Binding>() == this ? GetComponentInParent<Animator>() : null;
+            string state = animator == null ? null : EngineHost.GetAnimatorState(animator);
+            if (state != m_state && state != null)
+                Game.Print("button", animator.name + ": " + state);
+            m_state = state;
         }
 
         public bool Press(string arg)

@@ -112,7 +112,7 @@ namespace Example
             if (fill != m_fill && bar != null)
                 Print("bar", "level bar " + fill + "%");
             m_fill = fill;
-            foreach (var text in s_texts.Where(text => text.Key != null && text.Key.gameObject.activeInHierarchy && text.Key.GetComponent<Shown>() == null))
+            foreach (var text in s_texts.Where(text => text.Key != null && text.Key.gameObject.activeInHierarchy && text.Key.GetComponent<Shown>() == null && !(text.Key is Text && ((Text)text.Key).color.a == 0)))
                 Print("text", text.Key.gameObject.name + ": " + text.Value);
             s_texts.Clear();
         }

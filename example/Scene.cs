@@ -59,7 +59,7 @@ namespace Example
 
             var platformMaterial = s_platformMaterial = Material("Platform");
             s_skyMaterial = Material("Sky");
-            Add<WorldManager>(managers, "m_platforms", Platforms("", platformMaterial),
+            var worldManager = Add<WorldManager>(managers, "m_platforms", Platforms("", platformMaterial),
                 "m_prehistoricPlatforms", Platforms("Prehistoric", platformMaterial));
             Add<ThemeManager>(managers, "m_themeLists", new[]
             {
@@ -115,7 +115,7 @@ namespace Example
 
             Add<PlankScreenManager>(managers, "m_canvas", canvas, "m_screenPrefabs", new[]
             {
-                ScreenEntry(ScreenID.START_SCREEN, StartScreen(gameplay)),
+                ScreenEntry(ScreenID.START_SCREEN, StartScreen(gameplay, worldManager)),
                 ScreenEntry(ScreenID.GAMEOVER_SCREEN, GameOverScreen()),
                 ScreenEntry(ScreenID.LEVEL_COMPLETE_SCREEN, LevelCompleteScreen()),
                 ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
@@ -301,13 +301,21 @@ namespace Example
             return go.AddComponent<T>();
         }
 
-        private static UI.Screen StartScreen(Gameplay gameplay)
+        private static UI.Screen StartScreen(Gameplay gameplay, WorldManager worldManager)
         {
             var screen = Prefab<StartScreen>("StartScreen", "screen");
             var counter = Child(screen.gameObject, "AnimalCounter");
             Add<CagedAnimalCounter>(counter, "m_text", Label(counter, "Freed"), "m_container", counter, "m_animalIcon", Child(counter, "AnimalIcon"), "m_dinosaurIcon", Child(counter, "DinosaurIcon"));
             Button(screen.gameObject, "Play", screen, "OnPlayPressed");
             Button(screen.gameObject, "Sound", gameplay, "ToggleAudio");
+            var world = Child(screen.gameObject, "NewWorld");
+            var worldButton = Child(world, "Button");
+            world.AddComponent<Animator>();
+            var newWorld = Add<NewWorldButton>(world, "m_activeObject", worldButton, "m_canvasGroup", world.AddComponent<CanvasGroup>(),
+                "m_buttonComponent", worldButton.AddComponent<Button>(), "m_newWorldText", Label(worldButton, "NewWorld"), "m_oldWorldText", Label(worldButton, "OldWorld"),
+                "m_newWorldImage", Child(worldButton, "NewWorldImage"), "m_oldWorldImage", Child(worldButton, "OldWorldImage"), "m_requiredLevelText", Label(worldButton, "RequiredLevel"));
+            Bind(worldButton, worldManager, "SwapWorld");
+            Bind(worldButton, newWorld, "UpdateButtonUsabilityState");
             return screen;
         }
 
@@ -381,8 +389,17 @@ namespace Example
         {
             var go = Child(parent, name);
             var look = go.AddComponent<UIAnimator>();
-            Add<Binding>(go, "target", target, "method", method, "button", go.AddComponent<Button>(), "look", animated ? look : null);
+            go.AddComponent<Button>();
+            Add<Binding>(go, "target", target, "method", method, "look", animated ? look : null);
             return look;
+        }
+
+        /// <summary>
+        /// One more listener on the button of go.
+        /// </summary>
+        private static void Bind(GameObject go, MonoBehaviour target, string method)
+        {
+            Add<Binding>(go, "target", target, "method", method);
         }
     }
 }

@@ -133,6 +133,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
         GameEvents.NewWorldUnlocked += RemoveKeyAboveHead;
         GameEvents.AnimalUnlocked += OnAnimalUnlocked;
+        GameEvents.KeyCollected += ShowKeyFloatingOverPlayersHead;
 
         InputEvents.Input += HandleInputEvent;
     }
@@ -153,6 +154,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
         GameEvents.NewWorldUnlocked -= RemoveKeyAboveHead;
         GameEvents.AnimalUnlocked -= OnAnimalUnlocked;
+        GameEvents.KeyCollected -= ShowKeyFloatingOverPlayersHead;
 
         InputEvents.Input -= HandleInputEvent;
     }

@@ -83,7 +83,7 @@ public class Platform : PlatformBase
                 int currentLevel = MonoSingleton<XPManager>.Instance.GetLevel();
                 int animalSoFar = MonoSingleton<TrailController>.Instance.NumberOfAnimalsInTrail();
                 int playSessionsSoFar = SaveDataManager.GetInt("sessions_played");
-                int attempsSoFar = SaveDataManager.GetInt("attempts_without_new_animal");
+                int attempsSoFar = SaveDataManager.GetInt("sessions_without_new_animal");
 
                 //Check all conditions are met
                 if (settings.prehistoricWorldSettings.xpLevelUsedForPrehistoricUnlock)

@@ -28,6 +28,25 @@ public class WorldManager : MonoSingleton<WorldManager>
     protected override void Init()
     {
         m_world = (World)SaveDataManager.GetInt(WORLD_KEY, (int)World.DEFAULT);
+        GameEvents.Reset += UnlockWithKey;
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        GameEvents.Reset -= UnlockWithKey;
+    }
+
+    /// <summary>
+    /// A key collected in the run unlocks the prehistoric world when the run ends.
+    /// </summary>
+    private void UnlockWithKey()
+    {
+        if (SaveDataManager.GetBool("prehistoric_key_has_been_collected") && !SaveDataManager.GetBool("prehistoric_world_is_unlocked"))
+        {
+            SaveDataManager.SetBool("prehistoric_world_is_unlocked", true);
+            GameEvents.SendNewWorldUnlockedEvent();
+        }
     }
 
     public World GetWorldType()
@@ -36,13 +55,15 @@ public class WorldManager : MonoSingleton<WorldManager>
     }
 
     /// <summary>
-    /// Changes to the other world and saves it; listeners of SwappedWorlds pick up the new world's
-    /// themes and texts. The caller swaps the start platform (Gameplay.SwapWorld).
+    /// Changes to the other world (the new-world button's press) and saves it: the start platform
+    /// sinks and the new world's rises, and listeners of SwappedWorlds pick up its themes and texts.
     /// </summary>
     public void SwapWorld()
     {
         m_world = m_world == World.DEFAULT ? World.JURASSIC : World.DEFAULT;
         SaveDataManager.SetInt(WORLD_KEY, (int)m_world);
+        SaveDataManager.SetBool("has_seen_new_world", true);
+        Gameplay.Instance.SwapWorld();
         GameEvents.SendSwappedWorldsEvent();
     }
 
