@@ -80,6 +80,10 @@ namespace Example
             GameEvents.NewWorldUnlocked += () => Print("event", "new world unlocked");
             GameEvents.SwappedWorlds += () => Print("event", "swapped worlds: " + WorldManager.Instance.GetWorldType());
             GameEvents.BonusCollected += () => Print("event", "bonus collected");
+            GameEvents.NoAdsBought += () => Print("event", "no ads bought");
+            UIEvents.XPRewardOpened += () => Print("event", "reward opened");
+            UIEvents.XPRewardEquip += category => Print("event", "reward equipped: " + category);
+            UIEvents.XPRewardClosed += () => Print("event", "reward closed");
         }
 
         /// <summary>

@@ -110,16 +110,17 @@ namespace Example
             bridgeCollider.size = new Vector3(0.1f, 1, 0.5f);
             var bridgeComponent = bridge.AddComponent<Bridge>();
 
+            var rewardScreen = RewardScreen();
             var gameplay = Add<Gameplay>(Child(root, "Gameplay"), "m_bridgePrefab", bridgeComponent, "m_tapeMeasure", tape, "m_camera", camera,
                 "m_gameplayCanvas", gameplayCanvas, "m_player", pawn);
 
             Add<PlankScreenManager>(managers, "m_canvas", canvas, "m_screenPrefabs", new[]
             {
-                ScreenEntry(ScreenID.START_SCREEN, StartScreen(gameplay, worldManager)),
+                ScreenEntry(ScreenID.START_SCREEN, StartScreen(gameplay, worldManager, rewardScreen)),
                 ScreenEntry(ScreenID.GAMEOVER_SCREEN, GameOverScreen()),
                 ScreenEntry(ScreenID.LEVEL_COMPLETE_SCREEN, LevelCompleteScreen()),
                 ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
-                ScreenEntry(ScreenID.XP_REWARD_SCREEN, RewardScreen()),
+                ScreenEntry(ScreenID.XP_REWARD_SCREEN, rewardScreen),
             });
 
             // Tutorials, over the gameplay canvas
@@ -301,9 +302,24 @@ namespace Example
             return go.AddComponent<T>();
         }
 
-        private static UI.Screen StartScreen(Gameplay gameplay, WorldManager worldManager)
+        private static UI.Screen StartScreen(Gameplay gameplay, WorldManager worldManager, UI.Screen rewardScreen)
         {
             var screen = Prefab<StartScreen>("StartScreen", "screen");
+            var bar = Child(screen.gameObject, "XPBar");
+            var xpBar = Add<PlankXpBar>(bar, "m_XPText", Label(bar, "XP"), "m_xpBarText", Label(bar, "NextLevelXP"));
+            var freePrize = Child(screen.gameObject, "FreePrize");
+            var timer = Label(freePrize, "Timer");
+            Add<FreePrizeButton>(freePrize, "m_anim", freePrize.AddComponent<UIAnimator>(), "m_category", "playermodel", "m_timerText", timer,
+                "m_xpBar", xpBar, "m_videoIcon", Child(freePrize, "VideoIcon"), "m_shortenTimerText", false);
+            Button(freePrize, "Button", freePrize.GetComponent<FreePrizeButton>(), "OnActivePressed");
+            var bonus = Child(screen.gameObject, "BonusPrize");
+            var bonusButton = Button(bonus, "Button", Add<BonusPrize>(bonus, "m_rewardScreen", rewardScreen, "m_category", "playermodel", "m_videoIcon", Child(bonus, "VideoIcon")), "OnActivePressed");
+            EngineHost.SetField(bonus.GetComponent<BonusPrize>(), "m_activeObject", bonusButton.gameObject);
+            var noAds = Child(screen.gameObject, "NoAds");
+            Button(noAds, "Button", noAds.AddComponent<NoAdsButton>(), "OnNoAdsPressed");
+            var promotion = Child(screen.gameObject, "CrossPromotion");
+            Add<CrossPromotion>(promotion, "m_image", Child(promotion, "Video").AddComponent<RawImage>(), "m_visualContainer", Child(promotion, "Visual"));
+            promotion.AddComponent<CrossPromotionAmbient>();
             var counter = Child(screen.gameObject, "AnimalCounter");
             Add<CagedAnimalCounter>(counter, "m_text", Label(counter, "Freed"), "m_container", counter, "m_animalIcon", Child(counter, "AnimalIcon"), "m_dinosaurIcon", Child(counter, "DinosaurIcon"));
             Button(screen.gameObject, "Play", screen, "OnPlayPressed");

@@ -37,6 +37,7 @@ namespace Core.Ads
         protected override void Start()
         {
             base.Start();
+            CrossPromotionBanner.ConfigureCrossPromotionBannerAds("banner");
             AdEvents.SendRewardAdAvailability(true);
             AdEvents.SendAdsAvailability(m_adsOn);
             if (m_adsOn && m_bannerAdsEnabled)

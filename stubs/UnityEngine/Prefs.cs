@@ -235,6 +235,8 @@ namespace UnityEngine
         internal static double s_time;
 
         public static float time => (float)s_time;
+        // The frames' clock since the program started; not reset with the scene.
+        public static float realtimeSinceStartup { get; private set; }
         public static float deltaTime { get; private set; }
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -243,6 +245,7 @@ namespace UnityEngine
         internal static void Advance(float step)
         {
             frameCount++;
+            realtimeSinceStartup += step;
             deltaTime = step * timeScale;
             s_time += deltaTime;
         }

@@ -49,9 +49,9 @@ namespace Game.Tests
         /// <summary>
         /// A run started from the start screen by a player past the tutorial, on fixed platforms.
         /// </summary>
-        public static Play Run(string settingsJson = FIXED_PLATFORMS)
+        public static Play Run(string settingsJson = FIXED_PLATFORMS, string prefs = TUTORIAL_DONE)
         {
-            var play = new Play(settingsJson, TUTORIAL_DONE);
+            var play = new Play(settingsJson, prefs);
             play.Game.Wait(1);
             Assert.True(play.Game.Click("StartScreen.OnPlayPressed"));
             play.Game.Wait(1);
