@@ -58,11 +58,20 @@ namespace Example
             return EngineHost.Click(button);
         }
 
+        public bool TakesArgument
+        {
+            get { return Method.GetParameters().Length > 0; }
+        }
+
+        private MethodInfo Method
+        {
+            get { return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic); }
+        }
+
         private void Invoke()
         {
-            MethodInfo info = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            object[] args = info.GetParameters().Length == 0 ? new object[0] : new object[] { m_arg };
-            info.Invoke(target, args);
+            ParameterInfo[] parameters = Method.GetParameters();
+            Method.Invoke(target, parameters.Length == 0 ? new object[0] : new[] { Convert.ChangeType(m_arg, parameters[0].ParameterType) });
         }
     }
 
@@ -76,7 +85,9 @@ namespace Example
         private void OnEnable()
         {
             Text text = GetComponent<Text>();
-            Game.Print(kind, gameObject.name.Replace("(Clone)", "") + (text != null && text.text != "" ? ": " + text.text : ""));
+            Image image = GetComponent<Image>();
+            string shows = text != null ? text.text : image != null && image.sprite != null ? image.sprite.name : "";
+            Game.Print(kind, gameObject.name.Replace("(Clone)", "") + (shows != "" ? ": " + shows : ""));
         }
     }
 }

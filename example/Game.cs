@@ -43,7 +43,6 @@ namespace Example
             Hook();
             var game = new Game();
             game.TouchArea = Scene.Build();
-            game.Wait(FRAME);
             return game;
         }
 
@@ -81,6 +80,8 @@ namespace Example
             GameEvents.SwappedWorlds += () => Print("event", "swapped worlds: " + WorldManager.Instance.GetWorldType());
             GameEvents.BonusCollected += () => Print("event", "bonus collected");
             GameEvents.NoAdsBought += () => Print("event", "no ads bought");
+            GameEvents.SelectedItem += (item, locked) => Print("event", "selected: " + item.name + (locked ? " (locked)" : ""));
+            UIEvents.ItemEquipped += item => Print("event", "equipped: " + item.name);
             UIEvents.XPRewardOpened += () => Print("event", "reward opened");
             UIEvents.XPRewardEquip += category => Print("event", "reward equipped: " + category);
             UIEvents.XPRewardClosed += () => Print("event", "reward closed");
@@ -102,6 +103,7 @@ namespace Example
         /// </summary>
         public void Wait(float seconds)
         {
+            Flush();
             int frames = Math.Max(1, (int)Math.Round(seconds / FRAME));
             for (int i = 0; i < frames; i++)
             {
@@ -116,6 +118,14 @@ namespace Example
             if (fill != m_fill && bar != null)
                 Print("bar", "level bar " + fill + "%");
             m_fill = fill;
+            Flush();
+        }
+
+        /// <summary>
+        /// Prints the last value of each shown text that changed since the last call.
+        /// </summary>
+        private static void Flush()
+        {
             foreach (var text in s_texts.Where(text => text.Key != null && text.Key.gameObject.activeInHierarchy && text.Key.GetComponent<Shown>() == null && !(text.Key is Text && ((Text)text.Key).color.a == 0)))
                 Print("text", text.Key.gameObject.name + ": " + text.Value);
             s_texts.Clear();
@@ -195,13 +205,15 @@ namespace Example
         }
 
         /// <summary>
-        /// Presses the active button or field bound to Type.Method; false when there is none or it
-        /// cannot be pressed now.
+        /// Presses the active button or field bound to Type.Method, giving it arg; for a method with
+        /// no parameter, arg picks the nth of its buttons. False when there is none or it cannot be
+        /// pressed now.
         /// </summary>
         public bool Click(string name, string arg = null)
         {
-            Binding binding = UnityEngine.Object.FindObjectsOfType<Binding>().FirstOrDefault(b => b.Name == name);
-            return binding != null && binding.Press(arg);
+            var bindings = UnityEngine.Object.FindObjectsOfType<Binding>().Where(b => b.Name == name).ToList();
+            int index = bindings.Count > 0 && !bindings[0].TakesArgument && arg != null ? int.Parse(arg) - 1 : 0;
+            return index < bindings.Count && bindings[index].Press(arg);
         }
 
         /// <summary>
@@ -222,7 +234,6 @@ namespace Example
                 case "click":
                     if (!Click(words[1], words.Length > 2 ? words[2] : null))
                         Print("host", "nothing to click for " + words[1]);
-                    Wait(FRAME);
                     break;
                 case "pause": EngineHost.SendApplicationPause(true); break;
                 case "resume": EngineHost.SendApplicationPause(false); Wait(FRAME); break;

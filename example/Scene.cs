@@ -114,11 +114,13 @@ namespace Example
             var gameplay = Add<Gameplay>(Child(root, "Gameplay"), "m_bridgePrefab", bridgeComponent, "m_tapeMeasure", tape, "m_camera", camera,
                 "m_gameplayCanvas", gameplayCanvas, "m_player", pawn);
 
-            Add<PlankScreenManager>(managers, "m_canvas", canvas, "m_screenPrefabs", new[]
+            var screenManager = managers.AddComponent<PlankScreenManager>();
+            Set(screenManager, "m_canvas", canvas, "m_screenPrefabs", new[]
             {
                 ScreenEntry(ScreenID.START_SCREEN, StartScreen(gameplay, worldManager, rewardScreen)),
                 ScreenEntry(ScreenID.GAMEOVER_SCREEN, GameOverScreen()),
                 ScreenEntry(ScreenID.LEVEL_COMPLETE_SCREEN, LevelCompleteScreen()),
+                ScreenEntry(ScreenID.CUSTOMISE_SCREEN, CustomiseScreen(screenManager)),
                 ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
                 ScreenEntry(ScreenID.XP_REWARD_SCREEN, rewardScreen),
             });
@@ -140,6 +142,13 @@ namespace Example
             ftue1.SetActive(false);
             ftue2.SetActive(false);
             Add<FTUE>(ftueObject, "m_ftue1", ftue1, "m_ftue2", ftue2);
+
+            var debug = Child(canvasObject, "DebugPanel");
+            var panel = Add<DebuggingGUI>(debug, "m_mainToggle", Child(debug, "Toggle").AddComponent<Image>(), "m_mainToggleText", Label(debug, "ToggleText"),
+                "m_versionText", Label(debug, "Version"), "m_playerIdText", Label(debug, "PlayerId"), "m_abGroupText", Label(debug, "ABGroup"), "m_debugVersionText", Label(debug, "EditorVersion"));
+            foreach (var method in new[] { "ToggleState", "OnLevelInputFieldChanged", "OnThemeInputFieldChanged", "GiveXP", "UnlockAllItems", "UnlockAllButOneItem",
+                "GetPerfect", "TriggerRateUsPopup", "ShowDebugIMGUI", "UnlockAllLevels" })
+                Button(debug, method, panel, method);
 
             var touchArea = Child(canvasObject, "TouchArea");
             touchArea.AddComponent<InputTouchArea>();
@@ -223,6 +232,7 @@ namespace Example
             accessor.localisationKey = "Character." + name;
             accessor.isDefault = Array.IndexOf(s_characters, name) < 4;
             accessor.displayImage = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero);
+            accessor.displayImage.name = name;
             accessor.playerModel = playerModel;
             accessor.isFlyer = name == "owl";
             var upper = name.ToUpper();
@@ -324,6 +334,7 @@ namespace Example
             Add<CagedAnimalCounter>(counter, "m_text", Label(counter, "Freed"), "m_container", counter, "m_animalIcon", Child(counter, "AnimalIcon"), "m_dinosaurIcon", Child(counter, "DinosaurIcon"));
             Button(screen.gameObject, "Play", screen, "OnPlayPressed");
             Button(screen.gameObject, "Sound", gameplay, "ToggleAudio");
+            Button(screen.gameObject, "Customise", screen, "OnCustomisePressed");
             var world = Child(screen.gameObject, "NewWorld");
             var worldButton = Child(world, "Button");
             world.AddComponent<Animator>();
@@ -333,6 +344,23 @@ namespace Example
             Bind(worldButton, worldManager, "SwapWorld");
             Bind(worldButton, newWorld, "UpdateButtonUsabilityState");
             return screen;
+        }
+
+        private static UI.Screen CustomiseScreen(PlankScreenManager screenManager)
+        {
+            var screen = Prefab<MonoCategoryCustomiseScreen>("CustomiseScreen", "screen");
+            Button(screen.gameObject, "Back", screenManager, "PopScreen");
+            var cell = EngineHost.CreatePrefab("Cell");
+            var images = new[] { "Unlocked", "Locked", "Silhouette" }.Select(name =>
+            {
+                var image = Child(cell, name);
+                Add<Shown>(image, "kind", "cell");
+                image.SetActive(false);
+                return image.AddComponent<Image>();
+            }).ToArray();
+            Button(cell, "Button", Add<PlankInventoryItemCell>(cell, "m_image", images[0], "m_lockedImage", images[1], "m_freeCellSilouhetteImage", images[2],
+                "m_freeForRetentionObject", Message(cell, "Free for coming back")), "OnPressed");
+            return Set(screen, "m_cellPrefab", cell.GetComponent<PlankInventoryItemCell>());
         }
 
         private static UI.Screen LevelCompleteScreen()

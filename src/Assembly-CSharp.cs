@@ -4,6 +4,7 @@ using Core.Utils;
 using Core.XP;
 using Evrario;
 using Evrario.Market;
+using Evrario.Utils;
 using LanneVik;
 using UnityEngine;
 using UnityEngine.UI;
@@ -301,8 +302,14 @@ public class DebuggingGUI : MonoBehaviour
 		UnityEngine.Object.Destroy(base.gameObject);
 	}
 
+	private void Awake()
+	{
+		EvrarioEvents.GameSettingsUpdated += HandleGameSettingsUpdated;
+	}
+
 	private void OnDestroy()
 	{
+		EvrarioEvents.GameSettingsUpdated -= HandleGameSettingsUpdated;
 	}
 
 	/// <summary>

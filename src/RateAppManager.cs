@@ -1,24 +1,17 @@
-using System;
 using Core.Utils;
 using UnityEngine;
 
 /// <summary>
-/// Asks for the rate-us prompt: ShowRateApp listeners open it.
+/// The rate-us prompt, in place of the store's review dialog: it is asked for and printed.
 /// </summary>
 public class RateAppManager : MonoSingleton<RateAppManager>
 {
-    public static event Action ShowRateApp;
-
     protected override void Init()
     {
     }
 
     public void SendShowRateAppEvent()
     {
-        Debug.Log("Rate app prompt requested");
-        if (ShowRateApp != null)
-        {
-            ShowRateApp();
-        }
+        Debug.Log("[rate] rate-us prompt shown");
     }
 }

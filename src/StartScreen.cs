@@ -1,7 +1,8 @@
 using Core.Audio;
 
 /// <summary>
-/// The start screen: its play button starts a run on the gameplay screen.
+/// The start screen: its play button starts a run on the gameplay screen; its customise button
+/// opens the characters over it.
 /// </summary>
 public class StartScreen : UI.Screen
 {
@@ -10,5 +11,11 @@ public class StartScreen : UI.Screen
         AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
         PlankScreenManager.ReplaceScreen(ScreenID.GAMEPLAY_SCREEN);
         GameEvents.SendStartEvent();
+    }
+
+    public void OnCustomisePressed()
+    {
+        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        PlankScreenManager.PushScreen(ScreenID.CUSTOMISE_SCREEN, false);
     }
 }

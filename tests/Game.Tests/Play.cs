@@ -16,16 +16,19 @@ namespace Game.Tests
         public readonly string Data = Path.Combine(Path.GetTempPath(), "plank-tests", Guid.NewGuid().ToString("N"));
         public Example.Game Game;
 
-        public Play(string settingsJson = "{}", string prefs = null)
+        public Play(string settingsJson = "{}", string prefs = null, bool firstFrame = true)
         {
             Directory.CreateDirectory(Data);
             if (prefs != null)
                 File.WriteAllText(Path.Combine(Data, "PlayerPrefs.txt"), prefs);
             File.WriteAllText(Path.Combine(Data, "settings.json"), settingsJson);
-            Start();
+            Start(firstFrame);
         }
 
-        public void Start()
+        /// <summary>
+        /// Starts the game on this data folder and, unless told not to, runs its first frame.
+        /// </summary>
+        public void Start(bool firstFrame = true)
         {
             Example.Game.Output = Lines.Add;
             Game = Example.Game.Start(new Dictionary<string, string>
@@ -34,6 +37,8 @@ namespace Game.Tests
                 { "PLANK_SETTINGS", Path.Combine(Data, "settings.json") },
                 { "PLANK_SEED", "7" },
             });
+            if (firstFrame)
+                Game.Wait(Example.Game.FRAME);
         }
 
         public bool Saw(string line)
