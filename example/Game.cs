@@ -41,6 +41,7 @@ namespace Example
             UnityEngine.Random.InitState(int.Parse(get("PLANK_SEED", "1")));
 
             Hook();
+            s_surface = false;
             var game = new Game();
             game.TouchArea = Scene.Build();
             return game;
@@ -52,6 +53,7 @@ namespace Example
         }
 
         private static bool s_hooked;
+        private static bool s_surface;
         private static readonly Dictionary<Component, string> s_texts = new Dictionary<Component, string>();
 
         private static void Hook()
@@ -82,9 +84,21 @@ namespace Example
             GameEvents.NoAdsBought += () => Print("event", "no ads bought");
             GameEvents.SelectedItem += (item, locked) => Print("event", "selected: " + item.name + (locked ? " (locked)" : ""));
             UIEvents.ItemEquipped += item => Print("event", "equipped: " + item.name);
+            GameEvents.StartARGame += () => Print("event", "AR game started");
+            GameEvents.ARMadeIt += info => Print("event", "AR made it: " + Player(info) + ", " + info.plankQuality + ", tower " + info.numPlatforms);
+            GameEvents.ARFailed += info => Print("event", "AR failed: " + Player(info) + ", " + info.plankLengthState);
+            GameEvents.ARPlayerRespawned += info => Print("event", "AR respawned: " + Player(info));
+            GameEvents.ARGameOver += info => Print("event", "AR game over, winner " + Player(info));
+            AREvents.SurfaceDetected += () => { if (!s_surface) Print("event", "AR surface detected"); s_surface = true; };
+            AREvents.SurfaceLost += () => { Print("event", "AR surface lost"); s_surface = false; };
             UIEvents.XPRewardOpened += () => Print("event", "reward opened");
             UIEvents.XPRewardEquip += category => Print("event", "reward equipped: " + category);
             UIEvents.XPRewardClosed += () => Print("event", "reward closed");
+        }
+
+        private static string Player(PlayerInfo info)
+        {
+            return "player " + (info.playerIndex + 1) + (info.isLocal ? " (you)" : "");
         }
 
         /// <summary>

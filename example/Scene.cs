@@ -14,7 +14,7 @@ namespace Example
     /// Builds in code what the game's Unity scene and prefabs hold: the managers, the gameplay
     /// objects, the screens and popups, with their [SerializeField] values. Art is blank.
     /// </summary>
-    public static class Scene
+    public static partial class Scene
     {
         private static readonly string[] s_characters = { "worker", "panda", "duck", "kid", "fox", "owl", "trex", "triceratops", "santa" };
         private static List<AudioClip> s_clips;
@@ -79,10 +79,12 @@ namespace Example
             Popup<PopupNoConnection>("Prefabs/PopUps/PopUpNoConnection", "OnOkPressed");
             Popup<UI.Popups.PopupHelperLineTutorial>("Prefabs/Popups/PopupHelperLineTutorial", "OnClosePressed");
             Popup<UI.Popups.PopupRetentionItemLocked>("Prefabs/Popups/RetentionItemLockedPopup", "OnOkPressed", "m_itemNameText");
+            Popup<ARConnectionInterruptedPopup>("Prefabs/PopUps/ARConnectionInterruptedPopup", "OnClosePressed", "m_contentText", "m_buttonText");
             EngineHost.RegisterResource("LandingVFX", EngineHost.CreatePrefab("LandingVFX"));
 
             // Gameplay
-            var cameraObject = Child(root, "Camera");
+            var nonAR = Child(root, "NonAR");
+            var cameraObject = Child(nonAR, "Camera");
             cameraObject.tag = "MainCamera";
             cameraObject.transform.position = new Vector3(0, 17, -16);
             cameraObject.transform.eulerAngles = new Vector3(45, 0, 0);
@@ -121,6 +123,9 @@ namespace Example
                 ScreenEntry(ScreenID.GAMEOVER_SCREEN, GameOverScreen()),
                 ScreenEntry(ScreenID.LEVEL_COMPLETE_SCREEN, LevelCompleteScreen()),
                 ScreenEntry(ScreenID.CUSTOMISE_SCREEN, CustomiseScreen(screenManager)),
+                ScreenEntry(ScreenID.LOBBY_SCREEN, LobbyScreen()),
+                ScreenEntry(ScreenID.MULTIPLAYER_GAMEPLAY_SCREEN, ARGamePlayScreen()),
+                ScreenEntry(ScreenID.MULTIPLAYER_GAMEOVER_SCREEN, ARGameOverScreen()),
                 ScreenEntry(ScreenID.GAMEPLAY_SCREEN, GameplayScreen()),
                 ScreenEntry(ScreenID.XP_REWARD_SCREEN, rewardScreen),
             });
@@ -149,6 +154,8 @@ namespace Example
             foreach (var method in new[] { "ToggleState", "OnLevelInputFieldChanged", "OnThemeInputFieldChanged", "GiveXP", "UnlockAllItems", "UnlockAllButOneItem",
                 "GetPerfect", "TriggerRateUsPopup", "ShowDebugIMGUI", "UnlockAllLevels" })
                 Button(debug, method, panel, method);
+
+            BuildAR(root, canvas, characters, nonAR);
 
             var touchArea = Child(canvasObject, "TouchArea");
             touchArea.AddComponent<InputTouchArea>();
@@ -335,6 +342,7 @@ namespace Example
             Button(screen.gameObject, "Play", screen, "OnPlayPressed");
             Button(screen.gameObject, "Sound", gameplay, "ToggleAudio");
             Button(screen.gameObject, "Customise", screen, "OnCustomisePressed");
+            Button(screen.gameObject, "AR", screen, "OnARPressed");
             var world = Child(screen.gameObject, "NewWorld");
             var worldButton = Child(world, "Button");
             world.AddComponent<Animator>();

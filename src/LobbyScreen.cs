@@ -82,7 +82,7 @@ public class LobbyScreen : UI.Screen
 		AREvents.SurfaceDetected += HandkeARSurfaceDetected;
 
 		m_playingVersusBot = false;
-		m_chooseARGameAreaButtonText = m_chooseARGameAreaButton.GetComponentInChildren<Text>();
+		m_chooseARGameAreaButtonText = m_chooseARGameAreaButton.GetComponentInChildren<Text>(true);
         m_userFeedback.text = string.Empty;
 	}
 

@@ -2,7 +2,7 @@ using Core.Audio;
 
 /// <summary>
 /// The start screen: its play button starts a run on the gameplay screen; its customise button
-/// opens the characters over it.
+/// opens the characters over it, and its AR button the AR lobby.
 /// </summary>
 public class StartScreen : UI.Screen
 {
@@ -17,5 +17,11 @@ public class StartScreen : UI.Screen
     {
         AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
         PlankScreenManager.PushScreen(ScreenID.CUSTOMISE_SCREEN, false);
+    }
+
+    public void OnARPressed()
+    {
+        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        PlankScreenManager.ReplaceScreen(ScreenID.LOBBY_SCREEN);
     }
 }

@@ -83,7 +83,7 @@ namespace UnityEngine
             return null;
         }
 
-        public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T), false);
+        public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 
         // Depth first, this object first; only active objects unless includeInactive.
         internal Component GetComponentInChildren(Type type, bool includeInactive)
