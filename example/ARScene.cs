@@ -95,10 +95,25 @@ namespace Example
             var place = Button(go, "PlaceButton", screen, "OnSurfaceChoosedPressed").GetComponent<Button>();
             Label(place.gameObject, "PlaceText");
             var moveAround = Child(go, "MoveAround");
-            return Set(screen, "m_debugState", Label(go, "DebugState"), "m_debugData", Label(go, "DebugData"), "m_debugId", Label(go, "DebugId"),
+            return Set(screen, "m_netWorkModel", NetworkManagerPrefab(), "m_debugState", Label(go, "DebugState"), "m_debugData", Label(go, "DebugData"), "m_debugId", Label(go, "DebugId"),
                 "m_userFeedback", Label(go, "Feedback"), "m_chooseARGameAreaButton", place, "m_chooseMode", chooseMode, "m_moveAround", moveAround,
                 "m_moveAroundText", Label(moveAround, "MoveAroundText"), "m_standNextToFriend", Child(go, "StandNextToFriend"),
                 "m_wifiTip", Label(go, "WifiTip"), "m_colourText", Label(go, "Colour"));
+        }
+
+        /// <summary>
+        /// The friend game's network manager, with its discovery and the transmitter it spawns.
+        /// </summary>
+        private static GameObject NetworkManagerPrefab()
+        {
+            var net = EngineHost.CreatePrefab("NetworkManager");
+            var transmitter = EngineHost.CreatePrefab("NetworkTransmitter");
+            transmitter.AddComponent<NetworkTransmitter>();
+            net.AddComponent<NetworkMessenger>();
+            Add<EllavioNetworkManager>(net, "m_discoveryClient", Child(net, "DiscoveryClient").AddComponent<EllavioNetworkDiscoveryClient>(),
+                "m_discoveryServer", Child(net, "DiscoveryServer").AddComponent<EllavioNetworkDiscoveryServer>(),
+                "m_networkTransmitterModel", transmitter.GetComponent<NetworkTransmitter>()).spawnPrefabs.Add(transmitter);
+            return net;
         }
 
         private static UI.Screen ARGamePlayScreen()

@@ -38,6 +38,7 @@ namespace Example
             EngineHost.InternetReachability = internet == "none" ? NetworkReachability.NotReachable
                 : internet == "carrier" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
             EngineHost.DeviceUniqueIdentifier = get("PLANK_DEVICE", "device-1");
+            EngineHost.NetworkAddress = get("PLANK_ADDRESS", "127.0.0.1");
             UnityEngine.Random.InitState(int.Parse(get("PLANK_SEED", "1")));
 
             Hook();
@@ -54,6 +55,7 @@ namespace Example
 
         private static bool s_hooked;
         private static bool s_surface;
+        private static bool s_opponentPlank;
         private static readonly Dictionary<Component, string> s_texts = new Dictionary<Component, string>();
 
         private static void Hook()
@@ -91,6 +93,19 @@ namespace Example
             GameEvents.ARGameOver += info => Print("event", "AR game over, winner " + Player(info));
             AREvents.SurfaceDetected += () => { if (!s_surface) Print("event", "AR surface detected"); s_surface = true; };
             AREvents.SurfaceLost += () => { Print("event", "AR surface lost"); s_surface = false; };
+            NetworkEvents.PlayerConnected += () => Print("network", "connected" + (((EllavioNetworkManager)UnityEngine.Networking.NetworkManager.singleton).ImHost ? " as host" : " to host"));
+            NetworkEvents.GameReady += () => Print("network", "game ready");
+            NetworkEvents.GameStart += () => Print("network", "game start");
+            NetworkEvents.CommunicationError += () => Print("network", "connection lost");
+            NetworkEvents.MapTransformReceived += map => Print("network", "board position received, level " + map.levelId);
+            NetworkEvents.MapSyncDone += () => Print("network", "map synced");
+            NetworkEvents.PlayerIdShared += id => Print("network", "opponent " + id);
+            NetworkEvents.PlankStarted += () => { if (!s_opponentPlank) Print("network", "opponent's plank started"); s_opponentPlank = true; };
+            NetworkEvents.PlankDone += size => { Print("network", "opponent's plank done, size " + size.ToString("0.00", CultureInfo.InvariantCulture)); s_opponentPlank = false; };
+            NetworkEvents.GameOver += player => Print("network", "game finished, winner player " + (player + 1));
+            NetworkEvents.RematchRequested += () => Print("network", "rematch requested");
+            NetworkTransmitter.OnDataComepletelySent += (id, data) => Print("network", "map sent, " + data.Length + " bytes");
+            NetworkTransmitter.OnDataCompletelyReceived += (id, data) => Print("network", "map received, " + data.Length + " bytes");
             UIEvents.XPRewardOpened += () => Print("event", "reward opened");
             UIEvents.XPRewardEquip += category => Print("event", "reward equipped: " + category);
             UIEvents.XPRewardClosed += () => Print("event", "reward closed");
@@ -119,8 +134,13 @@ namespace Example
         {
             Flush();
             int frames = Math.Max(1, (int)Math.Round(seconds / FRAME));
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             for (int i = 0; i < frames; i++)
             {
+                // While the friend game's network runs, frames keep to real time, as the other
+                // device's do.
+                if (UnityEngine.Networking.NetworkManager.singleton != null)
+                    System.Threading.Thread.Sleep(Math.Max(0, (int)(i * FRAME * 1000 - clock.ElapsedMilliseconds)));
                 EngineHost.RunFrame(FRAME);
                 WatchTheme();
                 if (AudioListener.volume != m_volume)

@@ -146,8 +146,13 @@ namespace UnityEngine
             return true;
         }
 
-        // Destroys every scene object at once and clears what is pending (destroys, trigger contacts, time).
+        // Destroys every scene object at once and clears what is pending (destroys, trigger contacts, time, network sockets).
         public static void ResetScene() => Engine.ResetScene();
+
+        // This device's loopback address, which the UNet stand-in's sockets bind, and the discovery range:
+        // broadcasts go to 127.0.0.1 .. 127.0.0.BroadcastAddressCount (and this address).
+        public static string NetworkAddress { get; set; } = "127.0.0.1";
+        public static int BroadcastAddressCount { get; set; } = 8;
     }
 
     internal static class Engine
@@ -397,6 +402,7 @@ namespace UnityEngine
         internal static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            Networking.NetworkLoop.Update();
 
             // Start, for each enabled behaviour before its first Update (also those added by another Start).
             for (int pass = 0; pass < 10; pass++)
@@ -722,6 +728,7 @@ namespace UnityEngine
             s_gameObjects.RemoveAll(go => go.m_destroyed);
             Physics.s_contacts.Clear();
             Time.Reset();
+            Networking.NetworkLoop.Reset();
         }
     }
 }
