@@ -11,8 +11,6 @@ namespace Game.Tests
     [Collection("game")]
     public class AnimalTests
     {
-        private const string ANIMALS = "{ \"gameplaySettings\": { \"helperLineSettings\": { \"tutorialDistance\": 100 }, \"platformSettings\": [ { \"platformStart\": 0, \"minDistance\": 4, \"maxDistance\": 4, \"smallPlatformProb\": 0, \"mediumPlatformProb\": 1, \"largePlatformProb\": 0 } ] } }";
-
         private static FollowController Animal(string name)
         {
             return Object.FindObjectsOfType<FollowController>().First(animal => animal.GetName() == name);
@@ -32,7 +30,7 @@ namespace Game.Tests
         [Fact]
         public void TwoAnimalsAreFreedAndFollowThroughAFallAndAContinue()
         {
-            var play = Play.Run(ANIMALS);
+            var play = Play.Run(Play.FIXED_PLATFORMS);
             Assert.True(play.Saw("[text] Freed: 0/2"));
             Assert.True(play.Saw("[text] PlatformsLeft: 1"));
             Planks(play, 6);
@@ -63,7 +61,7 @@ namespace Game.Tests
         [Fact]
         public void AFreedAnimalGetsNoCageAndLevelModeCagesOnTheLastPlatform()
         {
-            var play = Play.Run(ANIMALS);
+            var play = Play.Run(Play.FIXED_PLATFORMS);
             SaveDataManager.SetBool("caged_animal_unlock", "player_model_fox", true);
             Planks(play, 2);
             Assert.Null(Object.FindObjectOfType<Cage>());
@@ -80,7 +78,7 @@ namespace Game.Tests
         [Fact]
         public void EachAnimalFollowsTheOneBeforeAndOneFreedOnATooLongFallGoesFirst()
         {
-            var play = Play.Run(ANIMALS);
+            var play = Play.Run(Play.FIXED_PLATFORMS);
             Planks(play, 2);
             Assert.Same(Gameplay.Instance.GetPlayerPawn(), TargetOf(Animal("Fox")));
             Planks(play, 3);

@@ -75,7 +75,7 @@ namespace Game.Tests
         /// <summary>
         /// Level mode on the fixed platforms; levels 1 to 3 have 6 platforms, 4 and 5 have 8, then 10.
         /// </summary>
-        public const string LEVELS = "{ \"levelSettings\": { \"enabled\": true }, \"gameplaySettings\": { \"helperLineSettings\": { \"tutorialDistance\": 100 }, \"platformSettings\": [ { \"platformStart\": 0, \"minDistance\": 4, \"maxDistance\": 4, \"smallPlatformProb\": 0, \"mediumPlatformProb\": 1, \"largePlatformProb\": 0 } ] } }";
+        public static readonly string LEVELS = "{ \"levelSettings\": { \"enabled\": true }, " + FIXED_PLATFORMS.Substring(2);
 
         /// <summary>
         /// Platforms a fixed 4 units apart on each axis, all medium (2.4 wide); no helper line.
