@@ -42,8 +42,7 @@ namespace Game.Tests
             Assert.True(play.Saw("[event] AR game started"));
             Assert.False(Core.Ads.AdsManager.Instance.AreBannerAdsEnabled());
             Assert.Equal(1.3f, ARManager.Instance.GetDeviceHeight(), 2);
-            for (int i = 0; i < 4; i++)
-                play.Plank(0.58f);
+            play.Planks(4, 0.58f);
             Assert.Equal(3, play.Lines.Count(line => line.StartsWith("[event] AR made it: player 1 (you)")));
             Assert.Single(play.Lines, line => line.StartsWith("[event] AR game over, winner "));
             Assert.True(play.Saw("[screen] ARGameOverScreen"));
@@ -110,8 +109,7 @@ namespace Game.Tests
         public void TheWinnerScoresAndTheScoresStayForTheRematch()
         {
             var play = VersusComputer();
-            for (int i = 0; i < 4; i++)
-                play.Plank(0.58f);
+            play.Planks(4, 0.58f);
             bool localWon = play.Saw("[event] AR game over, winner player 1 (you)");
             Assert.Equal(localWon ? 1 : 0, PlankARManager.Instance.GetScore(true));
             Assert.Equal(localWon ? 0 : 1, PlankARManager.Instance.GetScore(false));

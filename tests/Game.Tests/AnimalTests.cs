@@ -21,25 +21,19 @@ namespace Game.Tests
             return EngineHost.GetField(EngineHost.GetField(animal, "m_state"), "target");
         }
 
-        private static void Planks(Play play, int count, float hold = 1.1f)
-        {
-            for (int i = 0; i < count; i++)
-                play.Plank(hold);
-        }
-
         [Fact]
         public void TwoAnimalsAreFreedAndFollowThroughAFallAndAContinue()
         {
             var play = Play.Run(Play.FIXED_PLATFORMS);
             Assert.True(play.Saw("[text] Freed: 0/2"));
             Assert.True(play.Saw("[text] PlatformsLeft: 1"));
-            Planks(play, 6);
+            play.Planks(6);
             Assert.True(play.Saw("[event] animal freed: Fox"));
             Assert.True(play.Saw("[event] animal freed: Owl"));
             Assert.True(SaveDataManager.GetBool("caged_animal_unlock", "player_model_owl"));
             Assert.Equal(2, TrailController.Instance.NumberOfAnimalsInTrail());
             Assert.Equal(0, SaveDataManager.GetInt("sessions_without_new_animal"));
-            Planks(play, 2);
+            play.Planks(2);
             Assert.True(Vector3.Distance(Animal("Fox").GetPosition(), Gameplay.Instance.GetPlayerPawn().GetPosition()) < 2.5f);
             var fox = (Vector3)EngineHost.GetField(EngineHost.GetField(Animal("Fox"), "m_memento"), "position");
 
@@ -63,11 +57,11 @@ namespace Game.Tests
         {
             var play = Play.Run(Play.FIXED_PLATFORMS);
             SaveDataManager.SetBool("caged_animal_unlock", "player_model_fox", true);
-            Planks(play, 2);
+            play.Planks(2);
             Assert.Null(Object.FindObjectOfType<Cage>());
 
             play = Play.Run(Play.LEVELS);
-            Planks(play, 4);
+            play.Planks(4);
             Assert.Null(Object.FindObjectOfType<Cage>());
             play.Plank(1.1f);
             Assert.NotNull(Object.FindObjectsOfType<Platform>().Last().GetComponentInChildren<Cage>());
@@ -79,9 +73,9 @@ namespace Game.Tests
         public void EachAnimalFollowsTheOneBeforeAndOneFreedOnATooLongFallGoesFirst()
         {
             var play = Play.Run(Play.FIXED_PLATFORMS);
-            Planks(play, 2);
+            play.Planks(2);
             Assert.Same(Gameplay.Instance.GetPlayerPawn(), TargetOf(Animal("Fox")));
-            Planks(play, 3);
+            play.Planks(3);
             play.Plank(1.45f);
             Assert.True(play.Saw("[event] animal freed: Owl"));
             play.Game.Click("GameOverScreen.OnContinuePressed");

@@ -129,8 +129,7 @@ namespace Game.Tests
         public void PlayingAgainClearsTheRunAndTheNextStartsFromTheFirstPlatform()
         {
             var play = Play.Run();
-            for (int i = 0; i < 16; i++)
-                play.Plank(1.1f);
+            play.Planks(16);
             Assert.Equal(16, Object.FindObjectsOfType<Platform>().Length);
             play.Plank(0.5f);
             play.Game.Click("GameOverScreen.OnPlayAgainPressed");

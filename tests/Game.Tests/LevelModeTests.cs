@@ -7,19 +7,13 @@ namespace Game.Tests
     [Collection("game")]
     public class LevelModeTests
     {
-        private static void PlayLevel(Play play, int planks)
-        {
-            for (int i = 0; i < planks; i++)
-                play.Plank(1.1f);
-        }
-
         [Fact]
         public void TwoLevelsArePlayedThroughAndTheLevelIsKept()
         {
             var play = Play.Run(Play.LEVELS);
             Assert.True(play.Saw("[text] Number: 1"));
             Assert.True(play.Saw("[text] LevelTo: 2"));
-            PlayLevel(play, 6);
+            play.Planks(6);
             Assert.True(play.Saw("[bar] level bar 50%"));
             Assert.True(play.Saw("[event] level complete"));
             Assert.True(play.Saw("[screen] LevelCompleteScreen"));
@@ -43,7 +37,7 @@ namespace Game.Tests
             // Level 2 opens the helper line: its plank grows at 0.6 of the speed.
             Assert.True(play.Game.Click("PopupHelperLineTutorial.OnClosePressed"));
             play.Plank(1.83f);
-            PlayLevel(play, 5);
+            play.Planks(5);
             Assert.Equal(2, play.Lines.Count(line => line == "[event] level complete"));
             play.Game.Wait(3);
             Assert.Single(play.Lines, line => line == "[screen] RewardScreen");

@@ -64,6 +64,15 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The given number of planks, each held the given seconds.
+        /// </summary>
+        public void Planks(int count, float seconds = 1.1f)
+        {
+            for (int i = 0; i < count; i++)
+                Plank(seconds);
+        }
+
+        /// <summary>
         /// Holds for the given seconds, then waits for the walk or the fall.
         /// </summary>
         public void Plank(float seconds)

@@ -27,8 +27,7 @@ namespace Game.Tests
         public void ThemesChangeEveryFewPlatformsAndWrapToTheFirst()
         {
             var play = Play.Run(EVERY_TWO_PLATFORMS);
-            for (int i = 0; i < 7; i++)
-                play.Plank(1.1f);
+            play.Planks(7);
             Assert.Equal(new[] { "Meadow", "Desert", "Snow", "Meadow", "Desert" },
                 play.Lines.Where(line => line.StartsWith("[theme] ") && !line.Contains(":")).Select(line => line.Substring(8)));
             Assert.True(play.Saw("[theme] Desert faded to: Platform _Color RGBA(0.899, 0.700, 0.300, 1.000), Sky _Color RGBA(0.999, 0.800, 0.501, 1.000), Sky _FogDensity 0.30, Sky _Wind (0.3, 0.0, 0.7, 0.0), Sky _MainTex Dunes"));
