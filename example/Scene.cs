@@ -351,6 +351,7 @@ namespace Example
                 "m_newWorldImage", Child(worldButton, "NewWorldImage"), "m_oldWorldImage", Child(worldButton, "OldWorldImage"), "m_requiredLevelText", Label(worldButton, "RequiredLevel"));
             Bind(worldButton, worldManager, "SwapWorld");
             Bind(worldButton, newWorld, "UpdateButtonUsabilityState");
+            Bind(worldButton, counter.GetComponent<CagedAnimalCounter>(), "Refresh");
             return screen;
         }
 

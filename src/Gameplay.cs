@@ -125,6 +125,8 @@ public class Gameplay : MonoSingleton<Gameplay>
         // The starting fixed timestep is kept so it can be restored through DefaultFixedDeltaTime.
         m_defaultFixedDeltaTime = Time.fixedDeltaTime;
 
+        CrossPromotionBanner.ConfigureCrossPromotionBannerAds("banner");
+
         // Each subscription here is removed in OnDestroy, and the two lists must stay paired.
         GameEvents.StartGame += HandleStartGame;
         GameEvents.Reset += Reset;

@@ -1,6 +1,6 @@
 // Stand-in for the ad network (rewarded videos, interstitials, banners) and its cross-promotion
-// banner hook. No ads are fetched: a rewarded video is always ready and reports Finished when
-// shown; interstitials and banners only print.
+// banner hook, which the game configures at its start. No ads are fetched: a rewarded video is
+// always ready and reports Finished when shown; interstitials and banners only print.
 using System;
 using Core.Events;
 using Core.Utils;
@@ -37,7 +37,6 @@ namespace Core.Ads
         protected override void Start()
         {
             base.Start();
-            CrossPromotionBanner.ConfigureCrossPromotionBannerAds("banner");
             AdEvents.SendRewardAdAvailability(true);
             AdEvents.SendAdsAvailability(m_adsOn);
             if (m_adsOn && m_bannerAdsEnabled)

@@ -728,6 +728,7 @@ namespace UnityEngine
             s_gameObjects.RemoveAll(go => go.m_destroyed);
             Physics.s_contacts.Clear();
             Time.Reset();
+            AudioListener.volume = 1f;
             Networking.NetworkLoop.Reset();
         }
     }

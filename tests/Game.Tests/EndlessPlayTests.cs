@@ -158,7 +158,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PausingCountsASessionWithoutANewAnimalAndTheSoundButtonMutes()
+        public void PausingCountsASessionWithoutANewAnimalAndTheSoundButtonMutesAcrossAStart()
         {
             var play = new Play(Play.FIXED_PLATFORMS, Play.TUTORIAL_DONE);
             play.Game.Execute("pause");
@@ -168,6 +168,8 @@ namespace Game.Tests
             Assert.Equal(2, SaveDataManager.GetInt("sessions_without_new_animal"));
             play.Game.Execute("resume");
             Assert.True(play.Game.Click("Gameplay.ToggleAudio"));
+            Assert.Equal(0f, AudioListener.volume);
+            play.Start();
             Assert.Equal(0f, AudioListener.volume);
             Assert.True(play.Game.Click("Gameplay.ToggleAudio"));
             Assert.Equal(1f, AudioListener.volume);

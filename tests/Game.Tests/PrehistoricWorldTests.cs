@@ -10,11 +10,11 @@ namespace Game.Tests
     public class PrehistoricWorldTests
     {
         /// <summary>
-        /// Fixed platforms in both worlds, no animals; the key's conditions as given.
+        /// Fixed platforms in both worlds, no animals unless given; the key's conditions as given.
         /// </summary>
-        private static string Settings(string prehistoric, string levels = "")
+        private static string Settings(string prehistoric, string levels = "", string animals = "\"usePlatformAnimals\": false")
         {
-            return "{ " + levels + "\"gameplaySettings\": { \"usePlatformAnimals\": false, \"helperLineSettings\": { \"tutorialDistance\": 100 }, \"prehistoricWorldSettings\": { " + prehistoric + " }, "
+            return "{ " + levels + "\"gameplaySettings\": { " + animals + ", \"helperLineSettings\": { \"tutorialDistance\": 100 }, \"prehistoricWorldSettings\": { " + prehistoric + " }, "
                 + "\"platformSettings\": [ { \"platformStart\": 0, \"minDistance\": 4, \"maxDistance\": 4, \"smallPlatformProb\": 0, \"mediumPlatformProb\": 1, \"largePlatformProb\": 0 } ], "
                 + "\"platformSettingsPrehistoric\": [ { \"platformStart\": 0, \"minDistance\": 4, \"maxDistance\": 4, \"smallPlatformProb\": 0, \"mediumPlatformProb\": 1, \"largePlatformProb\": 0 } ] } }";
         }
@@ -49,7 +49,11 @@ namespace Game.Tests
         [Fact]
         public void TheKeyUnlocksThePrehistoricWorldAndTheButtonSwapsWorlds()
         {
-            var play = Play.Run(Settings("\"keyPlinthNumber\": 3, \"requiredNumOfPets\": 0"));
+            // Animals caged beyond the platforms played, one in the default world and two in the prehistoric one.
+            var play = Play.Run(Settings("\"keyPlinthNumber\": 3, \"requiredNumOfPets\": 0", "", "\"usePlatformAnimals\": true, \"platformAnimalSettings\": { "
+                + "\"locations\": [ { \"animalID\": \"player_model_fox\", \"platformNumber\": 50 } ], "
+                + "\"locationsPrehistoric\": [ { \"animalID\": \"player_model_trex\", \"platformNumber\": 50 }, { \"animalID\": \"player_model_triceratops\", \"platformNumber\": 51 } ] }"));
+            Assert.Equal("[text] Freed: 0/1", Freed(play));
             play.Plank(1.1f);
             play.Plank(1.1f);
             Assert.True(play.Saw("[event] key collected"));
@@ -71,6 +75,7 @@ namespace Game.Tests
             Assert.Equal(WorldManager.World.JURASSIC, WorldManager.Instance.GetWorldType());
             Assert.True(play.Saw("[theme] Jungle"));
             Assert.True(play.Saw("[button] NewWorld: OldWorld"));
+            Assert.Equal("[text] Freed: 0/2", Freed(play));
             Assert.Equal("PrehistoricPlatformSTART(Clone)", UnityEngine.Object.FindObjectOfType<Platform>().name);
             Assert.True(play.Game.Click("StartScreen.OnPlayPressed"));
             play.Game.Wait(1);
@@ -84,6 +89,12 @@ namespace Game.Tests
             play.Game.Wait(1);
             Assert.Equal(WorldManager.World.DEFAULT, WorldManager.Instance.GetWorldType());
             Assert.True(play.Saw("[button] NewWorld: PrehistoricWorldButton"));
+            Assert.Equal("[text] Freed: 0/1", Freed(play));
+        }
+
+        private static string Freed(Play play)
+        {
+            return play.Lines.Last(line => line.StartsWith("[text] Freed: "));
         }
 
         [Fact]

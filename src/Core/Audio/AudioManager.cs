@@ -23,6 +23,8 @@ namespace Core.Audio
 
         protected override void Init()
         {
+            if (PlayerPrefs.GetInt("mute", 0) == 1)
+                AudioListener.volume = 0f;
         }
 
         protected override void Update()
