@@ -10,7 +10,6 @@ namespace UnityEngine
 
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public bool IsName(string name) => m_name == name;
     }
 
     // No controller is evaluated: Play switches to a named state whose time runs with the frames. A state lasts

@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public sealed class AudioSource : Behaviour
     {
-        [NonSerialized] bool m_playing, m_paused;
+        [NonSerialized] bool m_playing;
         [NonSerialized] float m_time, m_delay;
 
         // Raised whenever a clip starts: by Play (also on enable with playOnAwake), after PlayDelayed's delay, and by PlayOneShot.
@@ -24,11 +24,9 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
 
-        public bool isPlaying => m_playing && !m_paused;
+        public bool isPlaying => m_playing;
 
         public void Play() => PlayDelayed(0f);
 
@@ -36,7 +34,6 @@ namespace UnityEngine
         {
             if (!isActiveAndEnabled || clip == null) return;
             m_playing = true;
-            m_paused = false;
             m_time = 0f;
             m_delay = delay;
             if (delay <= 0f) Played?.Invoke(this, clip);
@@ -50,11 +47,8 @@ namespace UnityEngine
         public void Stop()
         {
             m_playing = false;
-            m_paused = false;
             m_time = m_delay = 0f;
         }
-
-        public void Pause() => m_paused = m_playing;
 
         internal override void EngineEnable()
         {

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 
         internal void Add(Delegate call) { if (call != null) m_listeners.Add(call); }
         internal void Remove(Delegate call) => m_listeners.Remove(call);
-        public void RemoveAllListeners() => m_listeners.Clear();
         internal Delegate[] Listeners => m_listeners.ToArray();
     }
 
@@ -23,7 +22,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -35,7 +33,6 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {

@@ -94,8 +94,6 @@ namespace UnityEngine.Networking
 
         public void Write(string value) => WriteBytesFull(Encoding.UTF8.GetBytes(value ?? ""));
         public void Write(int value) => m_writer.Write(value);
-        public void Write(short value) => m_writer.Write(value);
-        public void Write(bool value) => m_writer.Write(value);
         public void Write(float value) => m_writer.Write(value);
         public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
         public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
@@ -123,8 +121,6 @@ namespace UnityEngine.Networking
 
         public string ReadString() => Encoding.UTF8.GetString(ReadBytesAndSize());
         public int ReadInt32() => m_reader.ReadInt32();
-        public short ReadInt16() => m_reader.ReadInt16();
-        public bool ReadBoolean() => m_reader.ReadBoolean();
         public float ReadSingle() => m_reader.ReadSingle();
         public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
         public Quaternion ReadQuaternion() => new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
@@ -181,7 +177,6 @@ namespace UnityEngine.Networking
         internal NetworkConnection m_peer;
         internal Action<NetworkConnection, short, byte[]> m_handle;
 
-        public bool isConnected => m_open;
 
         public virtual bool Send(short msgType, MessageBase msg) => SendBytes(msgType, NetworkLoop.Serialize(msg));
 
@@ -255,7 +250,6 @@ namespace UnityEngine.Networking
         Socket m_connecting;
 
         public bool isConnected => m_connection != null && m_connection.m_open;
-        public NetworkConnection connection => m_connection;
 
         // One handler an id: a later registration replaces the earlier, the manager's own Connect/Disconnect ones included.
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler) => m_handlers[msgType] = handler;
@@ -355,7 +349,6 @@ namespace UnityEngine.Networking
         {
             if (!active) { Debug.LogError("SpawnObject for " + obj + ", NetworkServer is not active."); return; }
             NetworkIdentity identity = NetworkIdentity.Of(obj);
-            identity.m_isServer = true;
             identity.m_isClient = s_local != null && s_local.m_open;
             s_spawned.Add(obj);
             foreach (NetworkConnection conn in s_connections.ToArray()) SendSpawn(conn, obj);
@@ -541,7 +534,6 @@ namespace UnityEngine.Networking
         public int hostId { get; set; } = -1;
         public bool running { get; private set; }
         public bool isServer { get; private set; }
-        public bool isClient { get; private set; }
 
         [NonSerialized] Socket m_socket;
         [NonSerialized] byte[] m_datagram;
@@ -570,7 +562,6 @@ namespace UnityEngine.Networking
         public bool StartAsClient()
         {
             if (!Open(broadcastPort)) return false;
-            isClient = true;
             Socket socket = m_socket;
             NetworkLoop.Run("UNet discovery", () =>
             {
@@ -617,7 +608,7 @@ namespace UnityEngine.Networking
             socket?.Close();
             s_broadcasting.Remove(this);
             hostId = -1;
-            running = isServer = isClient = false;
+            running = isServer = false;
         }
 
         internal override void EngineDestroy() { if (running) StopBroadcast(); base.EngineDestroy(); }
@@ -647,21 +638,18 @@ namespace UnityEngine.Networking
 
     public sealed class NetworkIdentity : MonoBehaviour
     {
-        [NonSerialized] internal bool m_isServer;
         [NonSerialized] internal bool m_isClient;
 
-        public bool isServer => m_isServer && NetworkServer.active;
         public bool isClient => m_isClient;
 
         internal static NetworkIdentity Of(GameObject go) => go.GetComponent<NetworkIdentity>() ?? go.AddComponent<NetworkIdentity>();
     }
 
-    // isServer and isClient follow the object's NetworkIdentity, set where NetworkServer.Spawn and the client's spawn made it.
+    // isClient follows the object's NetworkIdentity, set where NetworkServer.Spawn and the client's spawn made it.
     public class NetworkBehaviour : MonoBehaviour
     {
         NetworkIdentity Identity => GetComponent<NetworkIdentity>();
 
-        public bool isServer => Identity?.isServer ?? false;
         public bool isClient => Identity?.isClient ?? false;
     }
 }

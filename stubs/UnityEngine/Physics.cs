@@ -11,9 +11,7 @@ namespace UnityEngine
     public enum RigidbodyConstraints
     {
         None = 0,
-        FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+        FreezeRotation = 112
     }
 
     // Nothing is simulated: gravity is a value, raycasts test boxes, and triggers report when boxes start to overlap.
@@ -25,8 +23,6 @@ namespace UnityEngine
         // Pairs of colliders (by instance id) overlapping at the last check.
         internal static readonly HashSet<(int, int)> s_contacts = new HashSet<(int, int)>();
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask);
 
         // The nearest hit on an active, enabled box collider; a box that contains the origin is not hit.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
@@ -99,8 +95,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public abstract class Collider : Component
@@ -196,9 +190,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public RigidbodyConstraints constraints { get; set; }

@@ -81,23 +81,9 @@ namespace UnityEngine
         static T Get<T>(string key, T defaultValue) => Values.TryGetValue(key, out object v) && v is T t ? t : defaultValue;
 
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
@@ -109,8 +95,6 @@ namespace UnityEngine
         public static NetworkReachability internetReachability => s_reachability;
         public static bool isEditor => false;
         public static string version => "1.0";
-        public static string persistentDataPath => PlayerPrefs.s_folder ?? Path.GetTempPath();
-        public static int targetFrameRate { get; set; } = -1;
     }
 
     public static class SystemInfo
@@ -128,7 +112,6 @@ namespace UnityEngine
         public TextAsset(string text) { m_bytes = new UTF8Encoding(false).GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { m_bytes = bytes; }
 
-        public byte[] bytes => (byte[])m_bytes.Clone();
 
         public string text
         {
@@ -224,8 +207,6 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
     }
 

@@ -33,8 +33,6 @@ namespace UnityEngine
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
-        public bool HasProperty(string name) => m_properties.ContainsKey(name);
-
         T Get<T>(string name) => m_properties.TryGetValue(name, out object v) && v is T t ? t : default;
 
         public void SetColor(string name, Color value) => m_properties[name] = value;
@@ -56,7 +54,6 @@ namespace UnityEngine
         Material[] m_materials = new Material[0];
         [NonSerialized] readonly HashSet<Material> m_owned = new HashSet<Material>();
 
-        public bool enabled { get; set; } = true;
 
         public Material sharedMaterial
         {
@@ -72,20 +69,6 @@ namespace UnityEngine
         {
             get => (Material[])m_materials.Clone();
             set => m_materials = value == null ? new Material[0] : (Material[])value.Clone();
-        }
-
-        public Material material
-        {
-            get
-            {
-                if (m_materials.Length == 0 || m_materials[0] == null) return null;
-                return Own(0);
-            }
-            set
-            {
-                sharedMaterial = value;
-                if (value != null) m_owned.Add(value);
-            }
         }
 
         public Material[] materials
@@ -151,9 +134,7 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
     }
 
@@ -163,8 +144,6 @@ namespace UnityEngine
 
         // Raised when a text mesh's text changes (the host prints what a player would read).
         public static event Action<TextMesh, string> TextChanged;
-
-        public Color color { get; set; } = Color.white;
 
         public string text
         {
@@ -231,14 +210,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1080;
-        public static int height { get; private set; } = 1920;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
+        public static int width => 1080;
+        public static int height => 1920;
     }
 
     // Nothing is drawn.
@@ -258,7 +231,6 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
-        public static float ambientIntensity { get; set; } = 1f;
     }
 }
 

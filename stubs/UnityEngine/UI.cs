@@ -33,18 +33,10 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
-        public float fillAmount
-        {
-            get => m_fillAmount;
-            set => m_fillAmount = Mathf.Clamp01(value);
-        }
-
-        float m_fillAmount = 1f;
     }
 
     public class RawImage : Graphic
     {
-        public Texture texture { get; set; }
     }
 
     public class Selectable : UIBehaviour

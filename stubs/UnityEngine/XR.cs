@@ -35,9 +35,6 @@ namespace UnityEngine.XR.iOS
     [Flags]
     public enum ARHitTestResultType : long
     {
-        ARHitTestResultTypeFeaturePoint = 1,
-        ARHitTestResultTypeEstimatedHorizontalPlane = 2,
-        ARHitTestResultTypeEstimatedVerticalPlane = 4,
         ARHitTestResultTypeExistingPlane = 8,
         ARHitTestResultTypeExistingPlaneUsingExtent = 16,
         ARHitTestResultTypeExistingPlaneUsingGeometry = 32,
@@ -71,10 +68,8 @@ namespace UnityEngine.XR.iOS
     {
         public ARHitTestResultType type;
         public double distance;
-        public Matrix4x4 localTransform;
         public Matrix4x4 worldTransform;
         public string anchorIdentifier;
-        public bool isValid;
     }
 
     // The planes a session had found; bytes: "ARWM", version 1, anchor count, then per anchor its identifier,
@@ -84,9 +79,6 @@ namespace UnityEngine.XR.iOS
         internal readonly List<ARPlaneAnchor> m_anchors;
 
         internal ARWorldMap(IEnumerable<ARPlaneAnchor> anchors) { m_anchors = anchors.ToList(); }
-
-        public Vector3 center => m_anchors.Count == 0 ? Vector3.zero : m_anchors[0].transform.MultiplyPoint3x4(m_anchors[0].center);
-        public Vector3 extent => m_anchors.Count == 0 ? Vector3.zero : m_anchors[0].extent;
 
         public byte[] SerializeToByteArray()
         {
@@ -159,13 +151,9 @@ namespace UnityEngine.XR.iOS
     {
         public delegate void ARFrameUpdate(UnityARCamera camera);
         public delegate void ARSessionTrackingChanged(UnityARCamera camera);
-        public delegate void ARAnchorAdded(ARPlaneAnchor anchorData);
-        public delegate void ARAnchorRemoved(ARPlaneAnchor anchorData);
 
         public static event ARFrameUpdate ARFrameUpdatedEvent;
         public static event ARSessionTrackingChanged ARSessionTrackingChangedEvent;
-        public static event ARAnchorAdded ARAnchorAddedEvent;
-        public static event ARAnchorRemoved ARAnchorRemovedEvent;
 
         internal const float PlaneFoundAt = 0.5f, ExtendingAt = 1.5f, MappedAt = 3f, RelocalizedAt = 1.5f;
         internal static readonly Vector3 CameraPosition = Vector3.zero;
@@ -194,15 +182,12 @@ namespace UnityEngine.XR.iOS
             }
             if (config.worldMap != null)
             {
-                foreach (ARPlaneAnchor a in m_anchors.ToArray()) RemoveAnchor(a);
+                m_anchors.Clear();
                 m_relocalizeTo = config.worldMap;
                 m_time = 0f;
             }
             m_running = true;
         }
-
-        // Stops the frames; RunWithConfig resumes where it was.
-        public void Pause() => m_running = false;
 
         public Matrix4x4 GetCameraPose() => Matrix4x4.TRS(CameraPosition, CameraRotation, Vector3.one);
 
@@ -251,10 +236,8 @@ namespace UnityEngine.XR.iOS
                 {
                     type = type,
                     distance = (hit - CameraPosition).magnitude,
-                    localTransform = Matrix4x4.TRS(local, Quaternion.identity, Vector3.one),
                     worldTransform = Matrix4x4.TRS(hit, rotation, Vector3.one),
                     anchorIdentifier = a.identifier,
-                    isValid = true,
                 });
             }
             results.Sort((x, y) => x.distance.CompareTo(y.distance));
@@ -264,16 +247,14 @@ namespace UnityEngine.XR.iOS
         // The map of the planes found, given on the next frame; a session with nothing mapped yet logs an error instead.
         public void GetCurrentWorldMapAsync(Action<ARWorldMap> onSuccess) => m_mapRequests.Add(onSuccess);
 
-        internal List<ARPlaneAnchor> Anchors => m_anchors;
-
         void Tick(float deltaTime)
         {
             if (!m_running) return;
             m_time += deltaTime;
             if (Tracking && m_anchors.Count == 0)
             {
-                if (m_relocalizeTo != null) m_relocalizeTo.m_anchors.ForEach(AddAnchor);
-                else AddAnchor(new ARPlaneAnchor
+                if (m_relocalizeTo != null) m_anchors.AddRange(m_relocalizeTo.m_anchors);
+                else m_anchors.Add(new ARPlaneAnchor
                 {
                     identifier = new Guid(0x5eed0000 + ++m_planeCount, 0, 0, new byte[8]).ToString().ToUpperInvariant(),
                     transform = Matrix4x4.TRS(PlaneCenter, Quaternion.identity, Vector3.one),
@@ -292,18 +273,6 @@ namespace UnityEngine.XR.iOS
             }
         }
 
-        void AddAnchor(ARPlaneAnchor anchor)
-        {
-            m_anchors.Add(anchor);
-            ARAnchorAddedEvent?.Invoke(anchor);
-        }
-
-        void RemoveAnchor(ARPlaneAnchor anchor)
-        {
-            m_anchors.Remove(anchor);
-            ARAnchorRemovedEvent?.Invoke(anchor);
-        }
-
         // Back to a device that has never run; handlers left by destroyed scripts are dropped.
         void Reset()
         {
@@ -315,8 +284,6 @@ namespace UnityEngine.XR.iOS
             m_mapRequests.Clear();
             ARFrameUpdatedEvent = Live(ARFrameUpdatedEvent);
             ARSessionTrackingChangedEvent = Live(ARSessionTrackingChangedEvent);
-            ARAnchorAddedEvent = Live(ARAnchorAddedEvent);
-            ARAnchorRemovedEvent = Live(ARAnchorRemovedEvent);
         }
 
         static T Live<T>(T handlers) where T : Delegate =>
@@ -330,29 +297,10 @@ namespace UnityEngine.XR.iOS
         }
     }
 
-    // Keeps the plane anchors the session has found while it lives (as UnityARUtility's plane prefab would show them).
+    // The plane anchors stay with the session; nothing reads them here.
     public class UnityARAnchorManager
     {
-        readonly Dictionary<string, ARPlaneAnchor> m_planes = new Dictionary<string, ARPlaneAnchor>();
-
-        public UnityARAnchorManager()
-        {
-            foreach (ARPlaneAnchor a in UnityARSessionNativeInterface.GetARSessionNativeInterface().Anchors) Added(a);
-            UnityARSessionNativeInterface.ARAnchorAddedEvent += Added;
-            UnityARSessionNativeInterface.ARAnchorRemovedEvent += Removed;
-        }
-
-        void Added(ARPlaneAnchor anchor) => m_planes[anchor.identifier] = anchor;
-        void Removed(ARPlaneAnchor anchor) => m_planes.Remove(anchor.identifier);
-
-        public List<ARPlaneAnchor> GetCurrentPlaneAnchors() => m_planes.Values.ToList();
-
-        public void Destroy()
-        {
-            UnityARSessionNativeInterface.ARAnchorAddedEvent -= Added;
-            UnityARSessionNativeInterface.ARAnchorRemovedEvent -= Removed;
-            m_planes.Clear();
-        }
+        public void Destroy() { }
     }
 
     public static class UnityARUtility
