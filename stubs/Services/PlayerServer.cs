@@ -1,5 +1,5 @@
 // Stand-in for the Kanga player server. No server is reached: CreatePlayer makes the player
-// record here, keeps it in PlayerPrefs and reports the new id.
+// record here, prints it and reports the new id.
 using System;
 using System.Collections;
 using Newtonsoft.Json;
@@ -9,9 +9,6 @@ namespace Kanga
 {
     public class PlayerServer
     {
-        private const string PLAYER_ID_KEY = "kanga_player_id";
-        private const string PLAYER_RECORD_KEY = "kanga_player_record";
-
         public event Action<string> PlayerCreated;
 
         public void CreatePlayer(Hashtable data)
@@ -19,20 +16,11 @@ namespace Kanga
             string id = Guid.NewGuid().ToString("N");
             var record = new Hashtable(data ?? new Hashtable());
             record["id"] = id;
-            string json = JsonConvert.SerializeObject(record);
-            PlayerPrefs.SetString(PLAYER_ID_KEY, id);
-            PlayerPrefs.SetString(PLAYER_RECORD_KEY, json);
-            Debug.Log("[kanga] player created " + json);
+            Debug.Log("[kanga] player created " + JsonConvert.SerializeObject(record));
             if (PlayerCreated != null)
             {
                 PlayerCreated(id);
             }
-        }
-
-        public string GetPlayerID()
-        {
-            string id = PlayerPrefs.GetString(PLAYER_ID_KEY, "");
-            return id == "" ? null : id;
         }
     }
 }
