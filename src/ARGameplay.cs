@@ -170,7 +170,7 @@ public class ARGameplay : BaseBehaviour
 		if (m_currentLevel == null) 
 		{
 			// Level doesn't exist in AR yet - get a random one.
-			return UnityEngine.Random.Range(0, m_levels.Length - 1);
+			return UnityEngine.Random.Range(0, m_levels.Length);
 		}
 		else
 		{

@@ -153,14 +153,12 @@ public class ARLevel : BaseBehaviour
 
         for (int i = m_player1Towers.Count - 1; i >= 0; --i)
         {
-            // Destroys the ARPlatform component, not its GameObject, so the old tower objects stay
-            // in the scene.
-            DestroyImmediate(m_player1Towers[i]);
+            DestroyImmediate(m_player1Towers[i].gameObject);
         }
 
         for (int i = m_player2Towers.Count - 1; i >= 0; --i)
         {
-            DestroyImmediate(m_player2Towers[i]);
+            DestroyImmediate(m_player2Towers[i].gameObject);
         }
 
         m_player1Towers = newPlayer1Towers;

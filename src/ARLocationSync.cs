@@ -6,7 +6,7 @@ using Core.Utils;
 
 /// <summary>
 /// Walks a device onto a shared world map, reporting STARTED, then RELOCATING once ARKit reports
-/// relocalizing, then DONE once tracking is normal.
+/// relocalizing (or normal tracking), then DONE once tracking is normal.
 /// </summary>
 public class ARLocationSync : MonoBehaviour
 {
@@ -55,14 +55,13 @@ public class ARLocationSync : MonoBehaviour
         // The callback is required; a null callback throws here before the session restarts.
         m_callback (RelocationState.STARTED);
 
-        // Reset AR with map
+        // Reset AR with map; the state cached from an earlier session no longer holds.
+        m_arTrackingState = ARTrackingState.ARTrackingStateNotAvailable;
         MonoSingleton<ARManager>.Instance.StartSession (map);
 
-        // Wait for tracking state
-        while (m_arTrackingState != ARTrackingState.ARTrackingStateLimited ||
-                m_arTrackingStateReason != ARTrackingStateReason.ARTrackingStateReasonRelocalizing) {
-            // If tracking never enters limited-relocalizing, this loop waits forever and
-            // RELOCATING is never reported.
+        // Wait for tracking state; tracking that turns normal without relocalizing ends the wait too.
+        while (m_arTrackingState != ARTrackingState.ARTrackingStateNormal && (m_arTrackingState != ARTrackingState.ARTrackingStateLimited ||
+                m_arTrackingStateReason != ARTrackingStateReason.ARTrackingStateReasonRelocalizing)) {
             yield return null;
         }
         m_callback (RelocationState.RELOCATING);

@@ -292,8 +292,8 @@ public class ARPlatform : PlatformBase
         Vector3 toPos = startOffset - Vector3.up * depth;
         Vector3 bouncedPos = toPos;
         // Removes the extra distance that scaling in local space adds to the drop. At scale 1 it
-        // reduces to -depth.
-        bouncedPos.y = -depth - (transform.InverseTransformVector(Vector3.up * depth).magnitude - depth);
+        // reduces to a drop of depth.
+        bouncedPos.y = startOffset.y - depth - (transform.InverseTransformVector(Vector3.up * depth).magnitude - depth);
 
         float tmr = 0f;
         while (tmr < LERP_TIME)
@@ -304,7 +304,7 @@ public class ARPlatform : PlatformBase
         }
 
         tmr = 0f;
-        bouncedPos = startOffset; bouncedPos.y = -depth;
+        bouncedPos = startOffset; bouncedPos.y = startOffset.y - depth;
         transform.localPosition = bouncedPos;
         while (tmr < 0.5f)
         {

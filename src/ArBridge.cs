@@ -217,7 +217,7 @@ public class ARBridge : Bridge
 			float arHeight = Mathf.Lerp(transform.localScale.y, m_ARSizePlankScale, m_dropTimer / DROP_DURATION);
 			transform.localScale = new Vector3(transform.localScale.x, arHeight, transform.localScale.z);
 
-			if (m_dropTimer >= DROP_DURATION)
+			if (m_state != State.DROPPING)
 			{
 				transform.localScale = new Vector3(transform.localScale.x, m_ARSizePlankScale, transform.localScale.z);
 			}

@@ -60,6 +60,8 @@ public class EllavioNetworkManager : NetworkManager
     private Coroutine m_tryToBecomeHost;
 
     private NetworkTransmitter m_networkTransmitter;
+    // The server connections counted in m_players; a refused one is not.
+    private readonly HashSet<NetworkConnection> m_counted = new HashSet<NetworkConnection>();
 
 
     public string GetMatchingServerData()
@@ -114,6 +116,7 @@ public class EllavioNetworkManager : NetworkManager
     public void ShutDown()
     {
         m_players = 0;
+        m_counted.Clear();
         m_conected = false;
         m_open = false;
         m_imHost = false;
@@ -146,8 +149,7 @@ public class EllavioNetworkManager : NetworkManager
     }
 
     /// <summary>
-    /// Passing false only stops a running search. It does not null the handle, so the handle is
-    /// cleared only by the coroutine ending or by ShutDown.
+    /// Passing false stops a running search and clears its handle, so a later true starts it again.
     /// </summary>
     private void TryToBecomeHost(bool enabled)
     {
@@ -155,9 +157,10 @@ public class EllavioNetworkManager : NetworkManager
         {
             m_tryToBecomeHost = StartCoroutine(TryToBecomeHost());
         }
-        else if (m_tryToBecomeHost != null)
+        else if (!enabled && m_tryToBecomeHost != null)
         {
             StopCoroutine(m_tryToBecomeHost);
+            m_tryToBecomeHost = null;
         }
     }
 
@@ -399,6 +402,7 @@ public class EllavioNetworkManager : NetworkManager
         if (m_open)
         {
             m_players++;
+            m_counted.Add(conn);
 
 
             if (m_players >= m_requiredPlayers)
@@ -424,6 +428,8 @@ public class EllavioNetworkManager : NetworkManager
     {
     
         base.OnServerDisconnect(conn);
+        if (!m_counted.Remove(conn))
+            return;
         m_players--;
        
 

@@ -54,9 +54,6 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
                 }
             }
 
-            // Overwrites the weighted pick, so every new player gets and saves group A.
-            m_currentGroup = m_groups[0];
-
             SaveData();
         }
         else

@@ -94,14 +94,14 @@ public class FreePrizeButton : BaseBehaviour
     }
 
     /// <summary>
-    /// Only the ready state changes look with ad availability; an inactive button keeps its
-    /// countdown animation.
+    /// Only the ready state changes look with ad availability, and only while the prize needs an ad;
+    /// an inactive button keeps its countdown animation.
     /// </summary>
     private void HandleAdAvaliability(bool available = true)
     {
         if (m_isActive)
         {
-            var canShow = available && AdsManager.Instance.CanShowUserRequestedAd("reward_free_prize");
+            var canShow = !m_requiresAdView || (available && AdsManager.Instance.CanShowUserRequestedAd("reward_free_prize"));
             m_anim.PlayAnimation(!canShow ? ANIM_EMPTY : ANIM_FREEPRIZEACTIVE);
         }
     }
@@ -264,6 +264,7 @@ public class FreePrizeButton : BaseBehaviour
         if (m_anim != null)
         {
             m_anim.PlayAnimation(!m_isActive ? ANIM_FREEPRIZEINACTIVE : ANIM_FREEPRIZEACTIVE);
+            HandleAdAvaliability(true);
         }
     }
 

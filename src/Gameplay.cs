@@ -458,9 +458,9 @@ public class Gameplay : MonoSingleton<Gameplay>
         // Generate platform based on size
         if (platformSettings.smallPlatformProb > 0 && rand <= platformSettings.smallPlatformProb)
             return WorldManager.Instance.GetPlatform(PlatformID.SMALL);
-        else if (platformSettings.mediumPlatformProb > 0 && rand > platformSettings.smallPlatformProb && rand <= platformSettings.mediumPlatformProb)
+        else if (platformSettings.mediumPlatformProb > 0 && rand > platformSettings.smallPlatformProb && rand <= platformSettings.smallPlatformProb + platformSettings.mediumPlatformProb)
             return WorldManager.Instance.GetPlatform(PlatformID.MEDIUM);
-        else if (platformSettings.largePlatformProb > 0 && rand > platformSettings.mediumPlatformProb && rand <= platformSettings.largePlatformProb)
+        else if (platformSettings.largePlatformProb > 0 && rand > platformSettings.smallPlatformProb + platformSettings.mediumPlatformProb)
             return WorldManager.Instance.GetPlatform(PlatformID.LARGE);
 
         return WorldManager.Instance.GetPlatform(PlatformID.LARGE);

@@ -11,15 +11,17 @@ public class Key : BaseBehaviour
     private const string PLAYER_TAG = "Player";
 
     [UnityEngine.SerializeField] private UI.UIAnimator m_anim;
+    private bool m_ascending;
     
     /// <summary>
-    /// Only the player collider counts; the pickup still plays its ascend animation and sound even
-    /// when the key was already collected.
+    /// Only the player collider counts, once; the pickup still plays its ascend animation and sound
+    /// even when the key was already collected.
     /// </summary>
     private void OnTriggerEnter(UnityEngine.Collider other)
     {
-        if (other.tag == PLAYER_TAG)
+        if (other.tag == PLAYER_TAG && !m_ascending)
         {
+            m_ascending = true;
             bool keyCollected = SaveDataManager.GetBool("prehistoric_key_has_been_collected");
             if (!keyCollected)
             {
@@ -42,8 +44,7 @@ public class Key : BaseBehaviour
                 }
             }
 
-            // The object is destroyed only once the ascend animation finishes, so it can still be
-            // hit again while that plays.
+            // The object is destroyed only once the ascend animation finishes.
             m_anim.PlayAnimation(
             ANIM_GIFTBOXASCEND,
             delegate

@@ -73,11 +73,12 @@ public class LevelProgressBar : MonoBehaviour
     }
 
 	/// <summary>
-	/// Only the labels are refreshed; the cached level data and plank count keep their values from
-	/// Start.
+	/// The new world's level data and labels are taken, and its tally starts from its start platform.
 	/// </summary>
 	private void GameEvents_SwappedWorlds()
 	{
+		m_level = MonoSingleton<LevelManager>.Instance.GetLevelData();
+		m_plankNumber = 0;
 		m_levelFrom.text = MonoSingleton<LevelManager>.Instance.levelNumber.ToString();
         m_levelTo.text = (MonoSingleton<LevelManager>.Instance.levelNumber + 1).ToString();
 	}

@@ -46,7 +46,7 @@ public class PlayerModel : BaseBehaviour
 			renderer.materials[index].SetColor ("_ColorMid", Color.black);
 			renderer.materials[index].SetColor ("_ColorTop", Color.black);
 			renderer.materials[index].SetFloat("_FogStartHeight", SILHOUETTE_FOG_HEIGHT);
-			renderer.materials [index].SetFloat ("_ForEndHeight", (SILHOUETTE_FOG_HEIGHT + 1));
+			renderer.materials [index].SetFloat ("_FogEndHeight", (SILHOUETTE_FOG_HEIGHT + 1));
 			renderer.materials [index].SetInt ("_ColorMask", 15);
 		}
 	}

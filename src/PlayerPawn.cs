@@ -413,6 +413,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 		}
 
 		heart.SetActive(false);
+		Destroy(heart);
 	}
 
 	public void Jump()

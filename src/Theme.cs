@@ -93,10 +93,10 @@ public class Theme : ScriptableObject {
 	}
 
 	/// <summary>
-	/// This applies the start values captured at the last Init, not the theme's target values.
+	/// This applies the theme's target values at once.
 	/// </summary>
 	public void ApplyInstant() {
-		ApplyAll(0f);
+		ApplyAll(1f);
 	}
 
 	/// <summary>

@@ -88,8 +88,8 @@ public class ThemeManager : MonoSingleton<ThemeManager> {
 
 		var startIndex = GetStartThemeIndex();
 
-		// Only the upper bound is checked. An index of -1 would throw.
-		if (themes != null && startIndex < themes.Count)
+		// An index outside the list, such as a saved -1, keeps the current theme.
+		if (themes != null && startIndex >= 0 && startIndex < themes.Count)
 			current = themes[startIndex];
 
 		m_startTheme = current;
@@ -107,7 +107,7 @@ public class ThemeManager : MonoSingleton<ThemeManager> {
 
 		var startIndex = GetStartThemeIndex();
 
-		if (themes != null && startIndex < themes.Count)
+		if (themes != null && startIndex >= 0 && startIndex < themes.Count)
 			current = themes[startIndex];
 
 		m_startTheme = current;
@@ -167,7 +167,7 @@ public class ThemeManager : MonoSingleton<ThemeManager> {
 	public void Reset() {
 		var startIndex = GetStartThemeIndex();
 
-		if (themes != null && startIndex < themes.Count)
+		if (themes != null && startIndex >= 0 && startIndex < themes.Count)
 			current = themes[startIndex];
 
 		m_startTheme = current;

@@ -23,6 +23,9 @@ namespace Game.Tests
             play.Game.Wait(1);
             Assert.True(play.Game.Click("LobbyScreen.OnPlayVersusAI"));
             play.Game.Wait(1);
+            // The board and the computer's misses are drawn at random: this seed draws LevelA, and
+            // a computer that lets each test's planks play out.
+            Random.InitState(4);
             Assert.True(play.Game.Click("LobbyScreen.OnSurfaceChoosedPressed"));
             play.Game.Wait(6);
             return play;

@@ -126,6 +126,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PlatformSizesAreDrawnByTheirWeights()
+        {
+            var play = Play.Run(Play.FIXED_PLATFORMS.Replace("\"smallPlatformProb\": 0", "\"smallPlatformProb\": 1"));
+            play.Planks(6);
+            var names = Object.FindObjectsOfType<Platform>().Select(platform => platform.name).ToList();
+            Assert.Contains("PlatformSMALL(Clone)", names);
+            Assert.Contains("PlatformMEDIUM(Clone)", names);
+            Assert.DoesNotContain("PlatformLARGE(Clone)", names);
+        }
+
+        [Fact]
         public void PlayingAgainClearsTheRunAndTheNextStartsFromTheFirstPlatform()
         {
             var play = Play.Run();

@@ -9,8 +9,8 @@ namespace Game.Tests
         [Fact]
         public void NewPlayerPlaysTheFirstTutorialThenTheGameSkipsIt()
         {
-            var play = new Play(Play.FIXED_PLATFORMS);
-            Assert.Equal("A", SaveDataManager.GetString(BucketABSettings.FTUE_AB_GROUP_KEY));
+            // A new player in tutorial group A.
+            var play = new Play(Play.FIXED_PLATFORMS, "s\tBUCKET_AB_GAME_SETTINGS\t{\"FTUE_AB\":\"A\"}\n");
             Assert.NotEqual("", SaveDataManager.GetString(BucketABSettings.AB_GROUP_KEY));
             Assert.True(play.Saw("[screen] GameplayScreen"));
 

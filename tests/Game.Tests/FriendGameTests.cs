@@ -59,7 +59,12 @@ namespace Game.Tests
 
             var play = new Play(Play.FIXED_PLATFORMS, Play.TUTORIAL_DONE);
             foreach (var line in (LOBBY + PLANKS + REMATCH + "wait 5").Split('\n'))
+            {
+                // This device hosts and draws the board at random: this seed draws LevelA.
+                if (line == "click LobbyScreen.OnSurfaceChoosedPressed")
+                    UnityEngine.Random.InitState(1);
                 play.Game.Execute(line);
+            }
             Assert.True(device.WaitForExit(30000));
             string[] theirs = otherOutput.Result.Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
 

@@ -86,5 +86,14 @@ namespace Game.Tests
             Assert.Equal("Intro", finish.GetComponentInChildren<UI.UIAnimator>().GetCurrentAnim());
             Assert.Equal(ThemeManager.Instance.themes.IndexOf(ThemeManager.Instance.current), SaveDataManager.GetInt("current_theme_index", -1));
         }
+
+        [Fact]
+        public void ASavedThemeIndexOutsideTheListKeepsTheCurrentTheme()
+        {
+            var play = new Play(Play.LEVELS, "s\tBUCKET_DEFAULT\t{\"tutorial_played\":true,\"current_theme_index\":-1}\n");
+            play.Game.Wait(1);
+            Assert.DoesNotContain(play.Lines, line => line.StartsWith("Exception"));
+            Assert.Contains(play.Lines, line => line.StartsWith("[theme] Meadow shown: "));
+        }
     }
 }

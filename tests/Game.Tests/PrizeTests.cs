@@ -128,7 +128,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANoAdsPurchaseThatSucceedsHidesTheButtonAndTurnsAdsOff()
+        public void ANoAdsPurchaseThatSucceedsHidesTheButtonTurnsAdsOffAndTheFreePrizeNeedsNoAd()
         {
             var play = new Play(PRIZES, Saved(""));
             play.Game.Wait(1);
@@ -139,6 +139,10 @@ namespace Game.Tests
             Assert.False(Shown("NoAds"));
             Core.Ads.AdsManager.Instance.TryToShowInterstitial("level_complete");
             Assert.DoesNotContain(play.Lines, line => line.StartsWith("[ads] interstitial"));
+
+            play.Game.Wait(3);
+            Core.Events.AdEvents.SendRewardAdAvailability(false);
+            Assert.Equal("FreePrizeActive", ((UI.UIAnimator)EngineHost.GetField(Object.FindObjectOfType<FreePrizeButton>(), "m_anim")).GetCurrentAnim());
         }
     }
 }

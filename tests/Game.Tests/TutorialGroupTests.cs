@@ -78,8 +78,9 @@ namespace Game.Tests
             var play = new Play(Play.FIXED_PLATFORMS);
             string id = PlayerHandler.Instance.GetPlayerID();
             Assert.False(string.IsNullOrEmpty(id));
-            Assert.True(play.Saw("[kanga] player created {\"FTUE_ABTEST_ID\":\"A\",\"id\":\"" + id + "\"}"));
-            Assert.Contains("\"FTUE_AB\":\"A\"", UnityEngine.PlayerPrefs.GetString("BUCKET_AB_GAME_SETTINGS"));
+            // The weighted draw at this seed gives group C.
+            Assert.True(play.Saw("[kanga] player created {\"FTUE_ABTEST_ID\":\"C\",\"id\":\"" + id + "\"}"));
+            Assert.Contains("\"FTUE_AB\":\"C\"", UnityEngine.PlayerPrefs.GetString("BUCKET_AB_GAME_SETTINGS"));
         }
     }
 }
