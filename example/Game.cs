@@ -104,7 +104,7 @@ namespace Example
             NetworkEvents.PlankDone += size => { Print("network", "opponent's plank done, size " + size.ToString("0.00", CultureInfo.InvariantCulture)); s_opponentPlank = false; };
             NetworkEvents.GameOver += player => Print("network", "game finished, winner player " + (player + 1));
             NetworkEvents.RematchRequested += () => Print("network", "rematch requested");
-            NetworkTransmitter.OnDataComepletelySent += (id, data) => Print("network", "map sent, " + data.Length + " bytes");
+            NetworkTransmitter.OnDataCompletelySent += (id, data) => Print("network", "map sent, " + data.Length + " bytes");
             NetworkTransmitter.OnDataCompletelyReceived += (id, data) => Print("network", "map received, " + data.Length + " bytes");
             UIEvents.XPRewardOpened += () => Print("event", "reward opened");
             UIEvents.XPRewardEquip += category => Print("event", "reward equipped: " + category);
@@ -122,7 +122,7 @@ namespace Example
         private static string Trail()
         {
             Vector3 player = Gameplay.Instance.GetPlayerPawn().GetPosition();
-            var animals = UnityEngine.Object.FindObjectsOfType<FollowController>().Where(animal => animal.GetTargetPlatfrom() != null)
+            var animals = UnityEngine.Object.FindObjectsOfType<FollowController>().Where(animal => animal.GetTargetPlatform() != null)
                 .Select(animal => animal.GetName() + " " + Vector3.Distance(animal.GetPosition(), player).ToString("0.0", CultureInfo.InvariantCulture));
             return animals.Any() ? " (trail: " + string.Join(", ", animals) + ")" : "";
         }

@@ -133,7 +133,7 @@ public class ARSurfaceDetection : BaseBehaviour
         }
     }
 
-    private bool CheckWorldPointCollision (Vector3 worldPoint, string currentAnchoId)
+    private bool CheckWorldPointCollision (Vector3 worldPoint, string currentAnchorId)
     {
         // Corners are projected to viewport coordinates, the same 0..1 range as the center hit at
         // 0.5, 0.5.
@@ -154,7 +154,7 @@ public class ARSurfaceDetection : BaseBehaviour
             foreach (var hitResult in hitResults)
             {
                 var anchor = hitResult.anchorIdentifier;
-                if (anchor == currentAnchoId)
+                if (anchor == currentAnchorId)
                 {
                     return true;
                 }

@@ -136,7 +136,7 @@ public class CrossPromotion : RequestBaseBehaviour
     {
     }
 
-    public void PressedAdd()
+    public void PressedAd()
     {
     }
 

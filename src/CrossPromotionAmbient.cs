@@ -18,7 +18,7 @@ public class CrossPromotionAmbient : BaseBehaviour {
 
     public void PressedButton()
     {
-        m_crossPromotion.PressedAdd();
+        m_crossPromotion.PressedAd();
         string name = m_crossPromotion.GetCurrentAdAnalyticName();
         var analyticsParams = new List<Dispatcher.Param>();
         analyticsParams.Add(new Dispatcher.Param("name", name));

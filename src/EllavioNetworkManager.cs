@@ -39,7 +39,7 @@ public class EllavioNetworkManager : NetworkManager
         get => s_peerId;
     }
 
-    private bool m_conected;
+    private bool m_connected;
     private bool m_open;
     [SerializeField] private int m_requiredPlayers = 2;
     private static string s_peerId;
@@ -117,7 +117,7 @@ public class EllavioNetworkManager : NetworkManager
     {
         m_players = 0;
         m_counted.Clear();
-        m_conected = false;
+        m_connected = false;
         m_open = false;
         m_imHost = false;
         m_client = null;
@@ -142,7 +142,7 @@ public class EllavioNetworkManager : NetworkManager
 
     public void SendBytesToClients(int transmissionId, byte[] data)
     {
-        if(m_conected && m_imHost && m_networkTransmitter != null)
+        if(m_connected && m_imHost && m_networkTransmitter != null)
         {
             m_networkTransmitter.SendBytesToClients(transmissionId,data);
         }
@@ -247,7 +247,7 @@ public class EllavioNetworkManager : NetworkManager
         yield return new WaitForSeconds(0.5f);
 
         m_open = true;
-        m_conected = true;
+        m_connected = true;
         m_client = StartHost();
 
         if (m_client != null)
@@ -264,7 +264,7 @@ public class EllavioNetworkManager : NetworkManager
             // A failed StartHost rolls the flags back. The search coroutine has already been
             // stopped, though.
             m_open = false;
-            m_conected = false;
+            m_connected = false;
         }
 
     }
@@ -345,13 +345,13 @@ public class EllavioNetworkManager : NetworkManager
 
     void Update()
     {
-        if (m_conected)
+        if (m_connected)
         {
             // Once connected, a dropped client link is reported once as a communication error, and
-            // m_conected is cleared.
+            // m_connected is cleared.
             if (!client.isConnected)
             {
-                m_conected = false;
+                m_connected = false;
                 NetworkEvents.SendEventCommunicationError();
             }
         }
@@ -362,7 +362,7 @@ public class EllavioNetworkManager : NetworkManager
     {
        
         base.OnClientConnect(conn);
-        m_conected = true;
+        m_connected = true;
 
         m_messenger.RegisterClientMessages();
         NetworkEvents.SendEventPlayerConnected();
@@ -452,7 +452,7 @@ public class EllavioNetworkManager : NetworkManager
     private IEnumerator TryToBecomeHost()
     {
         // Both loops end when a connection is made, so discovery bookkeeping stops during play.
-        while (!m_conected)
+        while (!m_connected)
         {
             yield return new WaitForSeconds(BECOME_HOST_TIME);
 
@@ -467,7 +467,7 @@ public class EllavioNetworkManager : NetworkManager
 
     private IEnumerator CleanHostCandidateList()
     {
-        while (!m_conected)
+        while (!m_connected)
         {
             // Expired ids are collected first, because removing entries while enumerating the
             // dictionary throws.

@@ -189,7 +189,7 @@ public class FollowController : BaseBehaviour, IFollowTarget
       var player = MonoSingleton<Gameplay>.Instance.GetPlayerPawn();
       // Read before the hop so the animal heads for the platform the player was aiming at when it
       // was freed.
-      var currentPlatform = player.GetTargetPlatfrom();
+      var currentPlatform = player.GetTargetPlatform();
 
 
       player.ShowLove(this);
@@ -306,7 +306,7 @@ public class FollowController : BaseBehaviour, IFollowTarget
 
       if (m_state.nextPlatform == null)
       {
-        m_state.nextPlatform = m_state.target.GetTargetPlatfrom();
+        m_state.nextPlatform = m_state.target.GetTargetPlatform();
       }
 
       // Hysteresis: a standing animal waits until the gap passes distance plus leash, but a
@@ -356,7 +356,7 @@ public class FollowController : BaseBehaviour, IFollowTarget
 
 
 
-        m_state.nextPlatform = m_state.target.GetTargetPlatfrom();
+        m_state.nextPlatform = m_state.target.GetTargetPlatform();
       }
 
       if (!m_isWalking)
@@ -374,7 +374,7 @@ public class FollowController : BaseBehaviour, IFollowTarget
     }
   }
 
-  public Transform GetTargetPlatfrom()
+  public Transform GetTargetPlatform()
   {
     return m_state.nextPlatform;
   }

@@ -71,7 +71,7 @@ public class FreePrizeButton : BaseBehaviour
 
         EvrarioEvents.GameSettingsUpdated += Init;
 
-        AdEvents.RewardAdAvailability += HandleAdAvaliability;
+        AdEvents.RewardAdAvailability += HandleAdAvailability;
 
         GameEvents.NoAdsBought += NoAdsBought;
 
@@ -86,7 +86,7 @@ public class FreePrizeButton : BaseBehaviour
 
         EvrarioEvents.GameSettingsUpdated -= Init;
 
-        AdEvents.RewardAdAvailability -= HandleAdAvaliability;
+        AdEvents.RewardAdAvailability -= HandleAdAvailability;
 
         GameEvents.NoAdsBought -= NoAdsBought;
 
@@ -97,7 +97,7 @@ public class FreePrizeButton : BaseBehaviour
     /// Only the ready state changes look with ad availability, and only while the prize needs an ad;
     /// an inactive button keeps its countdown animation.
     /// </summary>
-    private void HandleAdAvaliability(bool available = true)
+    private void HandleAdAvailability(bool available = true)
     {
         if (m_isActive)
         {
@@ -222,7 +222,7 @@ public class FreePrizeButton : BaseBehaviour
             m_anim.PlayAnimation(!m_isActive ? ANIM_FREEPRIZEINACTIVE : ANIM_FREEPRIZEACTIVE);
             // Passing true lets the ad check decide whether the ready state shows as active or
             // empty.
-            HandleAdAvaliability(true);
+            HandleAdAvailability(true);
         }
 
         SetCorrectTextColour();
@@ -264,7 +264,7 @@ public class FreePrizeButton : BaseBehaviour
         if (m_anim != null)
         {
             m_anim.PlayAnimation(!m_isActive ? ANIM_FREEPRIZEINACTIVE : ANIM_FREEPRIZEACTIVE);
-            HandleAdAvaliability(true);
+            HandleAdAvailability(true);
         }
     }
 

@@ -59,7 +59,7 @@ public class FTUE1 : MonoSingleton<FTUE1>
     {
         base.Awake();
 
-        EvrarioEvents.GameSettingsUpdated += HandleRecievedGameSettings;
+        EvrarioEvents.GameSettingsUpdated += HandleReceivedGameSettings;
     }
 
     protected override void Start()
@@ -119,13 +119,13 @@ public class FTUE1 : MonoSingleton<FTUE1>
     {
         base.OnDestroy();
 
-        EvrarioEvents.GameSettingsUpdated -= HandleRecievedGameSettings;
+        EvrarioEvents.GameSettingsUpdated -= HandleReceivedGameSettings;
     }
 
 
 
 
-    private void HandleRecievedGameSettings()
+    private void HandleReceivedGameSettings()
     {
     }
 

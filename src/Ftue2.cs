@@ -57,7 +57,7 @@ public class FTUE2 : MonoSingleton<FTUE2>
     {
         base.Awake();
 
-        EvrarioEvents.GameSettingsUpdated += HandleRecievedGameSettings;
+        EvrarioEvents.GameSettingsUpdated += HandleReceivedGameSettings;
     }
 
     protected override void Start()
@@ -128,13 +128,13 @@ public class FTUE2 : MonoSingleton<FTUE2>
     {
         base.OnDestroy();
 
-        EvrarioEvents.GameSettingsUpdated -= HandleRecievedGameSettings;
+        EvrarioEvents.GameSettingsUpdated -= HandleReceivedGameSettings;
     }
 
 
 
 
-    private void HandleRecievedGameSettings()
+    private void HandleReceivedGameSettings()
     {
     }
 

@@ -472,7 +472,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         return -m_failDist;
     }
 
-    public float GetPlatformDistanceForAnalytcs()
+    public float GetPlatformDistanceForAnalytics()
     {
         return m_platformDistance;
     }
@@ -715,7 +715,7 @@ public class Gameplay : MonoSingleton<Gameplay>
     void StartNewTheme()
     {
         m_isFirstPlatformInTheme = true;
-        StartCoroutine(ThemeManager.Instance.GoToNextContitional(GetThemeProgression));
+        StartCoroutine(ThemeManager.Instance.GoToNextConditional(GetThemeProgression));
     }
 
     public float GetPlankProgression()
@@ -1264,7 +1264,7 @@ public class Gameplay : MonoSingleton<Gameplay>
     void PlayFallingSound()
     {
         var selectedEquip = SaveDataManager.GetString("player_equipped_category", "playermodel");
-        var animalSkin = (PlayerModelAccessor)(object) InventoryItemThemeManager.Instance.GetCurrentlyEquippeditemFromCatagory(selectedEquip);
+        var animalSkin = (PlayerModelAccessor)(object) InventoryItemThemeManager.Instance.GetCurrentlyEquippedItemFromCategory(selectedEquip);
         List<AudioClipReference> sounds = new List<AudioClipReference>();
 
         int clipsToConvert = animalSkin.fallingSounds.Length;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public interface IFollowTarget
 {
-    Transform GetTargetPlatfrom();
+    Transform GetTargetPlatform();
 
     Vector3 GetPosition();
 }

@@ -41,7 +41,7 @@ public class InventoryItemThemeManager : MonoSingleton<InventoryItemThemeManager
         return m_accessors.Find(a => a.clientID == clientID);
     }
 
-    public InventoryItemAccessor GetCurrentlyEquippeditemFromCatagory(string category)
+    public InventoryItemAccessor GetCurrentlyEquippedItemFromCategory(string category)
     {
         string id = SaveDataManager.GetString(EQUIPPED_KEY + category, ABGameSettings.Instance.GetDefaultPlayerModelID());
         return GetItemInformation(id);

@@ -47,7 +47,7 @@ public class LobbyScreen : UI.Screen
     [SerializeField]
 	private Text m_colourText;
 
-	private EllavioNetworkManager m_netWorkManager;
+	private EllavioNetworkManager m_networkManager;
 	private Text m_chooseARGameAreaButtonText;
 
 	private bool m_playingVersusBot;
@@ -78,8 +78,8 @@ public class LobbyScreen : UI.Screen
 		NetworkEvents.MapTransformReceived += HandleMapInfoReceived;
 		NetworkEvents.MapSyncDone += HandleMapSyncDone;
 
-		AREvents.SurfaceLost += HandkeARSurfaceLost;
-		AREvents.SurfaceDetected += HandkeARSurfaceDetected;
+		AREvents.SurfaceLost += HandleARSurfaceLost;
+		AREvents.SurfaceDetected += HandleARSurfaceDetected;
 
 		m_playingVersusBot = false;
 		m_chooseARGameAreaButtonText = m_chooseARGameAreaButton.GetComponentInChildren<Text>(true);
@@ -115,7 +115,7 @@ public class LobbyScreen : UI.Screen
         }
     }
 
-	private void GotToStateSearchOpponent()
+	private void GoToStateSearchOpponent()
     {
 		InitNetwork();
         m_userFeedback.text = TextManager.Get("ARLobby.SearchingPlayers");
@@ -130,12 +130,12 @@ public class LobbyScreen : UI.Screen
 		if(NetworkManager.singleton == null)
 		{
 			GameObject net = Instantiate(m_netWorkModel);
-			m_netWorkManager = net.GetComponent<EllavioNetworkManager>();
+			m_networkManager = net.GetComponent<EllavioNetworkManager>();
 		}
 		else
 		{
-			m_netWorkManager = NetworkManager.singleton as EllavioNetworkManager;
-			m_netWorkManager.Restart();
+			m_networkManager = NetworkManager.singleton as EllavioNetworkManager;
+			m_networkManager.Restart();
 		}
 
 		m_debugState.text = "Connecting";
@@ -166,8 +166,8 @@ public class LobbyScreen : UI.Screen
 		NetworkEvents.MapTransformReceived -= HandleMapInfoReceived;
 		NetworkEvents.MapSyncDone -= HandleMapSyncDone;
 
-		AREvents.SurfaceLost -= HandkeARSurfaceLost;
-		AREvents.SurfaceDetected -= HandkeARSurfaceDetected;
+		AREvents.SurfaceLost -= HandleARSurfaceLost;
+		AREvents.SurfaceDetected -= HandleARSurfaceDetected;
 
 		// Transmitter handlers are removed only while a transfer is still pending; the completion
 		// handlers remove them themselves.
@@ -179,7 +179,7 @@ public class LobbyScreen : UI.Screen
 
 		if(m_sendingMap)
 		{
-			NetworkTransmitter.OnDataComepletelySent -= MapSent;
+			NetworkTransmitter.OnDataCompletelySent -= MapSent;
 			NetworkTransmitter.OnDataFragmentSent -= MapFragmentSent;
 		}
 	}
@@ -195,9 +195,9 @@ public class LobbyScreen : UI.Screen
 		m_debugState.text = "Ready";
 
 		// The host places and maps the play area; the other device waits to receive the map.
-		if(m_netWorkManager.ImHost)
+		if(m_networkManager.ImHost)
 		{
-			GotoStateARSearchLoaction();
+			GoToStateARSearchLocation();
 		}
 		else
 		{
@@ -239,13 +239,13 @@ public class LobbyScreen : UI.Screen
 	void Update()
 	{
 		// Debug text is refreshed only while its label is visible.
-		if(m_netWorkManager != null && m_debugData != null && m_debugData.gameObject.activeInHierarchy)
+		if(m_networkManager != null && m_debugData != null && m_debugData.gameObject.activeInHierarchy)
 		{
-			m_debugData.text = m_netWorkManager.GetUserCount() +" | "+ m_netWorkManager.GetMatchingServerData();
+			m_debugData.text = m_networkManager.GetUserCount() +" | "+ m_networkManager.GetMatchingServerData();
 		}
 	}
 
-	void GotoStateARSearchLoaction()
+	void GoToStateARSearchLocation()
     {
     	Core.Utils.MonoSingleton<ARManager>.Instance.ActivateAR(true);
 		Core.Utils.MonoSingleton<ARManager>.Instance.StartSession(null);
@@ -267,13 +267,13 @@ public class LobbyScreen : UI.Screen
     	m_moveAround.GetComponentInChildren<Text>().text = TextManager.Get("ARLobby.MapGreen");
     }
 
-    void HandkeARSurfaceLost()
+    void HandleARSurfaceLost()
     {
 		m_chooseARGameAreaButton.interactable = false;
 		m_chooseARGameAreaButtonText.text = TextManager.Get("ARLobby.ButtonSearch");
     }
 
-    void HandkeARSurfaceDetected()
+    void HandleARSurfaceDetected()
 	{
 		// Stops the delayed move-around prompt so it cannot reappear or overwrite the text once a
 		// surface is found.
@@ -353,7 +353,7 @@ public class LobbyScreen : UI.Screen
 			case ARMapArea.MappingState.DONE:
 			// The map is sent only once mapping reports DONE, so the client never gets a partial
 			// map.
-			GotoSenddingMap();
+			GoToSendingMap();
 			m_debugState.text = "MAPPED AR MAP";
 			break;
 		}
@@ -379,7 +379,7 @@ public class LobbyScreen : UI.Screen
 		m_debugState.text = "Waiting map";
 	}
 
-	void GotoSenddingMap()
+	void GoToSendingMap()
 	{
 		m_moveAround.SetActive(false);
 		m_userFeedback.text = TextManager.Get("ARLobby.Sync");
@@ -388,11 +388,11 @@ public class LobbyScreen : UI.Screen
 
 		// Sent as one transfer; progress and completion arrive through the transmitter events
 		// below.
-		m_netWorkManager.SendBytesToClients(0, data);
+		m_networkManager.SendBytesToClients(0, data);
 		
 		// Tells OnDestroy to remove these handlers if the screen closes before sending ends.
 		m_sendingMap = true;
-		NetworkTransmitter.OnDataComepletelySent += MapSent;
+		NetworkTransmitter.OnDataCompletelySent += MapSent;
 		NetworkTransmitter.OnDataFragmentSent += MapFragmentSent;
 		m_debugState.text = "Sending map...";
 	}
@@ -400,27 +400,27 @@ public class LobbyScreen : UI.Screen
 	bool m_waitingMap;
 	bool m_sendingMap;
 
-	void MapSent(int trasmissionId, byte[] data)
+	void MapSent(int transmissionId, byte[] data)
 	{
 		m_sendingMap = false;
-		NetworkTransmitter.OnDataComepletelySent -= MapSent;
+		NetworkTransmitter.OnDataCompletelySent -= MapSent;
 		NetworkTransmitter.OnDataFragmentSent -= MapFragmentSent;
 
 		m_debugState.text="Map sent";
 		GoToWaitingFriendMapSyncState();
 	}
 
-	void MapFragmentSent(int trasmissionId, byte[] data)
+	void MapFragmentSent(int transmissionId, byte[] data)
 	{
-		m_debugState.text = "Map  fragemnt sent " + trasmissionId;
+		m_debugState.text = "Map  fragemnt sent " + transmissionId;
 	}
 
-	void MapFragmentReceived(int trasmissionId, byte[] data)
+	void MapFragmentReceived(int transmissionId, byte[] data)
 	{
-		m_debugState.text = "received map fragment "+trasmissionId;
+		m_debugState.text = "received map fragment "+transmissionId;
 	}
 
-	void MapReceived(int trasmissionId, byte[] data)
+	void MapReceived(int transmissionId, byte[] data)
 	{
 		m_waitingMap = false;
 		NetworkTransmitter.OnDataCompletelyReceived -= MapReceived;
@@ -447,7 +447,7 @@ public class LobbyScreen : UI.Screen
 	        ARWorldMap map = ARWorldMap.SerializeFromByteArray(data);
 			Core.Utils.MonoSingleton<ARManager>.Instance.SyncMap(map, SyncMapCallback);
 
-			m_debugState.text = "Map received "+trasmissionId;
+			m_debugState.text = "Map received "+transmissionId;
 		}
 	}
 
@@ -522,7 +522,7 @@ public class LobbyScreen : UI.Screen
 		}
 		else
 		{
-			GotoStateARSearchLoaction();
+			GoToStateARSearchLocation();
 		}
 	}
 	
@@ -548,7 +548,7 @@ public class LobbyScreen : UI.Screen
         {
         	m_wifiTip.gameObject.SetActive(true);
 			m_chooseMode.SetActive(false);
-	        GotToStateSearchOpponent();
+	        GoToStateSearchOpponent();
         }
         else
         {

@@ -223,7 +223,7 @@ public class NetworkMessenger : BaseBehaviour
         }
     }
 
-    private void HandleDisconnection(NetworkMessage messgae)
+    private void HandleDisconnection(NetworkMessage message)
     {
     }
 }

@@ -15,7 +15,7 @@ public class NetworkTransmitter : NetworkBehaviour
 
     public delegate void TransmissionEvent(int transmissionId, byte[] data);
 
-    public static event TransmissionEvent OnDataComepletelySent;
+    public static event TransmissionEvent OnDataCompletelySent;
     public static event TransmissionEvent OnDataFragmentSent;
     public static event TransmissionEvent OnDataFragmentReceived;
     public static event TransmissionEvent OnDataCompletelyReceived;
@@ -65,7 +65,7 @@ public class NetworkTransmitter : NetworkBehaviour
             yield return null;
         }
 
-        OnDataComepletelySent?.Invoke(transmissionId, data);
+        OnDataCompletelySent?.Invoke(transmissionId, data);
     }
 
     private void HandleFragment(NetworkMessage netMsg)

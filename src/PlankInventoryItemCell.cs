@@ -18,7 +18,7 @@ public class PlankInventoryItemCell : InventoryItemCellBase
     [SerializeField] private Image m_freeCellSilouhetteImage;
     [SerializeField] private GameObject m_freeForRetentionObject;
 
-    private bool m_unLocked;
+    private bool m_unlocked;
     private InventoryItem m_invItem;
 
     public override void Config(InventoryItem item, bool watchVideoToEquip = false)
@@ -27,28 +27,28 @@ public class PlankInventoryItemCell : InventoryItemCellBase
         // The cast must succeed; a null accessor would throw on the isDefault check below.
         m_accessor = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item.clientID) as PlayerModelAccessor;
 
-        m_unLocked = MonoSingleton<InventoryItemManager>.Instance.GetPlayerInventoryQuantityOfInventoryItem(item) >= 1;
+        m_unlocked = MonoSingleton<InventoryItemManager>.Instance.GetPlayerInventoryQuantityOfInventoryItem(item) >= 1;
 
         m_freeForRetentionObject.SetActive(false);
         // Default items count as unlocked even when the player holds none of them.
-        if (!m_unLocked && m_accessor.isDefault)
+        if (!m_unlocked && m_accessor.isDefault)
         {
-            m_unLocked = true;
+            m_unlocked = true;
         }
 
-        // Base Config runs after m_unLocked is decided but before the images are set, so the code
+        // Base Config runs after m_unlocked is decided but before the images are set, so the code
         // below overrides what the base sets up.
         base.Config(item, watchVideoToEquip);
 
         m_lockedImage.sprite = m_accessor.displayImage;
-        m_image.gameObject.SetActive(m_unLocked);
-        m_lockedImage.gameObject.SetActive(!m_unLocked);
+        m_image.gameObject.SetActive(m_unlocked);
+        m_lockedImage.gameObject.SetActive(!m_unlocked);
 
         m_freeCellSilouhetteImage.sprite = m_accessor.displayImage;
         m_freeCellSilouhetteImage.gameObject.SetActive(false);
 
 
-        if (!m_unLocked)
+        if (!m_unlocked)
         {
             PlankServerObjects.PlankGameSettings settings = PlankGameSettingsManager.Instance.GetGameSettings();
 
@@ -73,9 +73,9 @@ public class PlankInventoryItemCell : InventoryItemCellBase
             OnCellPressed();
             MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.INVENTORY_ITEM_SELECTED, 2, 1f);
             // The second argument is true when the item is locked.
-            GameEvents.SendSelectedItemEvent(m_accessor, !m_unLocked);
+            GameEvents.SendSelectedItemEvent(m_accessor, !m_unlocked);
 
-            if (m_unLocked)
+            if (m_unlocked)
             {
                 UIEvents.SendItemEquipped(m_accessor);
             }
@@ -83,7 +83,7 @@ public class PlankInventoryItemCell : InventoryItemCellBase
             PlankServerObjects.PlankGameSettings settings = PlankGameSettingsManager.Instance.GetGameSettings();
 
             // Default giveaway items also reach this popup, because the check looks at quantity,
-            // not m_unLocked.
+            // not m_unlocked.
             if (m_invItem.groupId == settings.customisationSettings.retentionGiveAwayGroupName && MonoSingleton<InventoryItemManager>.Instance.GetPlayerInventoryQuantityOfInventoryItem(m_invItem) == 0)
             {
                 PopupBase.ShowPopup<PopupRetentionItemLocked>("Prefabs/Popups/RetentionItemLockedPopup", null).Init(m_invItem);

@@ -83,7 +83,7 @@ public class Platform : PlatformBase
                 int currentLevel = MonoSingleton<XPManager>.Instance.GetLevel();
                 int animalSoFar = MonoSingleton<TrailController>.Instance.NumberOfAnimalsInTrail();
                 int playSessionsSoFar = SaveDataManager.GetInt("sessions_played");
-                int attempsSoFar = SaveDataManager.GetInt("sessions_without_new_animal");
+                int attemptsSoFar = SaveDataManager.GetInt("sessions_without_new_animal");
 
                 //Check all conditions are met
                 if (settings.prehistoricWorldSettings.xpLevelUsedForPrehistoricUnlock)
@@ -92,7 +92,7 @@ public class Platform : PlatformBase
                 }
                 else
                 {
-                    allConditionsMet = playSessionsSoFar >= playSessions && attempsSoFar >= attemptsWithoutNew && animalSoFar >= animalsNeeded;
+                    allConditionsMet = playSessionsSoFar >= playSessions && attemptsSoFar >= attemptsWithoutNew && animalSoFar >= animalsNeeded;
                 }
             }            
 

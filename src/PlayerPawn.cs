@@ -125,7 +125,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 	private void SetModelToCurrent()
 	{
 		string currentlyEquippedCategory = SaveDataManager.GetString("player_equipped_category", PLAYER_MODEL_CATEGORY);
-		m_accessor = (PlayerModelAccessor)MonoSingleton<InventoryItemThemeManager>.Instance.GetCurrentlyEquippeditemFromCatagory(currentlyEquippedCategory);
+		m_accessor = (PlayerModelAccessor)MonoSingleton<InventoryItemThemeManager>.Instance.GetCurrentlyEquippedItemFromCategory(currentlyEquippedCategory);
 		SetModel(m_accessor, false);
 	}
 
@@ -288,7 +288,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 	private void PlayTurningSound()
 	{
 		string currentlyEquippedCategory = SaveDataManager.GetString("player_equipped_category", PLAYER_MODEL_CATEGORY);
-		PlayerModelAccessor currentAccessor = (PlayerModelAccessor)MonoSingleton<InventoryItemThemeManager>.Instance.GetCurrentlyEquippeditemFromCatagory(currentlyEquippedCategory);
+		PlayerModelAccessor currentAccessor = (PlayerModelAccessor)MonoSingleton<InventoryItemThemeManager>.Instance.GetCurrentlyEquippedItemFromCategory(currentlyEquippedCategory);
 
 		List<AudioClipReference> clipsFilteredForNulls = new List<AudioClipReference> ();
 
@@ -448,7 +448,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 		m_rigidBody.isKinematic = true;
 	}
 
-	public Transform GetTargetPlatfrom()
+	public Transform GetTargetPlatform()
 	{
 		return m_targetPlatform;
 	}

@@ -154,14 +154,14 @@ public class ThemeManager : MonoSingleton<ThemeManager> {
 		else return GoToTheme(themes[index + 1], time);
 	}
 
-	public IEnumerator GoToNextContitional(Func<float> condition) {
+	public IEnumerator GoToNextConditional(Func<float> condition) {
 		if (themes == null || themes.Count < 1)
 			return null;
 
 		int index = themes.IndexOf(current);
 		if (index < 0 || index >= themes.Count - 1)
-			return GoToThemeContitional(themes[0], condition);
-		else return GoToThemeContitional(themes[index + 1], condition);
+			return GoToThemeConditional(themes[0], condition);
+		else return GoToThemeConditional(themes[index + 1], condition);
 	}
 
 	public void Reset() {
@@ -187,7 +187,7 @@ public class ThemeManager : MonoSingleton<ThemeManager> {
 	/// <summary>
 	/// Like GoToTheme, this only builds the enumerator; the caller has to start it.
 	/// </summary>
-	public IEnumerator GoToThemeContitional(Theme theme, Func<float> condition) {
+	public IEnumerator GoToThemeConditional(Theme theme, Func<float> condition) {
 		current = theme;
 		m_activeCoroutine = theme.ApplyConditional(condition);
 		return m_activeCoroutine;

@@ -97,7 +97,7 @@ namespace Game.Tests
             play.Game.Wait(1);
             play.Game.Click("PlankInventoryItemCell.OnPressed", "2");
             play.Start();
-            Assert.Equal("player_model_panda", InventoryItemThemeManager.Instance.GetCurrentlyEquippeditemFromCatagory(PlayerPawn.PLAYER_MODEL_CATEGORY).clientID);
+            Assert.Equal("player_model_panda", InventoryItemThemeManager.Instance.GetCurrentlyEquippedItemFromCategory(PlayerPawn.PLAYER_MODEL_CATEGORY).clientID);
             Assert.Equal("panda(Clone)", Gameplay.Instance.GetPlayerPawn().GetComponentInChildren<PlayerModel>().name);
         }
 

@@ -61,7 +61,7 @@ namespace Game.Tests
             Theme desert = Named("Desert");
             ThemeProperty fog = Target(desert, ThemeProperty.Type.FLOAT);
             float progress = 0.5f;
-            ThemeManager.Instance.StartCoroutine(ThemeManager.Instance.GoToThemeContitional(desert, () => progress));
+            ThemeManager.Instance.StartCoroutine(ThemeManager.Instance.GoToThemeConditional(desert, () => progress));
             var game = new Example.Game();
             game.Wait(0.1f);
             Assert.Equal(0.2f, fog.GetFloat(), 3);

@@ -68,7 +68,7 @@ namespace Game.Tests
         public void TheABGroupGivesTheCharacterANewPlayerStartsWith()
         {
             new Play(Play.FIXED_PLATFORMS, Groups("{\"FTUE_AB\":\"A\",\"AB_GROUP_KEY\":\"B\"}"));
-            Assert.Equal("player_model_panda", InventoryItemThemeManager.Instance.GetCurrentlyEquippeditemFromCatagory(PlayerPawn.PLAYER_MODEL_CATEGORY).clientID);
+            Assert.Equal("player_model_panda", InventoryItemThemeManager.Instance.GetCurrentlyEquippedItemFromCategory(PlayerPawn.PLAYER_MODEL_CATEGORY).clientID);
             Assert.Equal("panda(Clone)", Gameplay.Instance.GetPlayerPawn().GetComponentInChildren<PlayerModel>().name);
         }
 
