@@ -216,7 +216,7 @@ public class ARPlayerPawn : Core.Utils.BaseBehaviour
 
             if(ARGameplay.s_gameType == ARGameplay.GameType.MULTIPLAYER && m_info.isLocal)
             {
-                NetworkMessenger.SendNetworkMessage(350, new PlankMessage());
+                NetworkMessenger.SendNetworkMessage(NetworkMessenger.PLANK_STARTED, new PlankMessage());
             }
         }
     }

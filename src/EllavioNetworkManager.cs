@@ -408,9 +408,9 @@ public class EllavioNetworkManager : NetworkManager
             if (m_players >= m_requiredPlayers)
             {
                 m_open = false;
-                // Message id 100 tells every client the room is full. The transmitter is then
+                // GAME_READY tells every client the room is full. The transmitter is then
                 // spawned once, on the connection that completes the room.
-                NetworkServer.SendToAll(100, new EmptyMessage());
+                NetworkServer.SendToAll(NetworkMessenger.GAME_READY, new EmptyMessage());
 
                 m_networkTransmitter =  GameObject.Instantiate<NetworkTransmitter>(m_networkTransmitterModel);
                 NetworkServer.Spawn(m_networkTransmitter.gameObject);

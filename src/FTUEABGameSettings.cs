@@ -66,7 +66,7 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
 
     private void LoadData()
     {
-        string realABTestString = SaveDataManager.GetString("FTUE_AB");
+        string realABTestString = SaveDataManager.GetString(BucketABSettings.FTUE_AB_GROUP_KEY);
 
         bool isEmpty = string.IsNullOrEmpty(realABTestString);
         if (!isEmpty)
@@ -83,12 +83,12 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
 
     private void SaveData()
     {
-        SaveDataManager.SetString("FTUE_AB", m_currentGroup.m_name);
+        SaveDataManager.SetString(BucketABSettings.FTUE_AB_GROUP_KEY, m_currentGroup.m_name);
     }
 
     private bool HasAlreadyBeenGivenAGroup()
     {
-        string realABTestString = SaveDataManager.GetString("FTUE_AB");
+        string realABTestString = SaveDataManager.GetString(BucketABSettings.FTUE_AB_GROUP_KEY);
 
         bool isEmpty = string.IsNullOrEmpty(realABTestString);
         return !isEmpty;

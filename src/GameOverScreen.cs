@@ -8,14 +8,14 @@ public class GameOverScreen : UI.Screen
 {
     public void OnContinuePressed()
     {
-        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, AudioChannels.CHANNEL_SFX, 1f);
         UI.ScreenManager.Instance.PopScreen();
         GameEvents.SendContinueEvent();
     }
 
     public void OnPlayAgainPressed()
     {
-        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, AudioChannels.CHANNEL_SFX, 1f);
         GameEvents.SendGameOverEvent();
         GameEvents.SendResetEvent();
         PlankScreenManager.ReplaceScreen(ScreenID.START_SCREEN);

@@ -256,7 +256,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
         int numPlanksMade = 0;
         FTUE.Instance.UpdateTutorialState(FTUEConstants.TUTORIAL_STATES.MAKE_PLANK_TEXT_DOWN);
-        while(FTUE.Instance.GetActive(0))
+        while(FTUE.Instance.GetActive(FTUE.FTUE1_ID))
         {
             m_ftueMouseDown = true;
             if (numPlanksMade >= ftueSettings.planksBeforePlayButton)
@@ -558,9 +558,9 @@ public class Gameplay : MonoSingleton<Gameplay>
             m_activePlatform = m_nextPlatform;
         }
 
-        // During tutorial 2 the platform count does not advance, and the type comes from tutorial
-        // settings.
-        if (!FTUE.Instance.GetActive(2))
+        // During either tutorial the platform count does not advance, and the type comes from
+        // tutorial settings.
+        if (!FTUE.Instance.GetActive(FTUE.FTUEBOTH_ID))
         {
             ++m_numPlatforms;
             prefab = GetPlatformPrefab();
@@ -603,7 +603,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         }
 
         float multiplier;
-        if (FTUE.Instance.GetActive(0))
+        if (FTUE.Instance.GetActive(FTUE.FTUE1_ID))
         {
             multiplier = ftueSettings.distanceBetweenPlatforms;
         }
@@ -627,7 +627,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
         // The helper-line popup shows only until its tutorial is completed. In level mode it is
         // tied to a level number, otherwise to a platform count.
-        if (!FTUE.Instance.GetActive(2) && !SaveDataManager.GetBool("helper_line_tutorial_complete", false))
+        if (!FTUE.Instance.GetActive(FTUE.FTUEBOTH_ID) && !SaveDataManager.GetBool("helper_line_tutorial_complete", false))
         {
             if(gameSettings.levelSettings.enabled)
             {
@@ -651,8 +651,8 @@ public class Gameplay : MonoSingleton<Gameplay>
         }
 
         // A new theme starts every m_numPlatformsBeforeNewTheme platforms, and never during
-        // tutorial 2.
-        if (m_numPlatforms % m_numPlatformsBeforeNewTheme == 0 && !FTUE.Instance.GetActive(2))
+        // either tutorial.
+        if (m_numPlatforms % m_numPlatformsBeforeNewTheme == 0 && !FTUE.Instance.GetActive(FTUE.FTUEBOTH_ID))
         {
             StartNewTheme();
         }
@@ -847,14 +847,14 @@ public class Gameplay : MonoSingleton<Gameplay>
     private void StartLadderAudioLoops()
     {
         // Add ladder noise here as well.
-        AudioManager.Instance.Play(AudioClips.LADDER, 3, 0, true, true, null, gameObject);
-        AudioManager.Instance.Play(AudioClips.LADDER_PITCHUP, 7, 0, true, true, null, gameObject);
+        AudioManager.Instance.Play(AudioClips.LADDER, AudioChannels.CHANNEL_LADDER, 0, true, true, null, gameObject);
+        AudioManager.Instance.Play(AudioClips.LADDER_PITCHUP, AudioChannels.CHANNEL_LADDERPITCHUP, 0, true, true, null, gameObject);
     }
 
     private void StopLadderAudioLoops()
     {
-        AudioManager.Instance.Stop(3);
-        AudioManager.Instance.Stop(7);
+        AudioManager.Instance.Stop(AudioChannels.CHANNEL_LADDER);
+        AudioManager.Instance.Stop(AudioChannels.CHANNEL_LADDERPITCHUP);
     }
 
     protected override void Update()
@@ -868,7 +868,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         // accepts input and no helper popup. Releasing leads to the m_scaleBridge branch.
         if ((m_touch || m_ftueMouseDown) && (!m_dropBridge && !m_walking) && (m_player.AllowInput()) && !m_showingHelperPopup)
         {
-            if (!FTUE.Instance.GetActive(0) || m_ftueMouseDown)
+            if (!FTUE.Instance.GetActive(FTUE.FTUE1_ID) || m_ftueMouseDown)
             {
                 // The first frame of a press creates the plank at the platform's offset. The tape
                 // measure is reparented to the same platform so it starts at the plank's base.
@@ -883,9 +883,9 @@ public class Gameplay : MonoSingleton<Gameplay>
                     StartLadderAudioLoops();
                 }
                 
-                AudioSource ladderLoopChannel = AudioManager.Instance.GetAudioSourceForChannel(7);
+                AudioSource ladderLoopChannel = AudioManager.Instance.GetAudioSourceForChannel(AudioChannels.CHANNEL_LADDERPITCHUP);
                 // Pitch rises with length. For example, length 8 gives 1 + 8/8 = 2.0.
-                ladderLoopChannel.pitch = 1.0f + m_activeBridge.transform.localScale.y * LADDER_LOOP_PITCH_SCALE;
+                ladderLoopChannel.pitch = LADDER_LOOP_MINIMUM_PITCH + m_activeBridge.transform.localScale.y * LADDER_LOOP_PITCH_SCALE;
                 // this works because the ladder scales from the bottom!
                 ladderLoopChannel.volume = LadderLoopSFXVolume();
 
@@ -896,9 +896,9 @@ public class Gameplay : MonoSingleton<Gameplay>
                     growTime *= m_helperPlankGrowTimeFactor;
                 }
 
-                // In tutorial 1 the plank stops growing at the goal bar. Outside it, growth is
+                // In tutorial 2 the plank stops growing at the goal bar. Outside it, growth is
                 // unbounded until release or auto-drop.
-                if (!FTUE.Instance.GetActive(1) || BridgeDistance() > 0.0f)
+                if (!FTUE.Instance.GetActive(FTUE.FTUE2_ID) || BridgeDistance() > 0.0f)
                 {
                     // Scale y grows linearly with time. With grow time 6 the plank lengthens 6
                     // units per second held, and tutorial presses use the tutorial speed instead.
@@ -925,7 +925,7 @@ public class Gameplay : MonoSingleton<Gameplay>
                 }
             }
         }
-        else if (FTUE.Instance.GetActive(1) && BridgeDistance() > 0.0f)
+        else if (FTUE.Instance.GetActive(FTUE.FTUE2_ID) && BridgeDistance() > 0.0f)
         {
             // stop audio if we haven't released and reached goal bar
             StopLadderAudioLoops();
@@ -938,7 +938,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
             StopLadderAudioLoops();
 
-            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PLANK_WHOOSH, 4);
+            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PLANK_WHOOSH, AudioChannels.CHANNEL_PLATFORM);
 
             var scale = m_activeBridge.transform.localScale;
             // Planks below the minimum length are discarded without a drop. m_activeBridge returns
@@ -951,7 +951,7 @@ public class Gameplay : MonoSingleton<Gameplay>
                 Destroy(m_activeBridge.gameObject);
                 m_activeBridge = null;
             }
-            else if (!FTUE.Instance.GetActive(0))
+            else if (!FTUE.Instance.GetActive(FTUE.FTUE1_ID))
             {
                 m_dropBridge = true;
 
@@ -1023,7 +1023,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
         if (m_dropBridge)
         {
-            float dropTime = !FTUE.Instance.GetActive(0) ? m_plankDropTime : m_ftuePlankDropTime;
+            float dropTime = !FTUE.Instance.GetActive(FTUE.FTUE1_ID) ? m_plankDropTime : m_ftuePlankDropTime;
 
             // The timer is clamped to dropTime, so the Approximately check below is reached
             // exactly. The plank rotates 0 to 90 degrees about -z over that time.
@@ -1046,15 +1046,15 @@ public class Gameplay : MonoSingleton<Gameplay>
                     GameObject landingVFX = (GameObject)Resources.Load("LandingVFX");
                     Instantiate(landingVFX, m_nextPlatform.transform, false);
 
-                    AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PLANK_BUMP, 4);
+                    AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PLANK_BUMP, AudioChannels.CHANNEL_PLATFORM);
 
                     switch (m_plankQuality)
                     {
                         case ScoreMarker.Grade.GOOD:
-                            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_GOOD, 2);
+                            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_GOOD, AudioChannels.CHANNEL_SFX);
                             break;
                         case ScoreMarker.Grade.GREAT:
-                            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_GREAT, 2);
+                            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_GREAT, AudioChannels.CHANNEL_SFX);
                             break;
                         case ScoreMarker.Grade.PERFECT:
                             {
@@ -1062,11 +1062,11 @@ public class Gameplay : MonoSingleton<Gameplay>
                                 // first perfect, 2 is the second in a row, and higher values share
                                 // the top combo sound.
                                 if(m_consecutivePerfects == 1)
-                                    AudioManager.Instance.PlayOneShot(AudioClips.PERFECT, 2);
+                                    AudioManager.Instance.PlayOneShot(AudioClips.PERFECT, AudioChannels.CHANNEL_SFX);
                                 else if(m_consecutivePerfects == 2)
-                                    AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PERFECT_COMBO_1, 2);
+                                    AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PERFECT_COMBO_1, AudioChannels.CHANNEL_SFX);
                                 else
-                                    AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PERFECT_COMBO_2, 2);
+                                    AudioManager.Instance.PlayOneShot(AudioClips.INGAME_PERFECT_COMBO_2, AudioChannels.CHANNEL_SFX);
                             }
                             break;
                     }
@@ -1147,7 +1147,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         // Walking keeps the player's current height, and falling is handled separately.
         target.y = startPos.y;
         
-        float walkSpeed = (!FTUE.Instance.GetActive(0) ? m_walkSpeed : m_ftueCharacterRunSpeed);
+        float walkSpeed = (!FTUE.Instance.GetActive(FTUE.FTUE1_ID) ? m_walkSpeed : m_ftueCharacterRunSpeed);
         // Walk time scales with plank length, so speed is constant. For example, length 8 at speed
         // 4 takes 2 s.
         float walkTime = m_activeBridge.transform.localScale.y / walkSpeed;
@@ -1184,7 +1184,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         
         // Cleaning up - we've either made it or died
 
-        AudioManager.Instance.Stop(5);
+        AudioManager.Instance.Stop(AudioChannels.CHANNEL_WALKING);
         if (m_plankLengthState == State.MADE_IT)
         {
 
@@ -1251,7 +1251,7 @@ public class Gameplay : MonoSingleton<Gameplay>
             
             m_gameOver = true;
 
-            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_ANIMAL_FALLS, 2);
+            AudioManager.Instance.PlayOneShot(AudioClips.INGAME_ANIMAL_FALLS, AudioChannels.CHANNEL_SFX);
             PlayFallingSound();
 
             m_tapeMeasure.transform.SetParent(m_startPlatform.transform, false);
@@ -1263,8 +1263,8 @@ public class Gameplay : MonoSingleton<Gameplay>
 
     void PlayFallingSound()
     {
-        var selectedEquip = SaveDataManager.GetString("player_equipped_category", "playermodel");
-        var animalSkin = (PlayerModelAccessor)(object) InventoryItemThemeManager.Instance.GetCurrentlyEquippedItemFromCategory(selectedEquip);
+        var currentlyEquippedCategory = SaveDataManager.GetString("player_equipped_category", PlayerPawn.PLAYER_MODEL_CATEGORY);
+        var animalSkin = (PlayerModelAccessor) InventoryItemThemeManager.Instance.GetCurrentlyEquippedItemFromCategory(currentlyEquippedCategory);
         List<AudioClipReference> sounds = new List<AudioClipReference>();
 
         int clipsToConvert = animalSkin.fallingSounds.Length;
@@ -1278,7 +1278,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         // Random.Range with ints excludes the upper bound, so any collected sound can be chosen.
         // This needs at least one non-null falling sound.
         AudioClipReference chosenClip = sounds[UnityEngine.Random.Range(0, sounds.Count)];
-        AudioManager.Instance.PlayOneShot(chosenClip, 2);
+        AudioManager.Instance.PlayOneShot(chosenClip, AudioChannels.CHANNEL_SFX);
     }
 
     

@@ -52,7 +52,7 @@ public class Key : BaseBehaviour
                 Destroy(gameObject);
             });
 
-            MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.BONUS_GIFT_COLLECTED, 2, 1f);
+            MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.BONUS_GIFT_COLLECTED, AudioChannels.CHANNEL_SFX, 1f);
         }
     }
 }

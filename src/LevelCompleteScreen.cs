@@ -57,7 +57,7 @@ public class LevelCompleteScreen : UI.Screen
 
 	public void OnContinuePressed()
 	{
-		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,2,1f);
+		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,AudioChannels.CHANNEL_SFX,1f);
 
 		// Both flags must allow it, so Continue is a no-op during the intro and before a pending
 		// reward appears.

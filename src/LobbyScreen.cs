@@ -206,7 +206,7 @@ public class LobbyScreen : UI.Screen
 
 		m_wifiTip.gameObject.SetActive(false);
 
-		NetworkMessenger.SendNetworkMessage(302,new MirroredMessage());
+		NetworkMessenger.SendNetworkMessage(NetworkMessenger.SHARE_PLAYER_ID,new MirroredMessage());
 	}
 
 	private void NetworkPlayerConnected()
@@ -232,7 +232,7 @@ public class LobbyScreen : UI.Screen
 		{
 			// In a friend game the start waits for the network game start message, which triggers
 			// StartGame.
-			NetworkMessenger.SendNetworkMessage(200,null);
+			NetworkMessenger.SendNetworkMessage(NetworkMessenger.PLAYER_READY,null);
 		}
 	}
 
@@ -288,7 +288,7 @@ public class LobbyScreen : UI.Screen
 	public void OnSurfaceChoosedPressed()
 	{
         m_userFeedback.text = string.Empty;
-		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,2,1f);
+		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,AudioChannels.CHANNEL_SFX,1f);
 		m_colourText.gameObject.SetActive(true);
 		m_colourText.text = TextManager.Get("ARLobbyScreen.HostYouAreColour");
 
@@ -331,7 +331,7 @@ public class LobbyScreen : UI.Screen
 
 			// The placement is sent before mapping starts; the client stores it until its map sync
 			// finishes.
-			NetworkMessenger.SendNetworkMessage(301,msg);
+			NetworkMessenger.SendNetworkMessage(NetworkMessenger.MAP_POSITION,msg);
 			Core.Utils.MonoSingleton<ARManager>.Instance.MapArea(MapAreaCallback);
 			m_debugState.text = "Start mapping";
 
@@ -483,7 +483,7 @@ public class LobbyScreen : UI.Screen
 		// Uses the level id from the placement message, so it relies on that message having
 		// arrived first.
 		m_arStarter.InitNetworkGame(m_ARmapInfo.levelId,false, 30.0f);
-		NetworkMessenger.SendNetworkMessage(300,null);
+		NetworkMessenger.SendNetworkMessage(NetworkMessenger.MAP_SYNC_DONE,null);
 	}
 
 	void TryToSetMap()
@@ -498,14 +498,14 @@ public class LobbyScreen : UI.Screen
 			Core.Utils.MonoSingleton<ARManager>.Instance.SyncTransform(m_ARmapInfo.position, m_ARmapInfo.rotation);
 			m_arStarter = gameplayLevel.GetComponent<ARGameplay>();
 			m_arStarter.InitNetworkGame(m_ARmapInfo.levelId,false, m_ARmapInfo.height);
-			NetworkMessenger.SendNetworkMessage(300,null);
+			NetworkMessenger.SendNetworkMessage(NetworkMessenger.MAP_SYNC_DONE,null);
 		}
 		
 	}
 
 	public void OnPlayVersusAI()
 	{
-		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,2,1f);
+		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,AudioChannels.CHANNEL_SFX,1f);
 		m_chooseMode.SetActive(false);
 		m_playingVersusBot = true;
 
@@ -540,7 +540,7 @@ public class LobbyScreen : UI.Screen
 	
 	public void OnPlayVersusFriend()
 	{
-        Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,2,1f);
+        Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE ,AudioChannels.CHANNEL_SFX,1f);
         
         // Only a local network connection is accepted, since opponents are matched on the same
         // Wi-Fi.
@@ -559,7 +559,7 @@ public class LobbyScreen : UI.Screen
 
 	public void OnPressBackButton()
 	{
-		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_BACK ,2,1f);
+		Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_BACK ,AudioChannels.CHANNEL_SFX,1f);
 		PlankARManager.CloseARGame(true);
 	}
 }

@@ -29,7 +29,7 @@ public class NoAdsButton : BaseBehaviour
 
     public void OnNoAdsPressed()
     {
-        MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, AudioChannels.CHANNEL_SFX, 1f);
 
         bool internetConnected = Application.internetReachability != NetworkReachability.NotReachable;
 

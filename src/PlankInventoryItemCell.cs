@@ -71,7 +71,7 @@ public class PlankInventoryItemCell : InventoryItemCellBase
         if (!MonoCategoryCustomiseScreen.s_isTransitioning)
         {
             OnCellPressed();
-            MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.INVENTORY_ITEM_SELECTED, 2, 1f);
+            MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.INVENTORY_ITEM_SELECTED, AudioChannels.CHANNEL_SFX, 1f);
             // The second argument is true when the item is locked.
             GameEvents.SendSelectedItemEvent(m_accessor, !m_unlocked);
 

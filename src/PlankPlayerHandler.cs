@@ -16,7 +16,7 @@ public class PlankPlayerHandler : PlayerHandler
     protected override void CreatePlayer()
     {
         Dictionary<string, string> dict = new Dictionary<string, string>();
-        dict.Add("FTUE_ABTEST_ID", MonoSingleton<FTUEABGameSettings>.Instance.GetCurrentGroupID());
+        dict.Add(FTUEABGameSettings.AB_TEST_CLIENT_NAME, MonoSingleton<FTUEABGameSettings>.Instance.GetCurrentGroupID());
         Hashtable data = new Hashtable(dict);
         m_playerServer.CreatePlayer(data);
     }

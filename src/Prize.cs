@@ -15,7 +15,7 @@ public class Prize : BaseBehaviour
         {
             SaveDataManager.SetBool("bonus_prize_available", true);
             GameEvents.SendBonusCollectedEvent();
-            AudioManager.Instance.PlayOneShot(AudioClips.BONUS_GIFT_COLLECTED, 2, 1f);
+            AudioManager.Instance.PlayOneShot(AudioClips.BONUS_GIFT_COLLECTED, AudioChannels.CHANNEL_SFX, 1f);
             Destroy(gameObject);
         }
     }

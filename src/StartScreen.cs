@@ -8,20 +8,20 @@ public class StartScreen : UI.Screen
 {
     public void OnPlayPressed()
     {
-        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, AudioChannels.CHANNEL_SFX, 1f);
         PlankScreenManager.ReplaceScreen(ScreenID.GAMEPLAY_SCREEN);
         GameEvents.SendStartEvent();
     }
 
     public void OnCustomisePressed()
     {
-        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, AudioChannels.CHANNEL_SFX, 1f);
         PlankScreenManager.PushScreen(ScreenID.CUSTOMISE_SCREEN, false);
     }
 
     public void OnARPressed()
     {
-        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        AudioManager.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, AudioChannels.CHANNEL_SFX, 1f);
         PlankScreenManager.ReplaceScreen(ScreenID.LOBBY_SCREEN);
     }
 }

@@ -55,7 +55,7 @@ public class XPRewardScreen : UI.Screen
             m_itemImage.sprite = m_reward.displayImage;
         }
 
-        AudioManager.Instance.PlayOneShot(AudioClips.GIFT_BOX_OPEN, 2, 1f);
+        AudioManager.Instance.PlayOneShot(AudioClips.GIFT_BOX_OPEN, AudioChannels.CHANNEL_SFX, 1f);
         UIEvents.SendXPRewardOpened();
     }
 
@@ -64,7 +64,7 @@ public class XPRewardScreen : UI.Screen
     {
         if (m_reward != null)
         {
-            AudioManager.Instance.PlayOneShot(AudioClips.AUDIO_XP_EQUIP_PRESSED, 2, 1f);
+            AudioManager.Instance.PlayOneShot(AudioClips.AUDIO_XP_EQUIP_PRESSED, AudioChannels.CHANNEL_SFX, 1f);
             UIEvents.SendItemEquipped(m_reward);
             UIEvents.SendXPRewardEquip(m_reward.category);
         }
