@@ -86,8 +86,8 @@ public class ARGameOverScreen : UI.Screen
 			bool imHost = false;
 			// The local player is treated as a client whenever the network manager is missing or
 			// is not this subclass.
-			EllavioNetworkManager knm = UnityEngine.Networking.NetworkManager.singleton as EllavioNetworkManager;
-			if (knm != null && knm.ImHost) 
+			EllavioNetworkManager networkManager = UnityEngine.Networking.NetworkManager.singleton as EllavioNetworkManager;
+			if (networkManager != null && networkManager.ImHost) 
 			{
 				imHost = true;
 			}
@@ -96,7 +96,7 @@ public class ARGameOverScreen : UI.Screen
 
 			// The start message is delayed one second, presumably to let the rebuilt level settle
 			// before gameplay begins.
-			StartCoroutine(LoadDelay());
+			StartCoroutine(SendPlayerReadyAfterDelay());
 
 			// Only the first player to press sends the rematch request, since the other side has
 			// already asked.
@@ -109,7 +109,7 @@ public class ARGameOverScreen : UI.Screen
 		Core.Analytics.Dispatcher.SendEvent("ar_next_option", "choice", "rematch");
 	}
 
-	private IEnumerator LoadDelay()
+	private IEnumerator SendPlayerReadyAfterDelay()
 	{
 		yield return new WaitForSeconds(1.0f);
 		NetworkMessenger.SendNetworkMessage(NetworkMessenger.PLAYER_READY, null);

@@ -55,7 +55,7 @@ public class ARGamePlayScreen : UI.Screen
     {
         if(playerInfo.isLocal)
         {
-            ScoringFlavour flavour = Instantiate(m_flavour, transform, false) as ScoringFlavour;
+            ScoringFlavour flavour = Instantiate(m_flavour, transform, false);
             flavour.Configure(0, playerInfo.plankQuality, 0, null);
         }
     }
@@ -65,7 +65,7 @@ public class ARGamePlayScreen : UI.Screen
         if(playerInfo.isLocal)
         {
             Core.Utils.HapticFeedbackManager.HEAVY_IMPACT_HAPTIC.Trigger(false);
-            ScoringFlavour flavour = Instantiate(m_flavour, transform, false) as ScoringFlavour;
+            ScoringFlavour flavour = Instantiate(m_flavour, transform, false);
             flavour.ConfigureFailed();
         }
 
@@ -116,11 +116,10 @@ public class ARGamePlayScreen : UI.Screen
     /// </summary>
     private void OnGameStartCountdownFinished()
     {
-        // The local name hides the component's own gameObject inside this method.
-        GameObject gameObject = MonoSingleton<ARManager>.Instance.GetGameplayObject();
-        ARGameplay gameplay = gameObject.GetComponent<ARGameplay>();
+        GameObject gameplayObject = MonoSingleton<ARManager>.Instance.GetGameplayObject();
+        ARGameplay gameplay = gameplayObject.GetComponent<ARGameplay>();
 
-        gameObject.SetActive(true);
+        gameplayObject.SetActive(true);
         gameplay.StartGame();
         m_countDown.gameObject.SetActive(false);
     }

@@ -41,7 +41,7 @@ public class ARGameplay : BaseBehaviour
 	// This hope fully serves as a tuning knob for random near misses
 	public const float MAX_PLANK_OVERSHOOT = 2.0f;
 	private const float FUDGE_FACTOR = 0.1f;
-	private const float PLANK_GROW_TIME = 9.0f;
+	private const float PLANK_GROW_SPEED = 9.0f;
 
 	private float m_gameHeight;
 	private float m_deviceHeight;
@@ -131,18 +131,18 @@ public class ARGameplay : BaseBehaviour
 		m_gameInProgress = false;
 	}
 
-	public void Configure(int levelId, float gameHeight, params ARPlayerPawn[] players)
+	public void Configure(int levelId, float deviceHeight, params ARPlayerPawn[] players)
 	{
-		m_deviceHeight = gameHeight;
+		m_deviceHeight = deviceHeight;
 		m_currentLevelID = levelId;
 
 		m_playerInfos = new PlayerInfo[players.Length];
 
-		gameHeight -= m_distanceUnderCamera;
+		deviceHeight -= m_distanceUnderCamera;
 
 		// The board sits a fixed distance below the device height, kept within the configured
 		// range.
-		m_gameHeight = Mathf.Clamp(gameHeight, m_minHeight, m_maxHeight);
+		m_gameHeight = Mathf.Clamp(deviceHeight, m_minHeight, m_maxHeight);
 
 		m_gameplayContainer.localPosition = Vector3.up * m_gameHeight;
 
@@ -156,7 +156,7 @@ public class ARGameplay : BaseBehaviour
 
 			if(m_smokeParticles != null)
 			{
-				GameObject smoke = Instantiate(m_smokeParticles, startPlatform.transform.position - Vector3.up * m_gameHeight, m_smokeParticles.transform.localRotation) as GameObject;
+				GameObject smoke = Instantiate(m_smokeParticles, startPlatform.transform.position - Vector3.up * m_gameHeight, m_smokeParticles.transform.localRotation);
 				smoke.transform.SetParent(m_currentLevel.transform);
 			}
 
@@ -200,7 +200,7 @@ public class ARGameplay : BaseBehaviour
 
 			if(m_smokeParticles != null)
 			{
-				GameObject smoke = Instantiate(m_smokeParticles, platform.transform.position - Vector3.up * m_gameHeight, m_smokeParticles.transform.localRotation) as GameObject;
+				GameObject smoke = Instantiate(m_smokeParticles, platform.transform.position - Vector3.up * m_gameHeight, m_smokeParticles.transform.localRotation);
 				smoke.transform.SetParent(m_currentLevel.transform);
 			}
 
@@ -212,7 +212,7 @@ public class ARGameplay : BaseBehaviour
 	{
 		if(playerInfo.activeBridge == null && playerInfo.isScaling == true)
 		{
-			ARBridge bridge = Instantiate(m_bridgePrefab, playerInfo.activePlatform.transform, false) as ARBridge;
+			ARBridge bridge = Instantiate(m_bridgePrefab, playerInfo.activePlatform.transform, false);
 			bridge.Configure(playerInfo);
 
 			playerInfo.activeBridge = bridge;
@@ -233,7 +233,7 @@ public class ARGameplay : BaseBehaviour
 			// Else scale the bridge.
 			else
 			{
-				playerInfo.activeBridge.Scale(PLANK_GROW_TIME);
+				playerInfo.activeBridge.Scale(PLANK_GROW_SPEED);
 			}
 		}
 	}
@@ -312,10 +312,10 @@ public class ARGameplay : BaseBehaviour
 			lastPlatform = true;
 
 			// The host is the only one that can end the game.(or singleplayer)
-			EllavioNetworkManager knm = NetworkManager.singleton as EllavioNetworkManager;
+			EllavioNetworkManager networkManager = NetworkManager.singleton as EllavioNetworkManager;
 			// The host, or the local game against the computer, announces the game over. The
 			// network manager is only reached in multiplayer because of short-circuit evaluation.
-			if (s_gameType == GameType.LOCAL || knm.ImHost) 
+			if (s_gameType == GameType.LOCAL || networkManager.ImHost) 
 			{
 				if (s_gameType == GameType.MULTIPLAYER)
 				{

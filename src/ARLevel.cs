@@ -15,9 +15,9 @@ public class ARLevel : BaseBehaviour
     [SerializeField]
     private GameObject Checkerboard;
 
-    private const string CUTOFF_KEYWORD = "_Cutoff";
-    private const string GRADBASE_KEYWORD = "_GradBase";
-    private const string GRADPEAK_KEYWORD = "_GradPeak";
+    private const string CUTOFF_PROPERTY = "_Cutoff";
+    private const string GRADBASE_PROPERTY = "_GradBase";
+    private const string GRADPEAK_PROPERTY = "_GradPeak";
 
     private const string TOWER_MID = "Prefabs/PlatformMidAR";
     private const string TOWER_SMALL = "Prefabs/PlatformSmallAR";
@@ -42,18 +42,18 @@ public class ARLevel : BaseBehaviour
 
     public void Configure()
     {
-        GameObject platform = MonoSingleton<ARManager>.Instance.GetGameplayObject();
+        GameObject gameplayObject = MonoSingleton<ARManager>.Instance.GetGameplayObject();
         
         // Both materials are cut off and graded from the gameplay object's height up to this
         // level's height. They are shared assets, so the change reaches every renderer using them.
-        m_player1Material.SetFloat(CUTOFF_KEYWORD, platform.transform.position.y);
-        m_player2Material.SetFloat(CUTOFF_KEYWORD, platform.transform.position.y);
+        m_player1Material.SetFloat(CUTOFF_PROPERTY, gameplayObject.transform.position.y);
+        m_player2Material.SetFloat(CUTOFF_PROPERTY, gameplayObject.transform.position.y);
 
-        m_player1Material.SetFloat(GRADBASE_KEYWORD, platform.transform.position.y);
-        m_player2Material.SetFloat(GRADBASE_KEYWORD, platform.transform.position.y);
+        m_player1Material.SetFloat(GRADBASE_PROPERTY, gameplayObject.transform.position.y);
+        m_player2Material.SetFloat(GRADBASE_PROPERTY, gameplayObject.transform.position.y);
 
-        m_player1Material.SetFloat(GRADPEAK_KEYWORD, transform.position.y);
-        m_player2Material.SetFloat(GRADPEAK_KEYWORD, transform.position.y);
+        m_player1Material.SetFloat(GRADPEAK_PROPERTY, transform.position.y);
+        m_player2Material.SetFloat(GRADPEAK_PROPERTY, transform.position.y);
 
         foreach (ARPlatform p in m_player1Towers)
         {
@@ -118,14 +118,14 @@ public class ARLevel : BaseBehaviour
     /// </summary>
     public void AdjustAll()
     {
-        foreach (ARPlatform score in m_player1Towers)
+        foreach (ARPlatform tower in m_player1Towers)
         {
-            score.RotateToNext();
+            tower.RotateToNext();
         }
 
-        foreach (ARPlatform score in m_player2Towers)
+        foreach (ARPlatform tower in m_player2Towers)
         {
-            score.RotateToNext();
+            tower.RotateToNext();
         }
     }
 
@@ -139,15 +139,15 @@ public class ARLevel : BaseBehaviour
         List<ARPlatform> newPlayer1Towers = new List<ARPlatform>();
         List<ARPlatform> newPlayer2Towers = new List<ARPlatform>();
 
-        foreach (ARPlatform score in m_player1Towers)
+        foreach (ARPlatform tower in m_player1Towers)
         {
-            ARPlatform newPlatform = CopyTower(score);
+            ARPlatform newPlatform = CopyTower(tower);
             newPlayer1Towers.Add(newPlatform);
         }
 
-        foreach (ARPlatform score in m_player2Towers)
+        foreach (ARPlatform tower in m_player2Towers)
         {
-            ARPlatform newPlatform = CopyTower(score);
+            ARPlatform newPlatform = CopyTower(tower);
             newPlayer2Towers.Add(newPlatform);
         }
 
@@ -200,33 +200,33 @@ public class ARLevel : BaseBehaviour
         ARPlatform last = null;
 
         Gizmos.color = Color.blue;
-        foreach (ARPlatform score in m_player1Towers)
+        foreach (ARPlatform tower in m_player1Towers)
         {
-            if (score != null)
+            if (tower != null)
             {
                 if (last != null)
                 {
-                    Gizmos.DrawLine(score.transform.position, last.transform.position);
+                    Gizmos.DrawLine(tower.transform.position, last.transform.position);
                 }
 
-                last = score;
-                score.SetMaterial(m_player1Material);
+                last = tower;
+                tower.SetMaterial(m_player1Material);
             }
         }
 
         last = null;
         Gizmos.color = Color.red;
-        foreach (ARPlatform score in m_player2Towers)
+        foreach (ARPlatform tower in m_player2Towers)
         {
-            if (score != null)
+            if (tower != null)
             {
                 if (last != null)
                 {
-                    Gizmos.DrawLine(score.transform.position, last.transform.position);
+                    Gizmos.DrawLine(tower.transform.position, last.transform.position);
                 }
 
-                last = score;
-                score.SetMaterial(m_player2Material);
+                last = tower;
+                tower.SetMaterial(m_player2Material);
             }
         }
 

@@ -34,8 +34,7 @@ public class ARNetworkPlayerController : ARPlayerController
     {
         m_input = false;
 
-        ARBridge bridge = m_info.activeBridge;
-        bridge.SetARBridgeSize(size);
+        m_info.activeBridge.SetARBridgeSize(size);
     }
 
     public override bool CheckInput()

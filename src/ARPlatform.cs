@@ -45,8 +45,8 @@ public class ARPlatform : PlatformBase
         if (prevTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = prevTower.transform.position;
-            ourPos.x = lastPos.x;
+            Vector3 prevPos = prevTower.transform.position;
+            ourPos.x = prevPos.x;
             ourPos.y = prevTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -60,8 +60,8 @@ public class ARPlatform : PlatformBase
         if (prevTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = prevTower.transform.position;
-            ourPos.z = lastPos.z;
+            Vector3 prevPos = prevTower.transform.position;
+            ourPos.z = prevPos.z;
             ourPos.y = prevTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -75,8 +75,8 @@ public class ARPlatform : PlatformBase
         if (nextTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = nextTower.transform.position;
-            ourPos.x = lastPos.x;
+            Vector3 nextPos = nextTower.transform.position;
+            ourPos.x = nextPos.x;
             ourPos.y = nextTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -90,8 +90,8 @@ public class ARPlatform : PlatformBase
         if (nextTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = nextTower.transform.position;
-            ourPos.z = lastPos.z;
+            Vector3 nextPos = nextTower.transform.position;
+            ourPos.z = nextPos.z;
             ourPos.y = nextTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -105,10 +105,10 @@ public class ARPlatform : PlatformBase
         if (prevTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = prevTower.transform.position;
+            Vector3 prevPos = prevTower.transform.position;
             // Offset is added to the neighbour's coordinate. For example, a neighbour at x 4 with
             // distance 3 puts this tower at x 7.
-            ourPos.x = lastPos.x + distance;
+            ourPos.x = prevPos.x + distance;
             ourPos.y = prevTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -122,8 +122,8 @@ public class ARPlatform : PlatformBase
         if (nextTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = nextTower.transform.position;
-            ourPos.x = lastPos.x + distance;
+            Vector3 nextPos = nextTower.transform.position;
+            ourPos.x = nextPos.x + distance;
             ourPos.y = nextTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -137,8 +137,8 @@ public class ARPlatform : PlatformBase
         if (prevTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = prevTower.transform.position;
-            ourPos.z = lastPos.z + distance;
+            Vector3 prevPos = prevTower.transform.position;
+            ourPos.z = prevPos.z + distance;
             ourPos.y = prevTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -152,8 +152,8 @@ public class ARPlatform : PlatformBase
         if (nextTower != null)
         {
             Vector3 ourPos = gameObject.transform.position;
-            Vector3 lastPos = nextTower.transform.position;
-            ourPos.z = lastPos.z + distance;
+            Vector3 nextPos = nextTower.transform.position;
+            ourPos.z = nextPos.z + distance;
             ourPos.y = nextTower.transform.position.y;
             gameObject.transform.position = ourPos;
         }
@@ -167,10 +167,10 @@ public class ARPlatform : PlatformBase
         if (prevTower != null)
         {
             Vector3 ourPos = transform.position;
-            Vector3 lastPos = prevTower.transform.position;
+            Vector3 prevPos = prevTower.transform.position;
             // Points the forward axis at the previous tower. The first tower has no previous one,
             // so it points its right axis at the next tower instead.
-            transform.forward = lastPos - ourPos;
+            transform.forward = prevPos - ourPos;
         }
         else
         {
@@ -178,8 +178,8 @@ public class ARPlatform : PlatformBase
             if (nextTower != null)
             {
                 Vector3 ourPos = transform.position;
-                Vector3 lastPos = nextTower.transform.position;
-                transform.right = lastPos - ourPos;
+                Vector3 nextPos = nextTower.transform.position;
+                transform.right = nextPos - ourPos;
             }
         }
     }
@@ -287,13 +287,13 @@ public class ARPlatform : PlatformBase
     /// </summary>
     public IEnumerator BounceUpAR(float depth)
     {
-        Vector3 startOffset = this.transform.localPosition;
+        Vector3 startPos = this.transform.localPosition;
 
-        Vector3 toPos = startOffset - Vector3.up * depth;
+        Vector3 toPos = startPos - Vector3.up * depth;
         Vector3 bouncedPos = toPos;
         // Removes the extra distance that scaling in local space adds to the drop. At scale 1 it
         // reduces to a drop of depth.
-        bouncedPos.y = startOffset.y - depth - (transform.InverseTransformVector(Vector3.up * depth).magnitude - depth);
+        bouncedPos.y = startPos.y - depth - (transform.InverseTransformVector(Vector3.up * depth).magnitude - depth);
 
         float tmr = 0f;
         while (tmr < LERP_TIME)
@@ -304,17 +304,17 @@ public class ARPlatform : PlatformBase
         }
 
         tmr = 0f;
-        bouncedPos = startOffset; bouncedPos.y = startOffset.y - depth;
+        bouncedPos = startPos; bouncedPos.y = startPos.y - depth;
         transform.localPosition = bouncedPos;
-        while (tmr < 0.5f)
+        while (tmr < BOUNCE_IN_TIME)
         {
             tmr += Time.deltaTime;
-            transform.localPosition = Vector3.Lerp(bouncedPos, startOffset, m_bounceCurve.Evaluate(tmr / (0.5f)));
+            transform.localPosition = Vector3.Lerp(bouncedPos, startPos, m_bounceCurve.Evaluate(tmr / (BOUNCE_IN_TIME)));
             yield return null;
         }
 
         // Clears the small error left by the last frame's overshoot of the timer.
-        transform.localPosition = startOffset;
+        transform.localPosition = startPos;
         m_animating = false;
     }
 }

@@ -66,7 +66,7 @@ public class ARPlayerPawn : Core.Utils.BaseBehaviour
 
     private Rigidbody m_rigidBody;
 
-    private Vector3 m_targetPoint;
+    private Vector3 m_targetDirection;
     private Quaternion m_targetRotation;
 
     private bool m_gameOver;
@@ -239,8 +239,8 @@ public class ARPlayerPawn : Core.Utils.BaseBehaviour
             // m_lerpTime grows by deltaTime times m_jumpTurnSpeed, so the turn ends after
             // JUMP_TIME / m_jumpTurnSpeed seconds; with a speed of 1 that is 2 s.
             m_lerpTime += Time.deltaTime * m_jumpTurnSpeed;
-            m_targetPoint = new Vector3(m_info.nextPlatform.transform.position.x, transform.position.y, m_info.nextPlatform.transform.position.z) - transform.position;
-            m_targetRotation = Quaternion.LookRotation(m_targetPoint, Vector3.up);
+            m_targetDirection = new Vector3(m_info.nextPlatform.transform.position.x, transform.position.y, m_info.nextPlatform.transform.position.z) - transform.position;
+            m_targetRotation = Quaternion.LookRotation(m_targetDirection, Vector3.up);
 
             // Lerping from the current rotation each frame eases in on top of the curve, so the
             // rotation is snapped exactly once the time is up.
@@ -249,8 +249,8 @@ public class ARPlayerPawn : Core.Utils.BaseBehaviour
             if (m_lerpTime >= JUMP_TIME)
             {
                 m_lerpTime = 0.0f;
-                m_targetPoint = new Vector3(m_info.nextPlatform.transform.position.x, transform.position.y, m_info.nextPlatform.transform.position.z) - transform.position;
-                m_targetRotation = Quaternion.LookRotation(m_targetPoint, Vector3.up);
+                m_targetDirection = new Vector3(m_info.nextPlatform.transform.position.x, transform.position.y, m_info.nextPlatform.transform.position.z) - transform.position;
+                m_targetRotation = Quaternion.LookRotation(m_targetDirection, Vector3.up);
 
                 transform.rotation = m_targetRotation;
 
@@ -394,9 +394,9 @@ public class ARPlayerPawn : Core.Utils.BaseBehaviour
         RaycastHit hit;
         // The ray starts half a character height up and reaches 0.7 of the height, so it ends 0.2
         // of the height below the feet.
-        var thisPosition = transform.position + Vector3.up * m_characterSize.y * 0.5f;
+        var rayOrigin = transform.position + Vector3.up * m_characterSize.y * 0.5f;
         bool isGroundHit =
-            Physics.Raycast(thisPosition, transform.TransformDirection(Vector3.down), out hit, m_characterSize.y * LENGTH_OF_GROUND_RAYCAST);
+            Physics.Raycast(rayOrigin, transform.TransformDirection(Vector3.down), out hit, m_characterSize.y * LENGTH_OF_GROUND_RAYCAST);
 
         if (!isGroundHit)
         {
@@ -469,14 +469,14 @@ public class ARPlayerPawn : Core.Utils.BaseBehaviour
         bridgeEnd.y = bridgeStart.y;
         // The walk time follows the bridge scale, not the distance travelled; a scale of 8 at
         // speed 4 takes 2 s.
-        var time = m_info.activeBridge.transform.localScale.y / m_info.walkSpeed;
+        var walkDuration = m_info.activeBridge.transform.localScale.y / m_info.walkSpeed;
 
         do
         {
             // Clamping the timer makes the last step land exactly on bridgeEnd.
-            timer = Mathf.Min(timer + Time.deltaTime, time);
+            timer = Mathf.Min(timer + Time.deltaTime, walkDuration);
 
-            var timerPercentage = timer / time;
+            var timerPercentage = timer / walkDuration;
 
             if (m_info.state != PlayerInfo.State.FALLING)
             {
@@ -497,7 +497,7 @@ public class ARPlayerPawn : Core.Utils.BaseBehaviour
             }
 
             yield return null;
-        } while (timer < time);
+        } while (timer < walkDuration);
 
         HandleEndOfWalk();
     }

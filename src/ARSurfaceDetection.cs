@@ -65,16 +65,15 @@ public class ARSurfaceDetection : BaseBehaviour
     public float GetCameraHeight()
     {
 
-        var screenPosition = m_camera.transform.position;
-        return screenPosition.y - m_plane.position.y;
+        var cameraPosition = m_camera.transform.position;
+        return cameraPosition.y - m_plane.position.y;
     }
 
     private bool PlaneSurfaceDetectionCheck ()
     {
         // Hit test center
         var arPosition = new ARPoint { x = 0.5, y = 0.5 };
-        ARManager arManager = MonoSingleton<ARManager>.Instance;
-        arManager.Debug(GetCameraHeight().ToString()+"m");
+        MonoSingleton<ARManager>.Instance.Debug(GetCameraHeight().ToString()+"m");
         
         // prioritize reults types
         ARHitTestResultType[] resultTypes = {
@@ -89,8 +88,8 @@ public class ARSurfaceDetection : BaseBehaviour
             // The first hit whose four corners all land on its anchor wins; later hits are not
             // tried.
             foreach (var hitResult in hitResults) {
-                var anchorCenter = hitResult.anchorIdentifier;
-                debugString += "Center:" + anchorCenter + " ";
+                var centerAnchorId = hitResult.anchorIdentifier;
+                debugString += "Center:" + centerAnchorId + " ";
                 // Show plane prefab to do the hit test
                 m_plane.gameObject.SetActive(true);
                 // Set plane position
@@ -101,10 +100,10 @@ public class ARSurfaceDetection : BaseBehaviour
                 CameraOriented ();
 
                 // Test the corners
-                if (CheckWorldPointCollision(m_planeCorners[0].transform.position, anchorCenter) &&
-                    CheckWorldPointCollision(m_planeCorners[1].transform.position, anchorCenter) &&
-                    CheckWorldPointCollision(m_planeCorners[2].transform.position, anchorCenter) &&
-                    CheckWorldPointCollision(m_planeCorners[3].transform.position, anchorCenter))
+                if (CheckWorldPointCollision(m_planeCorners[0].transform.position, centerAnchorId) &&
+                    CheckWorldPointCollision(m_planeCorners[1].transform.position, centerAnchorId) &&
+                    CheckWorldPointCollision(m_planeCorners[2].transform.position, centerAnchorId) &&
+                    CheckWorldPointCollision(m_planeCorners[3].transform.position, centerAnchorId))
                 {
                     // The detected event fires every frame while the surface stays valid.
                     m_surfaceFound = true;
@@ -137,15 +136,15 @@ public class ARSurfaceDetection : BaseBehaviour
     {
         // Corners are projected to viewport coordinates, the same 0..1 range as the center hit at
         // 0.5, 0.5.
-        Vector3 screenPoint = m_camera.WorldToViewportPoint (worldPoint);
-        ARPoint arPosition = new ARPoint { x = screenPoint.x, y = screenPoint.y };
+        Vector3 viewportPoint = m_camera.WorldToViewportPoint (worldPoint);
+        ARPoint arPosition = new ARPoint { x = viewportPoint.x, y = viewportPoint.y };
 
         // prioritize reults types
         ARHitTestResultType[] resultTypes = {
             ARHitTestResultType.ARHitTestResultTypeExistingPlaneUsingExtent,
         };
 
-        debugString += "\nworld:"+worldPoint+" screen:"+screenPoint;
+        debugString += "\nworld:"+worldPoint+" screen:"+viewportPoint;
         List<ARHitTestResult> hitResults;
         hitResults = UnityARSessionNativeInterface.GetARSessionNativeInterface ().HitTest (arPosition, resultTypes [0]);
 

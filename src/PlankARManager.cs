@@ -3,7 +3,7 @@ using UnityEngine.Networking;
 
 
 /// <summary>
-/// StackARPlankManager.
+/// PlankARManager.
 /// 
 /// Plank Specific manager. Derived from ARManager to provide a
 /// singleton access, but it's not required and can be switched to the
@@ -47,9 +47,9 @@ public class PlankARManager : ARManager
         NetworkEvents.PlayerIdShared -= HandlePlayerIdReceived;
     }
 
-	private void HandlePlayerIdReceived(string m)
+	private void HandlePlayerIdReceived(string playerId)
 	{
-        m_opponentPlayerId = m;
+        m_opponentPlayerId = playerId;
     }
 
     /// <summary>
@@ -102,8 +102,8 @@ public class PlankARManager : ARManager
         if (NetworkManager.singleton != null)
             ((EllavioNetworkManager)NetworkManager.singleton).ShutDown();
 
-        var gameObject = Core.Utils.MonoSingleton<ARManager>.Instance.GetGameplayObject();
-        var gameplay = gameObject.GetComponent<ARGameplay>();
+        var gameplayObject = Core.Utils.MonoSingleton<ARManager>.Instance.GetGameplayObject();
+        var gameplay = gameplayObject.GetComponent<ARGameplay>();
         gameplay.ClearLevel();
 
         Core.Utils.MonoSingleton<Core.Ads.AdsManager>.Instance.EnableBannerAds(Instance.m_prevStateOfBannerAds);

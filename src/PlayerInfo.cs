@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// ARPlayerInfo.
+/// PlayerInfo.
 /// 
 /// Data class containing the relevant information about players (except pawns).
 /// </summary>
