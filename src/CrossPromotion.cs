@@ -25,10 +25,10 @@ public class CrossPromotion : RequestBaseBehaviour
         public bool show;
         public GameObject gameObject;
 
-        public VisualDependency(bool s, GameObject g)
+        public VisualDependency(bool show, GameObject gameObject)
         {
-            this.show = s;
-            this.gameObject = g;
+            this.show = show;
+            this.gameObject = gameObject;
         }
     }
 

@@ -60,13 +60,13 @@ public class CrossPromotionAmbient : BaseBehaviour {
 
     private void Init()
     {
-        bool hasTryInit = false;
-        // The component is fetched only once. hasTryInit is true only on that first pass, so
+        bool isFirstInit = false;
+        // The component is fetched only once. isFirstInit is true only on that first pass, so
         // Initialize runs a single time.
         if (m_crossPromotion == null)
         {
             m_crossPromotion = GetComponent<CrossPromotion>();
-            hasTryInit = true;
+            isFirstInit = true;
         }
 
         // Hidden first, so it stays hidden whenever a later check fails.
@@ -83,7 +83,7 @@ public class CrossPromotionAmbient : BaseBehaviour {
                 // All three location rules must pass before the ad plays.
                 if (location.CanShow() && location.CanShow_BootsBetween() && location.CanShow_TimeBefore())
                 {
-                    if (hasTryInit)
+                    if (isFirstInit)
                     { 
                         m_crossPromotion.Initialize(m_crossPromoLocation, m_visualDependencies);
                         // Dropped after the first Initialize, because the dependencies are handed

@@ -132,17 +132,14 @@ public class CrossPromotionBanner : BaseBehaviour
     {
         bool connectedToInternet = Application.internetReachability != NetworkReachability.NotReachable;
 
-        bool locked = false;
-        locked = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() || Core.Utils.MonoSingleton<Core.Ads.AdsManager>.Instance.DoesUserHaveFreeAdTime();
+        bool locked = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() || Core.Utils.MonoSingleton<Core.Ads.AdsManager>.Instance.DoesUserHaveFreeAdTime();
         if (!connectedToInternet || locked)
         {
             return false;
         }
 
-        bool canShow = false;
-
         CrossPromotionLocation location = Core.Utils.MonoSingleton<Evrario.CrossPromotionManager>.Instance.GetLocationSettings(s_bannerLocation);
-        canShow = location != null && location.CanShow() && location.CanShow_AdsBetween();
+        bool canShow = location != null && location.CanShow() && location.CanShow_AdsBetween();
         // Each refused request with a known location advances the between-ads counter, so a later
         // request can pass CanShow_AdsBetween.
         if (!canShow && location != null)

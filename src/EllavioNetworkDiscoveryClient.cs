@@ -8,17 +8,17 @@ using UnityEngine.Networking;
 /// </summary>
 public class EllavioNetworkDiscoveryClient : NetworkDiscovery
 {
-    private EllavioNetworkManager m_serverManager;
+    private EllavioNetworkManager m_networkManager;
 
     private const float RETRY_TIME = 1f;
 
-    public void Init(EllavioNetworkManager networkManager, string broadCastKey)
+    public void Init(EllavioNetworkManager networkManager, string keySource)
     {
         // Both sides derive the key from the same string, so they match only while GetHashCode
         // gives the same value on each device. Abs keeps it non-negative, except int.MinValue,
         // which throws.
-        broadcastKey = Mathf.Abs(broadCastKey.GetHashCode());
-        m_serverManager = networkManager;
+        broadcastKey = Mathf.Abs(keySource.GetHashCode());
+        m_networkManager = networkManager;
         StartClient();
     }
 
@@ -79,6 +79,6 @@ public class EllavioNetworkDiscoveryClient : NetworkDiscovery
     /// </summary>
     public override void OnReceivedBroadcast(string fromAddress, string data)
     {
-        m_serverManager.ReceivedServerInfo(data, fromAddress);
+        m_networkManager.ReceivedServerInfo(data, fromAddress);
     }
 }

@@ -10,15 +10,15 @@ public class EllavioNetworkDiscoveryServer : NetworkDiscovery
 {
     private const float RETRY_TIME = 1f;
 
-    private EllavioNetworkManager m_serverManager;
+    private EllavioNetworkManager m_networkManager;
 
-    public void Init(EllavioNetworkManager networkManager, string broadCastKey)
+    public void Init(EllavioNetworkManager networkManager, string keySource)
     {
-        broadcastKey = Mathf.Abs(broadCastKey.GetHashCode());
-        m_serverManager = networkManager;
+        broadcastKey = Mathf.Abs(keySource.GetHashCode());
+        m_networkManager = networkManager;
         // The game server starts before the broadcast data is read, so the message reflects the
         // running server.
-        m_serverManager.StartServer();
+        m_networkManager.StartServer();
         UpdateServerMessage();
         StartServer();
     }
@@ -79,6 +79,6 @@ public class EllavioNetworkDiscoveryServer : NetworkDiscovery
 
     public void UpdateServerMessage()
     {
-        broadcastData = m_serverManager.GetServerData();
+        broadcastData = m_networkManager.GetServerData();
     }
 }

@@ -175,9 +175,9 @@ public class EllavioNetworkManager : NetworkManager
         // A default struct has a null PeerId, so the first candidate is always taken.
         var result = new ServerInfo();
 
-        foreach(KeyValuePair<string,ServerInfo> seek in m_hostCandidates)
+        foreach(KeyValuePair<string,ServerInfo> entry in m_hostCandidates)
         {
-            var candidate = seek.Value;
+            var candidate = entry.Value;
             
             if (string.IsNullOrEmpty(result.PeerId))
             {
@@ -282,10 +282,10 @@ public class EllavioNetworkManager : NetworkManager
         // the first announcement.
         if (m_hostCandidates.ContainsKey(peerId))
         {
-            ServerInfo newServer = m_hostCandidates[peerId];
-            newServer.TimeStamp = Core.Utils.Date.GetEpochTimeMills();
+            ServerInfo knownServer = m_hostCandidates[peerId];
+            knownServer.TimeStamp = Core.Utils.Date.GetEpochTimeMills();
 
-            m_hostCandidates[peerId] = newServer;
+            m_hostCandidates[peerId] = knownServer;
         }
         else
         {
@@ -473,11 +473,11 @@ public class EllavioNetworkManager : NetworkManager
             // dictionary throws.
             var deleteList = new List<string>();
 
-            foreach (KeyValuePair<string, ServerInfo> seek in m_hostCandidates)
+            foreach (KeyValuePair<string, ServerInfo> entry in m_hostCandidates)
             {
-                var candidate = seek.Value;
-                var actual = (long)Core.Utils.Date.GetEpochTimeMills();
-                var lifeTime = actual - candidate.TimeStamp;
+                var candidate = entry.Value;
+                var now = Core.Utils.Date.GetEpochTimeMills();
+                var lifeTime = now - candidate.TimeStamp;
                 if (lifeTime > CANDIDATE_LIFE_TIME_MS)
                 {
                     deleteList.Add(candidate.PeerId);

@@ -15,7 +15,7 @@ public class NetworkEvents
 	/// Listener signatures for events that carry a value.
 	/// </summary>
 	public delegate void NetworkEventFloat(float f);
-    public delegate void NetworkEventInt(int f);
+    public delegate void NetworkEventInt(int value);
     public delegate void NetworkEventMapMessage(MapMessage m);
 	public delegate void NetworkEventString(string s);
 

@@ -90,8 +90,8 @@ public class NetworkMessenger : BaseBehaviour
             // Overwrites any caller-set peerId with this device's id.
             if(message is MirroredMessage)
             {
-                MirroredMessage localPeerId = (MirroredMessage)message;
-                localPeerId.peerId = EllavioNetworkManager.PeerId;
+                MirroredMessage mirroredMessage = (MirroredMessage)message;
+                mirroredMessage.peerId = EllavioNetworkManager.PeerId;
             }
             // Sent through the client even on the host, so host messages also reach the server
             // handlers.
@@ -184,8 +184,7 @@ public class NetworkMessenger : BaseBehaviour
         // If all players are ready, notify all players to start game
         if (m_playersReady >= m_netManager.RequiredPlayers)
         {
-            EmptyMessage emptyMessage = new EmptyMessage();
-            NetworkServer.SendToAll(GAME_START, emptyMessage);
+            NetworkServer.SendToAll(GAME_START, new EmptyMessage());
             // Reset so the next round counts from zero.
             m_playersReady = 0;
         }
