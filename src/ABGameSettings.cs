@@ -89,10 +89,10 @@ public class ABGameSettings : MonoSingleton<ABGameSettings>
     void LoadData()
     {
         string groupName = SaveDataManager.GetString(BucketABSettings.AB_GROUP_KEY, string.Empty);
-        bool isValidGroup = !string.IsNullOrEmpty(groupName);
+        bool hasStoredGroup = !string.IsNullOrEmpty(groupName);
 
         // A stored name that matches no group leaves the current group unset.
-        if (isValidGroup)
+        if (hasStoredGroup)
             for (int i = 0; i < m_groups.Count; i++)
             {
                 if (m_groups[i].m_name == groupName)
@@ -108,14 +108,12 @@ public class ABGameSettings : MonoSingleton<ABGameSettings>
     bool HasAlreadyBeenGivenAGroup()
     {
         string groupName = SaveDataManager.GetString(BucketABSettings.AB_GROUP_KEY, string.Empty);
-        var result = !string.IsNullOrEmpty(groupName);
-        return result;
+        return !string.IsNullOrEmpty(groupName);
     }
 
     public string GetCurrentGroupID()
     {
-        string abGroup = m_currentGroup.m_name;
-        return abGroup;
+        return m_currentGroup.m_name;
     }
 
     /// <summary>

@@ -40,13 +40,13 @@ public class AnimalNotificationWidget : BaseBehaviour
     /// <summary>
     /// The count is set from the target platform number and the platforms reached so far.
     /// </summary>
-    public void Configure(int num, string id)
+    public void Configure(int platformNumber, string animalID)
     {
-        m_accessor = InventoryItemThemeManager.Instance.GetItemInformation(id) as PlayerModelAccessor;
+        m_accessor = InventoryItemThemeManager.Instance.GetItemInformation(animalID) as PlayerModelAccessor;
 
         m_image.sprite = m_accessor.displayImage;
 
-        m_platformNum = num;
+        m_platformNum = platformNumber;
         m_numLeft = m_platformNum - Gameplay.Instance.GetNumPlatforms();
     }
 

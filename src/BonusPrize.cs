@@ -71,9 +71,9 @@ public class BonusPrize : BaseBehaviour
         }
         
         // Offline still shows the button, so pressing it can present the no-connection popup.
-        var condition = AdsManager.Instance.CanShowUserRequestedAd("reward_bonus_prize") || Application.internetReachability == NetworkReachability.NotReachable;
+        var adReadyOrOffline = AdsManager.Instance.CanShowUserRequestedAd("reward_bonus_prize") || Application.internetReachability == NetworkReachability.NotReachable;
         // The prize must also be flagged available in saved data; GiveReward clears that flag.
-        var isActive = SaveDataManager.GetBool("bonus_prize_available", false) && condition;
+        var isActive = SaveDataManager.GetBool("bonus_prize_available", false) && adReadyOrOffline;
         m_activeObject.SetActive(isActive);
     }
 
@@ -115,10 +115,10 @@ public class BonusPrize : BaseBehaviour
 
     private void GiveReward()
     {
-        var rs = ScreenManager.Instance.PushScreen(m_rewardScreen);
-        XPRewardScreen xps = rs.gameObject.GetComponent<XPRewardScreen>();
-        xps.SetBoxColour(XPRewardScreen.BoxColours.PINK);
-        xps.Config(() =>
+        var rewardScreen = ScreenManager.Instance.PushScreen(m_rewardScreen);
+        XPRewardScreen xpRewardScreen = rewardScreen.gameObject.GetComponent<XPRewardScreen>();
+        xpRewardScreen.SetBoxColour(XPRewardScreen.BoxColours.PINK);
+        xpRewardScreen.Config(() =>
         {
             ScreenManager.Instance.PopScreen();
         });

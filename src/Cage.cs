@@ -63,13 +63,12 @@ public class Cage : BaseBehaviour
     {
         m_accessor = InventoryItemThemeManager.Instance.GetItemInformation(animalID) as PlayerModelAccessor;
 
-        var cntlr = Instantiate(m_cagedControllerPrefab, transform, false);
+        var cagedController = Instantiate(m_cagedControllerPrefab, transform, false);
 
         bool curSide = Gameplay.Instance.CurrentPlatformSide;
         // Faces the cage toward the side the current platform is on, turning 90 degrees either
         // way.
-        Quaternion finalRotation = Quaternion.Euler(new Vector3(0, curSide ? 90 : -90, 0));
-        transform.localRotation = finalRotation;
+        transform.localRotation = Quaternion.Euler(new Vector3(0, curSide ? 90 : -90, 0));
 
         var gs = PlankGameSettingsManager.Instance.GetGameSettings();
         var gameplaySettings = gs.gameplaySettings;
@@ -80,6 +79,6 @@ public class Cage : BaseBehaviour
             spacing = gameplaySettings.platformAnimalSettings.spacingPrehistoric;
         }
 
-        cntlr.Config(Gameplay.Instance.GetPlayerPawn(), m_accessor, spacing, true);
+        cagedController.Config(Gameplay.Instance.GetPlayerPawn(), m_accessor, spacing, true);
     }
 }

@@ -48,30 +48,29 @@ public class CagedAnimalCounter : BaseBehaviour
 
     private void Configure()
     {
-        var gs = PlankGameSettingsManager.Instance.GetGameSettings();
-        var gameplaySettings = gs.gameplaySettings;
+        var gameplaySettings = PlankGameSettingsManager.Instance.GetGameSettings().gameplaySettings;
 
         int total = 0;
-        int max = 0;
+        int freed = 0;
 
         m_container.SetActive(gameplaySettings.usePlatformAnimals);
 
         // With platform animals off, both counts stay zero and the text reads "0/0".
         if (gameplaySettings.usePlatformAnimals)
         {
-            foreach (var animal in WorldManager.Instance.GetLocations())
+            foreach (var location in WorldManager.Instance.GetLocations())
             {
-                var id = animal.animalID;
+                var id = location.animalID;
 
                 if (SaveDataManager.GetBool("caged_animal_unlock", id))
                 {
-                    max++;
+                    freed++;
                 }
                 total++;
             }
         }
 
-        m_text.text = max + "/" + total;
+        m_text.text = freed + "/" + total;
 
         // Any world other than DEFAULT shows the dinosaur icon.
         var isAnimal = WorldManager.Instance.GetWorldType() == WorldManager.World.DEFAULT;

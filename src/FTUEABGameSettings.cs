@@ -40,14 +40,14 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
 
             // Random.Range with ints excludes the upper bound, so 0..99; adding one gives 1..100
             // to compare with the running totals.
-            int ran = Random.Range(0, weightTotal);
-            ran++;
+            int roll = Random.Range(0, weightTotal);
+            roll++;
             weightTotal = 0;
 
             for (int i = 0; i < m_groups.Count; i++)
             {
                 weightTotal += m_groups[i].m_weight;
-                if (ran <= weightTotal)
+                if (roll <= weightTotal)
                 {
                     m_currentGroup = m_groups[i];
                     break;
@@ -66,14 +66,14 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
 
     private void LoadData()
     {
-        string realABTestString = SaveDataManager.GetString(BucketABSettings.FTUE_AB_GROUP_KEY);
+        string groupName = SaveDataManager.GetString(BucketABSettings.FTUE_AB_GROUP_KEY);
 
-        bool isEmpty = string.IsNullOrEmpty(realABTestString);
+        bool isEmpty = string.IsNullOrEmpty(groupName);
         if (!isEmpty)
         {
             for (int i = 0; i < m_groups.Count; i++) 
             {
-                if (m_groups[i].m_name == realABTestString)
+                if (m_groups[i].m_name == groupName)
                 {   
                     m_currentGroup = m_groups[i];
                 }
@@ -88,16 +88,14 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
 
     private bool HasAlreadyBeenGivenAGroup()
     {
-        string realABTestString = SaveDataManager.GetString(BucketABSettings.FTUE_AB_GROUP_KEY);
+        string groupName = SaveDataManager.GetString(BucketABSettings.FTUE_AB_GROUP_KEY);
 
-        bool isEmpty = string.IsNullOrEmpty(realABTestString);
-        return !isEmpty;
+        return !string.IsNullOrEmpty(groupName);
     }
 
     public string GetCurrentGroupID()
     {
-        string currentGroupID = m_currentGroup.m_name;
-        return currentGroupID;
+        return m_currentGroup.m_name;
     }
 
     public int GetChosenFTUEID()

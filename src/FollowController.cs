@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class FollowController : BaseBehaviour, IFollowTarget
 {
-  private const float CAGED_ANIMAL_SCALE = .7f;
+  private const float ANIMAL_MODEL_SCALE = .7f;
   private const float CAGED_ANIMAL_Y_POSITION = .1f;
   private const float CAGED_ANIMAL_Y_ROTATION = -90f;
 
@@ -104,8 +104,7 @@ public class FollowController : BaseBehaviour, IFollowTarget
     m_accessor = accessor;
 
     m_playerModel = Instantiate(accessor.playerModel, m_modelContainer, false);
-    // Scale is applied to every animal, caged or not, despite the constant's name.
-    m_playerModel.transform.localScale = Vector3.one * CAGED_ANIMAL_SCALE;
+    m_playerModel.transform.localScale = Vector3.one * ANIMAL_MODEL_SCALE;
 
     m_state.isCaged = caged;
 
@@ -290,9 +289,9 @@ public class FollowController : BaseBehaviour, IFollowTarget
         {
           // After a normal failure the model stays hidden; it only grows back after a too-long
           // failure or while no failure is active.
-          var check = MonoSingleton<Gameplay>.Instance.HasFailed() && !MonoSingleton<Gameplay>.Instance.WasTooLong();
+          var keepHidden = MonoSingleton<Gameplay>.Instance.HasFailed() && !MonoSingleton<Gameplay>.Instance.WasTooLong();
 
-          if (!check)
+          if (!keepHidden)
           {
             StartCoroutine(ScaleUp());
           }
@@ -326,10 +325,10 @@ public class FollowController : BaseBehaviour, IFollowTarget
 
       // A negative dot product means this step passed the platform centre, so the platform counts
       // as reached.
-      bool sign = Vector3.Dot(m_state.nextPlatform.position - prevPosition, m_state.nextPlatform.position - transform.position) < 0;
+      bool passedPlatform = Vector3.Dot(m_state.nextPlatform.position - prevPosition, m_state.nextPlatform.position - transform.position) < 0;
 
 
-      if (sign)
+      if (passedPlatform)
       {
         if (MonoSingleton<Gameplay>.Instance.HasFailed())
         {

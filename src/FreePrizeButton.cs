@@ -321,10 +321,10 @@ public class FreePrizeButton : BaseBehaviour
 
     private void GiveReward()
     {
-        var rs = PlankScreenManager.PushScreen(ScreenID.XP_REWARD_SCREEN);
-        XPRewardScreen xps = rs.gameObject.GetComponent<XPRewardScreen>();
-        xps.SetBoxColour(XPRewardScreen.BoxColours.YELLOW);
-        xps.Config(RewardScreenCallback);
+        var rewardScreen = PlankScreenManager.PushScreen(ScreenID.XP_REWARD_SCREEN);
+        XPRewardScreen xpRewardScreen = rewardScreen.gameObject.GetComponent<XPRewardScreen>();
+        xpRewardScreen.SetBoxColour(XPRewardScreen.BoxColours.YELLOW);
+        xpRewardScreen.Config(RewardScreenCallback);
 
     }
 

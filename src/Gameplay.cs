@@ -168,7 +168,6 @@ public class Gameplay : MonoSingleton<Gameplay>
         m_progression = 0.0f;
         m_numPlatforms = 0;
 
-        var curWorld = (int)WorldManager.Instance.GetWorldType();
         m_startPlatform = Instantiate<Platform>(WorldManager.Instance.GetPlatform(PlatformID.START), transform);
         m_activePlatform = m_startPlatform;
     }
@@ -346,7 +345,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
         GameEvents.SendStartTutorialEvent();
 
-        float barLen = 0f;
+        float remainingDistance = 0f;
         int i = 0;
         while(i<numRepeats)
         {            
@@ -373,12 +372,12 @@ public class Gameplay : MonoSingleton<Gameplay>
                 StartLadderAudioLoops();
 
                 // Goal bar growing.
-                while (m_touch && (barLen = BridgeDistance()) > 0)
+                while (m_touch && (remainingDistance = BridgeDistance()) > 0)
                     yield return null;
 
                 // An early release pauses on a prompt until the player presses again, then growth
                 // resumes.
-                if (barLen > 0)
+                if (remainingDistance > 0)
                 {
                     FTUE.Instance.UpdateTutorialState(FTUEConstants.TUTORIAL_STATES.GET_IT_RIGHT_TEXT_DOWN);
                     clickPosted = true;
@@ -390,7 +389,7 @@ public class Gameplay : MonoSingleton<Gameplay>
                     PauseGame(false);
                 }
             }
-            while (barLen > 0);
+            while (remainingDistance > 0);
 
             // The plank is snapped to the exact gap length so every tutorial attempt lands.
             m_activeBridge.transform.localScale = new Vector3(m_activeBridge.transform.localScale.x,
@@ -428,7 +427,6 @@ public class Gameplay : MonoSingleton<Gameplay>
     private Platform GetPlatformPrefab()
     {
         PlankServerObjects.PlankGameSettings gameSettings = PlankGameSettingsManager.Instance.GetGameSettings();
-        PlankServerObjects.PlankGameSettings.GameplaySettings gameplaySettings = gameSettings.gameplaySettings;
         PlankServerObjects.PlankGameSettings.GameplaySettings.PlatformSettings platformSettings = WorldManager.Instance.GetPlatformSettings(0);
 
         // When the platform count reaches the level's platform number, the next platform is the
@@ -442,10 +440,10 @@ public class Gameplay : MonoSingleton<Gameplay>
         // Find platform setting
         for (int i = 1; i < WorldManager.Instance.NumPlatformSettings(); i++)
         {
-            int num = m_numPlatforms - WorldManager.Instance.GetPlatformSettings(i).platformStart;
-            if (num >= 0 && num < min)
+            int platformsSinceStart = m_numPlatforms - WorldManager.Instance.GetPlatformSettings(i).platformStart;
+            if (platformsSinceStart >= 0 && platformsSinceStart < min)
             {
-                min = num;
+                min = platformsSinceStart;
                 platformSettings = WorldManager.Instance.GetPlatformSettings(i);
             }
         }
@@ -453,7 +451,6 @@ public class Gameplay : MonoSingleton<Gameplay>
         
         float totalSize = platformSettings.smallPlatformProb + platformSettings.mediumPlatformProb + platformSettings.largePlatformProb;
         float rand = UnityEngine.Random.Range(0.0f, totalSize);
-        totalSize = 0.0f;
 
         // Generate platform based on size
         if (platformSettings.smallPlatformProb > 0 && rand <= platformSettings.smallPlatformProb)
@@ -594,29 +591,29 @@ public class Gameplay : MonoSingleton<Gameplay>
         // Find platform setting
         for (int i = 1; i < WorldManager.Instance.NumPlatformSettings(); i++)
         {
-            int num = m_numPlatforms - WorldManager.Instance.GetPlatformSettings(i).platformStart;
-            if (num >= 0 && num < min)
+            int platformsSinceStart = m_numPlatforms - WorldManager.Instance.GetPlatformSettings(i).platformStart;
+            if (platformsSinceStart >= 0 && platformsSinceStart < min)
             {
-                min = num;
+                min = platformsSinceStart;
                 platformSettings = WorldManager.Instance.GetPlatformSettings(i);
             }
         }
 
-        float multiplier;
+        float diagonalDistance;
         if (FTUE.Instance.GetActive(FTUE.FTUE1_ID))
         {
-            multiplier = ftueSettings.distanceBetweenPlatforms;
+            diagonalDistance = ftueSettings.distanceBetweenPlatforms;
         }
         else
         {
             float min_distance = platformSettings.minDistance;
             float max_distance = platformSettings.maxDistance;
-            multiplier = UnityEngine.Random.Range(min_distance, max_distance);
+            diagonalDistance = UnityEngine.Random.Range(min_distance, max_distance);
         }
 
         // The next platform moves diagonally by the same amount on x and z. The sign of x follows
         // m_side, so the course zig-zags while z always advances.
-        m_nextPlatform.transform.position = m_activePlatform.transform.position + new Vector3(!m_side ? -multiplier : multiplier, -0, multiplier);
+        m_nextPlatform.transform.position = m_activePlatform.transform.position + new Vector3(!m_side ? -diagonalDistance : diagonalDistance, -0, diagonalDistance);
 
         // This is the open gap the plank must span: centre-to-centre distance, minus the plank's
         // start offset on the active platform, minus half the next platform's width. For example,
@@ -725,8 +722,7 @@ public class Gameplay : MonoSingleton<Gameplay>
             float distToStart = Vector3.Distance(m_player.transform.position, m_activePlatform.transform.position);
             float totalDist = Vector3.Distance(m_activePlatform.transform.position, m_nextPlatform.transform.position); 
 
-            var plankProg = distToStart / totalDist;
-            return plankProg; 
+            return distToStart / totalDist;
             
         }
         return 0.0f;
@@ -753,7 +749,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         
         var plankProg = GetPlankProgression();
 
-        var b = (plankProg) / (float)m_numPlatformsBeforeNewTheme;
+        var b = plankProg / m_numPlatformsBeforeNewTheme;
         var prog = a + b;
 
         // On a theme boundary, progress reads as the new theme's early progress only while
@@ -825,12 +821,12 @@ public class Gameplay : MonoSingleton<Gameplay>
 
     private float LadderLoopSFXVolume()
     {
-        float height = m_activeBridge.transform.localScale.y;
+        float volume = m_activeBridge.transform.localScale.y;
         // Volume is a quarter of the plank length, capped at 0.15. For example, length 0.4 gives
         // 0.1, and the cap is reached from 0.6.
-        height *= LADDER_LOOP_VOLUME_SCALE;
-        height = Mathf.Clamp(height, 0.0f, LADDER_LOOP_MAX_VOLUME);
-        return height;
+        volume *= LADDER_LOOP_VOLUME_SCALE;
+        volume = Mathf.Clamp(volume, 0.0f, LADDER_LOOP_MAX_VOLUME);
+        return volume;
     }
 
     private float BridgeDistance()
@@ -1092,9 +1088,9 @@ public class Gameplay : MonoSingleton<Gameplay>
         // The plank stays kinematic until the walk time for its length has passed or the player is
         // at least halfway across the gap, whichever comes first. Then physics is switched on and
         // it falls. For example, a plank of 6 at walk speed 4 falls after 1.5 s at the latest.
-        float barLen = m_activeBridge.transform.localScale.y / gameSettings.gameplaySettings.walkSpeed;
+        float fallDelay = m_activeBridge.transform.localScale.y / gameSettings.gameplaySettings.walkSpeed;
         float time = 0;
-        while (time < barLen)
+        while (time < fallDelay)
         {
             time += Time.deltaTime;
             float distToEnd = Vector3.Distance(m_player.transform.position, m_nextPlatform.transform.position);
@@ -1103,7 +1099,7 @@ public class Gameplay : MonoSingleton<Gameplay>
             // early.
             float prog = (totalDist - distToEnd) / totalDist;
             if (prog >= 0.5f)
-                time = barLen;
+                time = fallDelay;
             yield return null;
         }
 
@@ -1267,8 +1263,8 @@ public class Gameplay : MonoSingleton<Gameplay>
         var animalSkin = (PlayerModelAccessor) InventoryItemThemeManager.Instance.GetCurrentlyEquippedItemFromCategory(currentlyEquippedCategory);
         List<AudioClipReference> sounds = new List<AudioClipReference>();
 
-        int clipsToConvert = animalSkin.fallingSounds.Length;
-        for (int i = 0; i < clipsToConvert; i++)
+        int fallingSoundCount = animalSkin.fallingSounds.Length;
+        for (int i = 0; i < fallingSoundCount; i++)
         {
             if (animalSkin.fallingSounds[i] != null)
             {
@@ -1297,8 +1293,8 @@ public class Gameplay : MonoSingleton<Gameplay>
         // Waiting for end of frame lets the frame finish rendering before the canvas is captured.
         yield return new WaitForEndOfFrame();
 
-        var screenPos = Camera.main.WorldToViewportPoint(worldPosition);
-        SnapShot.TakeCanvasSnapshot(screenPos, (texture2d) =>
+        var viewportPos = Camera.main.WorldToViewportPoint(worldPosition);
+        SnapShot.TakeCanvasSnapshot(viewportPos, (texture2d) =>
              {
                  PopupShareMoment.SetScreenShot(texture2d);
                  PopupShareMoment.SetCharacterImageAndName(m_player.GetEquippedCharacterImage().texture, m_player.GetEquippedCharacterName());
@@ -1317,9 +1313,9 @@ public class Gameplay : MonoSingleton<Gameplay>
         PlayerPrefs.SetInt("mute", !isEnabled ? 0 : 1);
     }
 
-    public void SetNumPlatforms(int i)
+    public void SetNumPlatforms(int count)
     {
-        m_numPlatforms = i;
+        m_numPlatforms = count;
     }
 
     void OnApplicationPause(bool pauseStatus)
@@ -1372,9 +1368,9 @@ public class Gameplay : MonoSingleton<Gameplay>
         m_animalsUnlockedThisSession++;
     }
 
-    public void SetFTUEMouseDown(bool b)
+    public void SetFTUEMouseDown(bool isDown)
     {
-        m_ftueMouseDown = b;
+        m_ftueMouseDown = isDown;
     }
 
     public PlayerPawn GetPlayerPawn()
@@ -1388,8 +1384,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         Vector3 viewPortPoint = m_camera.WorldToViewportPoint(worldPos);
         // The result is in canvas units with the origin at the screen centre. For example,
         // viewport (0.75, 0.5) on a 1080-wide rect gives x = 270.
-        Vector2 screenPos = new Vector2((viewPortPoint.x - 0.5f) * rect.sizeDelta.x, (viewPortPoint.y - 0.5f) * rect.sizeDelta.y);
-        return screenPos;
+        return new Vector2((viewPortPoint.x - 0.5f) * rect.sizeDelta.x, (viewPortPoint.y - 0.5f) * rect.sizeDelta.y);
     }
 
     public bool CurrentPlatformSide { get { return m_side; } }

@@ -45,7 +45,7 @@ public class LevelProgressBar : MonoBehaviour
             float platformNumber = m_level.numberPlatforms;
             // For example, with 10 platforms, 3 reached and progression at 0.5, the fill is 0.3 +
             // 0.05 = 0.35. The value is scrubbed into the animation as its normalised time.
-            float percentageComplete = ((float) m_plankNumber / platformNumber);
+            float percentageComplete = (m_plankNumber / platformNumber);
             percentageComplete += MonoSingleton<Gameplay>.Instance.GetPlankProgression() * (1f / platformNumber);
             m_barAnim.Play(ANIM_XPBAR0TO100PERCENT, 0, percentageComplete);
         }

@@ -26,7 +26,7 @@ public class LevelsScreenWrapper : UI.XPBarScreen
 		
 		// Parented to the shared canvas rather than this screen, so it must be destroyed by hand
 		// in OnDestroy.
-		m_bar = (LevelProgressBar)Instantiate( m_levelProgressBar, canvas.transform, false );
+		m_bar = Instantiate( m_levelProgressBar, canvas.transform, false );
 
 		}
 

@@ -47,10 +47,10 @@ public class NewWorldButton : BaseBehaviour
     public void UpdateButtonUsabilityState()
     {
         PlankServerObjects.PlankGameSettings settings = PlankGameSettingsManager.Instance.GetGameSettings();
-        PlankServerObjects.PlankGameSettings.GameplaySettings settingsObj = settings.gameplaySettings;
+        PlankServerObjects.PlankGameSettings.GameplaySettings gameplaySettings = settings.gameplaySettings;
 
-        bool showButton = settingsObj.prehistoricWorldSettings.showNewWorldButtonBeforeAvailable;
-        bool masterSwitchOn = settingsObj.prehistoricWorldSettings.prehistoricWorldMasterSwitch;
+        bool showButton = gameplaySettings.prehistoricWorldSettings.showNewWorldButtonBeforeAvailable;
+        bool masterSwitchOn = gameplaySettings.prehistoricWorldSettings.prehistoricWorldMasterSwitch;
         bool hasUnlockedDinoWorld = SaveDataManager.GetBool("prehistoric_world_is_unlocked");
 
         // The conditional binds after the OR: the button shows only when the master switch is on
@@ -65,7 +65,7 @@ public class NewWorldButton : BaseBehaviour
             if (showButton && !hasUnlockedDinoWorld)
             {
                 m_buttonComponent.enabled = false;
-                int requiredLevel = settingsObj.prehistoricWorldSettings.requiredXPLevel;
+                int requiredLevel = gameplaySettings.prehistoricWorldSettings.requiredXPLevel;
 
                 if (settings.levelSettings.enabled)
                 {
@@ -109,7 +109,7 @@ public class NewWorldButton : BaseBehaviour
         //Hides level text if it's not being used to determind the unlocking
         Color textCol = m_requiredLevelText.color;
         // Hiding uses alpha rather than SetActive, so the active state set above stays as it is.
-        textCol.a = settingsObj.prehistoricWorldSettings.xpLevelUsedForPrehistoricUnlock ? 1f : 0f;
+        textCol.a = gameplaySettings.prehistoricWorldSettings.xpLevelUsedForPrehistoricUnlock ? 1f : 0f;
         m_requiredLevelText.color = textCol;
     }
 }

@@ -32,16 +32,16 @@ public class Platform : PlatformBase
     protected override void Awake()
     {
         base.Awake();
-        GameEvents.LevelComplete += GameEvents_LevelComplete;
+        GameEvents.LevelComplete += HandleLevelComplete;
     }
 
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        GameEvents.LevelComplete -= GameEvents_LevelComplete;
+        GameEvents.LevelComplete -= HandleLevelComplete;
     }
 
-    private void GameEvents_LevelComplete()
+    private void HandleLevelComplete()
     {
         // Flags are optional; a null array just skips the intro animation.
         if (m_flags != null)
@@ -102,7 +102,7 @@ public class Platform : PlatformBase
             {
                 if (allConditionsMet)
                 {
-                    var test = Instantiate(m_keyPrefab, transform, false);
+                    Instantiate(m_keyPrefab, transform, false);
                     return true;
                 }
             }

@@ -13,7 +13,7 @@ public class PlatformBase : BaseBehaviour
 	protected const float BOUNCE_IN_TIME = 0.5f;
 	private const float GO_DOWN_TIME = 0.25f;
 	private const float COME_UP_TIME = 0.25f;
-	private const float SWAP_PLATFORM_DISTANCE = -8;
+	private const float SWAP_HIDDEN_HEIGHT = -8;
 	private const float OFFSET = 0.75f;
 	private const float START_HEIGHT = -2;
 
@@ -98,7 +98,7 @@ public class PlatformBase : BaseBehaviour
 	{
 		var startPosition = transform.position;
 		var endPosition = startPosition;
-		endPosition.y = SWAP_PLATFORM_DISTANCE;
+		endPosition.y = SWAP_HIDDEN_HEIGHT;
 		var timer = 0f;
 
 		while (timer < GO_DOWN_TIME)
@@ -134,7 +134,7 @@ public class PlatformBase : BaseBehaviour
 	{
 		var endPosition = transform.position;
 		var startPosition = endPosition;
-		startPosition.y = SWAP_PLATFORM_DISTANCE;
+		startPosition.y = SWAP_HIDDEN_HEIGHT;
 		var timer = 0f;
 
 		while (timer < COME_UP_TIME)

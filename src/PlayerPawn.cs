@@ -45,7 +45,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 	private Vector3 m_lastPosition;
 	private Rigidbody m_rigidBody;
 	private Transform m_targetPlatform;
-	private Vector3 m_targetPoint;
+	private Vector3 m_targetDirection;
 	private Quaternion m_targetRotation;
 	private bool m_isPlayerPawnReady = false;
 	private bool m_allowRotation = false;
@@ -156,14 +156,13 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 			m_playerModel.transform.position = oldPosition;
 		}
 		
-		GameObject _graphics_go = m_playerModel.gameObject;
-		_graphics_go.tag = tag;
+		GameObject modelObject = m_playerModel.gameObject;
+		modelObject.tag = tag;
 		// Every model prefab needs a Rigidbody and a BoxCollider on its root, otherwise this
 		// throws. The collider size sets the length of the ground raycast.
-		m_rigidBody = _graphics_go.GetComponent<Rigidbody>();
+		m_rigidBody = modelObject.GetComponent<Rigidbody>();
 		m_rigidBody.isKinematic = true;
-		BoxCollider _collider = _graphics_go.GetComponent<BoxCollider>();
-		m_characterSize = _collider.size;
+		m_characterSize = modelObject.GetComponent<BoxCollider>().size;
 
 		if (locked)
 		{
@@ -192,9 +191,9 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 			// store time to lerp between control points
 			m_lerpTime += Time.deltaTime * m_jumpTurnSpeed;
 
-			// set target velocity, point and rotation
-			m_targetPoint = new Vector3(m_targetPlatform.position.x, transform.position.y, m_targetPlatform.position.z) - transform.position;
-			m_targetRotation = Quaternion.LookRotation(m_targetPoint, Vector3.up);
+			// set target velocity, direction and rotation
+			m_targetDirection = new Vector3(m_targetPlatform.position.x, transform.position.y, m_targetPlatform.position.z) - transform.position;
+			m_targetRotation = Quaternion.LookRotation(m_targetDirection, Vector3.up);
 
 			// set the rotation on the bird
 			transform.rotation = Quaternion.Lerp(transform.rotation, m_targetRotation, m_animCurve.Evaluate(m_lerpTime));
@@ -210,9 +209,9 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 
 	public void ThrowIntoTheAbyss(Vector3 midpoint)
 	{
-		Vector3 cross = (midpoint - transform.position).normalized;
+		Vector3 direction = (midpoint - transform.position).normalized;
 		m_rigidBody.isKinematic = false;
-		m_rigidBody.AddForce(cross * m_throwPowerShort, ForceMode.Impulse);
+		m_rigidBody.AddForce(direction * m_throwPowerShort, ForceMode.Impulse);
 		Falling ();
 	}
 
@@ -232,8 +231,8 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 	/// </summary>
 	private void FacePlatform()
 	{
-		m_targetPoint = new Vector3(m_targetPlatform.position.x, transform.position.y, m_targetPlatform.position.z) - transform.position;
-		m_targetRotation = Quaternion.LookRotation(m_targetPoint, Vector3.up);
+		m_targetDirection = new Vector3(m_targetPlatform.position.x, transform.position.y, m_targetPlatform.position.z) - transform.position;
+		m_targetRotation = Quaternion.LookRotation(m_targetDirection, Vector3.up);
 		transform.rotation = m_targetRotation;
 	}
 
@@ -394,21 +393,21 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 
 	public void ShowLove(FollowController followController)
 	{
-		GameObject _love = Instantiate<GameObject>(m_heartAnim, followController.transform, false);
-		_love.SetActive(true);
-		StartCoroutine(DoShowLove(_love));
+		GameObject heart = Instantiate<GameObject>(m_heartAnim, followController.transform, false);
+		heart.SetActive(true);
+		StartCoroutine(DoShowLove(heart));
 	}
 
 	private IEnumerator DoShowLove(GameObject heart)
 	{
-		float _time = 0;
+		float elapsed = 0;
 
 		heart.SetActive(true);
 		Jump();
 
-		while (_time < HEART_DURATION)
+		while (elapsed < HEART_DURATION)
 		{
-			_time += Time.deltaTime;
+			elapsed += Time.deltaTime;
 			yield return null;
 		}
 

@@ -20,8 +20,8 @@ public class Theme : ScriptableObject {
 	/// first step gives d = 0/0 = NaN, so the theme snaps straight to its end values.
 	/// </summary>
 	public IEnumerator Apply(float time = 0f) {
-		return ApplyNumerator(time);
-		IEnumerator ApplyNumerator(float t) {
+		return ApplyEnumerator(time);
+		IEnumerator ApplyEnumerator(float t) {
 			var timer = 0f;
 
 			// Claiming current before the loop lets a newer Apply stop this one, because the loop
@@ -55,20 +55,20 @@ public class Theme : ScriptableObject {
 	/// value reaches 1, goes outside 0..1, or is NaN.
 	/// </summary>
 	public IEnumerator ApplyConditional(Func<float> condition) {
-		return ApplyNumerator(condition);
-		IEnumerator ApplyNumerator(Func<float> c) {
+		return ApplyEnumerator(condition);
+		IEnumerator ApplyEnumerator(Func<float> c) {
 			float t;
-			var timer = 0f;
+			var progress = 0f;
 
 			ThemeManager.Instance.current = this;
 			InitAll();
 
-			while (timer < 1f) {
+			while (progress < 1f) {
 				if (ThemeManager.Instance.current != this)
 					break;
 
 				t = c();
-				timer = t;
+				progress = t;
 
 				if (t < 0f || t > 1f || float.IsNaN(t)) {
 					ApplyAll(1f);

@@ -8,16 +8,16 @@ namespace LanneVik
         /// Returns true with the first matching entry's time in unlockDuration; on no match, or
         /// null settings or list, returns false and leaves unlockDuration unchanged.
         /// </summary>
-        public static bool GetTimeForRetentionUnlockInventoryItem(this InventorySettings obj, string invCode, ref long unlockDuration)
+        public static bool GetTimeForRetentionUnlockInventoryItem(this InventorySettings settings, string invCode, ref long unlockDuration)
         {
-            if(obj != null && obj.retentionItemUnlocks != null)
+            if(settings != null && settings.retentionItemUnlocks != null)
             {
-                foreach(InventorySettings.RetentionUnlockItem it in obj.retentionItemUnlocks)
+                foreach(InventorySettings.RetentionUnlockItem unlock in settings.retentionItemUnlocks)
                 {
                     // String equality is ordinal and case-sensitive, so codes must match exactly.
-                    if(it.inventoryItemCode == invCode)
+                    if(unlock.inventoryItemCode == invCode)
                     {
-                        unlockDuration = it.timeToUnlock;
+                        unlockDuration = unlock.timeToUnlock;
                         return true;
                     }
                 }
