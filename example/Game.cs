@@ -42,7 +42,7 @@ namespace Example
             UnityEngine.Random.InitState(int.Parse(get("PLANK_SEED", "1")));
 
             Hook();
-            s_surface = false;
+            s_surfaceDetected = false;
             var game = new Game();
             game.TouchArea = Scene.Build();
             return game;
@@ -54,8 +54,8 @@ namespace Example
         }
 
         private static bool s_hooked;
-        private static bool s_surface;
-        private static bool s_opponentPlank;
+        private static bool s_surfaceDetected;
+        private static bool s_opponentPlankGrowing;
         private static readonly Dictionary<Component, string> s_texts = new Dictionary<Component, string>();
 
         private static void Hook()
@@ -91,8 +91,8 @@ namespace Example
             GameEvents.ARFailed += info => Print("event", "AR failed: " + Player(info) + ", " + info.plankLengthState);
             GameEvents.ARPlayerRespawned += info => Print("event", "AR respawned: " + Player(info));
             GameEvents.ARGameOver += info => Print("event", "AR game over, winner " + Player(info));
-            AREvents.SurfaceDetected += () => { if (!s_surface) Print("event", "AR surface detected"); s_surface = true; };
-            AREvents.SurfaceLost += () => { Print("event", "AR surface lost"); s_surface = false; };
+            AREvents.SurfaceDetected += () => { if (!s_surfaceDetected) Print("event", "AR surface detected"); s_surfaceDetected = true; };
+            AREvents.SurfaceLost += () => { Print("event", "AR surface lost"); s_surfaceDetected = false; };
             NetworkEvents.PlayerConnected += () => Print("network", "connected" + (((EllavioNetworkManager)UnityEngine.Networking.NetworkManager.singleton).ImHost ? " as host" : " to host"));
             NetworkEvents.GameReady += () => Print("network", "game ready");
             NetworkEvents.GameStart += () => Print("network", "game start");
@@ -100,8 +100,8 @@ namespace Example
             NetworkEvents.MapTransformReceived += map => Print("network", "board position received, level " + map.levelId);
             NetworkEvents.MapSyncDone += () => Print("network", "map synced");
             NetworkEvents.PlayerIdShared += id => Print("network", "opponent " + id);
-            NetworkEvents.PlankStarted += () => { if (!s_opponentPlank) Print("network", "opponent's plank started"); s_opponentPlank = true; };
-            NetworkEvents.PlankDone += size => { Print("network", "opponent's plank done, size " + size.ToString("0.00", CultureInfo.InvariantCulture)); s_opponentPlank = false; };
+            NetworkEvents.PlankStarted += () => { if (!s_opponentPlankGrowing) Print("network", "opponent's plank started"); s_opponentPlankGrowing = true; };
+            NetworkEvents.PlankDone += size => { Print("network", "opponent's plank done, size " + size.ToString("0.00", CultureInfo.InvariantCulture)); s_opponentPlankGrowing = false; };
             NetworkEvents.GameOver += player => Print("network", "game finished, winner player " + (player + 1));
             NetworkEvents.RematchRequested += () => Print("network", "rematch requested");
             NetworkTransmitter.OnDataCompletelySent += (id, data) => Print("network", "map sent, " + data.Length + " bytes");

@@ -57,10 +57,10 @@ namespace Example
             var characters = s_characters.Select(Character).ToList();
             Add<InventoryItemThemeManager>(managers, "m_accessors", characters);
 
-            var platformMaterial = s_platformMaterial = Material("Platform");
+            s_platformMaterial = Material("Platform");
             s_skyMaterial = Material("Sky");
-            var worldManager = Add<WorldManager>(managers, "m_platforms", Platforms("", platformMaterial),
-                "m_prehistoricPlatforms", Platforms("Prehistoric", platformMaterial));
+            var worldManager = Add<WorldManager>(managers, "m_platforms", Platforms("", s_platformMaterial),
+                "m_prehistoricPlatforms", Platforms("Prehistoric", s_platformMaterial));
             Add<ThemeManager>(managers, "m_themeLists", new[]
             {
                 ThemeList(Theme("Meadow", new Color(0.4f, 0.8f, 0.3f), new Color(0.5f, 0.8f, 1f), 0.1f, "Clouds"),

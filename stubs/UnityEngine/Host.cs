@@ -93,7 +93,7 @@ namespace UnityEngine
             return value;
         }
 
-        // Where PlayerPrefs keeps its file (in memory only until set); also Application.persistentDataPath.
+        // Where PlayerPrefs keeps its file (in memory only until set).
         public static string DataFolder
         {
             get => PlayerPrefs.s_folder;

@@ -73,12 +73,12 @@ namespace Game.Tests
             var prefab = (ARBridge)EngineHost.GetField(Object.FindObjectOfType<ARGameplay>(), "m_bridgePrefab");
             ARBridge bridge = Object.Instantiate(prefab, local.activePlatform.transform, false);
             bridge.Configure(local);
-            foreach (var length in new[] { Tuple(5.25f, "MADE_IT PERFECT"), Tuple(4.95f, "MADE_IT GREAT"), Tuple(4.7f, "MADE_IT GOOD"), Tuple(4.3f, "MADE_IT OKAY"),
+            foreach (var check in new[] { Tuple(5.25f, "MADE_IT PERFECT"), Tuple(4.95f, "MADE_IT GREAT"), Tuple(4.7f, "MADE_IT GOOD"), Tuple(4.3f, "MADE_IT OKAY"),
                 Tuple(4f, "TOO_SHORT OKAY"), Tuple(6.5f, "TOO_LONG OKAY") })
             {
-                bridge.transform.localScale = new Vector3(1, length.Item1, 1);
+                bridge.transform.localScale = new Vector3(1, check.Item1, 1);
                 play.Game.Wait(Example.Game.FRAME);
-                Assert.Equal(length.Item2, bridge.GetResult() + " " + bridge.GetQuality());
+                Assert.Equal(check.Item2, bridge.GetResult() + " " + bridge.GetQuality());
             }
             play.Plank(1f);
             Assert.True(play.Saw("[event] AR failed: player 1 (you), TOO_LONG"));

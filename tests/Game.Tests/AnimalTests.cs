@@ -35,12 +35,12 @@ namespace Game.Tests
             Assert.Equal(0, SaveDataManager.GetInt("sessions_without_new_animal"));
             play.Planks(2);
             Assert.True(Vector3.Distance(Animal("Fox").GetPosition(), Gameplay.Instance.GetPlayerPawn().GetPosition()) < 2.5f);
-            var fox = (Vector3)EngineHost.GetField(EngineHost.GetField(Animal("Fox"), "m_memento"), "position");
+            var foxSavedPosition = (Vector3)EngineHost.GetField(EngineHost.GetField(Animal("Fox"), "m_memento"), "position");
 
             play.Plank(0.5f);
-            Assert.NotEqual(fox, Animal("Fox").GetPosition());
+            Assert.NotEqual(foxSavedPosition, Animal("Fox").GetPosition());
             play.Game.Click("GameOverScreen.OnContinuePressed");
-            Assert.Equal(fox, Animal("Fox").GetPosition());
+            Assert.Equal(foxSavedPosition, Animal("Fox").GetPosition());
             play.Plank(1.1f);
             Assert.True(Vector3.Distance(Animal("Fox").GetPosition(), Gameplay.Instance.GetPlayerPawn().GetPosition()) < 2.5f);
 

@@ -114,11 +114,11 @@ namespace Game.Tests
         {
             var play = Play.Run();
             play.Plank(1.1f);
-            Vector3 platform = Gameplay.Instance.GetPlayerPawn().transform.position;
+            Vector3 positionOnPlatform = Gameplay.Instance.GetPlayerPawn().transform.position;
             play.Plank(0.5f);
             play.Game.Click("GameOverScreen.OnContinuePressed");
             play.Game.Wait(1);
-            Assert.Equal(platform, Gameplay.Instance.GetPlayerPawn().transform.position);
+            Assert.Equal(positionOnPlatform, Gameplay.Instance.GetPlayerPawn().transform.position);
             Assert.False(Gameplay.Instance.GetPlayerPawn().IsFalling());
             Assert.IsType<LevelsScreenWrapper>(UI.ScreenManager.Instance.GetCurrentScreen());
             play.Plank(1.1f);

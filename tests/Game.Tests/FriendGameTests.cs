@@ -111,7 +111,7 @@ namespace Game.Tests
         [Fact]
         public void TheHostIsTheNewestDeviceThenTheGreatestId()
         {
-            var play = Lobby();
+            Lobby();
             var manager = (EllavioNetworkManager)NetworkManager.singleton;
             manager.ReceivedServerInfo("n:zzzz:0::", "::ffff:127.0.0.5");
             Assert.Equal("zzzz", BestHost());
